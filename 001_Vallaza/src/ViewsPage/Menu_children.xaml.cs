@@ -1,0 +1,399 @@
+using Vallaza.Models;
+using App;
+using Newtonsoft.Json;
+using Plugin.Connectivity;
+using Plugin.Toast;
+using Rg.Plugins.Popup.Extensions;
+using SQLite;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Vallaza.ViewsPage
+{
+    /// <summary>
+    /// Главный экран с меню приложения
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Menu_children : ContentPage
+    {
+        private readonly SQLiteAsyncConnection _connection;
+        public ICommand ShortPressCommandSelection { get => _shortPressCommandSelection; set
+            {
+                // Setting the same command again skips the change notification, so the bindings
+                // are not re-evaluated.
+                if (object.Equals(_shortPressCommandSelection, value)) return;
+                 _shortPressCommandSelection = value;
+                 OnPropertyChanged();
+            }
+        }
+        private ICommand _shortPressCommandSelection;
+        public ICommand ShortPressCommandSelectionCategories
+        {
+            get => _shortPressCommandSelectionCategories; set
+            {
+                if (object.Equals(_shortPressCommandSelectionCategories, value)) return;
+                _shortPressCommandSelectionCategories = value;
+                OnPropertyChanged();
+            }
+        }
+        private ICommand _shortPressCommandSelectionCategories;
+
+        public int parents_id_chil;
+
+        /// <summary>
+        /// Ссылка на страницу used for root navigation events
+        /// </summary>
+        [Obsolete]
+        MainPage RootPage
+        {
+            get
+            {
+                return Xamarin.Forms.Application.Current.MainPage as MainPage;
+            }
+        }
+        public void FilterOverlays_otkl()
+        {
+            // Hides the panel by sliding it left and setting its opacity to zero, while IsVisible
+            // stays true. The home tap slides it back to 0 and sets opacity 1.
+            FilterOverlay.TranslateTo(-100, FilterOverlay.Y, 250);
+            FilterOverlay.Opacity = 0;
+        }
+        public Menu_children()
+        {
+            // The home indicator is auto-hidden only on iOS with a major version above 11.
+            if (Device.RuntimePlatform == Device.iOS && DeviceInfo.Version.Major > 11)
+            {
+                Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetPrefersHomeIndicatorAutoHidden(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+            }
+
+            InitializeComponent();
+
+            _connection = DependencyService.Get<ISQLiteConnector>().GetConnection();
+
+            var tapimages_home = new TapGestureRecognizer();
+            tapimages_home.Tapped += (s, e) => {
+                stckHome.Opacity = 1;
+                stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
+                Device.StartTimer(TimeSpan.FromSeconds(0.5), Opacity_stck);
+                // Opens the slide-out category panel instead of navigating.
+                FilterOverlay.IsVisible = true;
+                FilterOverlay.Opacity = 1;
+                FilterOverlay.TranslateTo(0, FilterOverlay.Y, 250);
+            };
+            stckHome.GestureRecognizers.Add(tapimages_home);
+
+            var tapimages_order = new TapGestureRecognizer();
+            tapimages_order.Tapped += (s, e) => {
+                stckOrders.Opacity = 1;
+                stckOrders.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
+                Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                // Numbers passed to NavigateFromMenu pick the target page in MainPage: 9 orders, 1
+                // promotions, 7 cart, 4 products, 0 from back.
+                RootPage.NavigateFromMenu (9);
+            };
+            stckOrders.GestureRecognizers.Add(tapimages_order);
+
+            var tapimages_ivents = new TapGestureRecognizer();
+            tapimages_ivents.Tapped += (s, e) => {
+                stckIvents.Opacity = 1;
+                stckIvents.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
+                Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                RootPage.NavigateFromMenu(1);
+
+            };
+            stckIvents.GestureRecognizers.Add(tapimages_ivents);
+
+            var tapimages_bascket = new TapGestureRecognizer();
+            tapimages_bascket.Tapped += (s, e) => {
+                stckBascket.Opacity = 1;
+                stckBascket.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
+                Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                RootPage.NavigateFromMenu(7);
+              
+            };
+            stckBascket.GestureRecognizers.Add(tapimages_bascket);
+        }
+        private bool alive = true;
+        private bool Opacity_stck()
+        {
+            stckHome.Opacity = 0.8;
+            stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("1a224d");
+            // The timer repeats for as long as alive stays true. Only stckHome is reset here, even
+            // when another tab started the timer.
+            return alive;
+        }
+       private async Task Menu_item_command()
+        {
+            ShortPressCommandSelection = new Command(OnItemSelected_list);
+            ShortPressCommandSelectionCategories = new Command(Click_categories_list);
+        }
+        protected override bool OnBackButtonPressed()
+        {
+            RootPage.NavigateFromMenu(0);
+            // Returning true consumes the back press, so the page is not popped and MainPage
+            // switches to page 0 instead.
+            return true;
+        }
+        protected override async void OnDisappearing()
+        {
+            FilterOverlay.Opacity = 0;
+            FilterOverlay.TranslateTo(-500, 0, 200);
+        }
+        protected override async void OnAppearing()
+        {
+            //Нет соединения с интернетом
+
+            if (!CrossConnectivity.Current.IsConnected)
+            {
+                CrossToastPopUp.Current.ShowToastMessage("Нет соединения с интернетом!");
+            }
+            // Uses parent id 0 when no category has been chosen yet. The cards then show rows with
+            // parent_id 0.
+            parents_id_chil  = Preferences.Get("Menu_children", 0);
+            // The categories are loaded first. Then the commands are created, and the
+            // OnPropertyChanged calls in their setters refresh the XAML bindings that point at
+            // nMenu_child. The last step shows the subcategories of the saved parent.
+            await RefreshDataAsync_Categories_list();
+            await Menu_item_command();
+            await RefreshDataAsync_Categories();
+      
+            base.OnAppearing();
+            
+
+        }
+  
+        private async  void Called(object sender, EventArgs args)
+        {
+            // Waits briefly before the popup is pushed.
+            await Task.Delay(100);
+            Navigation.PushPopupAsync(new called_view());
+        }
+        private async Task RefreshDataAsync_Categories()
+        {
+       
+            try
+            {
+                        // Reads the subcategories of parents_id_chil from the local database, so
+                        // this works offline from whatever the last successful load stored.
+                        List<Categories_children> cars_categories = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children  where parent_id=?", parents_id_chil).Result;
+                        Categories_List2.ItemsSource = cars_categories;
+            }
+                        catch (Exception)
+                        {
+                        }
+               
+            }
+        
+        private async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            var _story = (Categories_children)e.SelectedItem;
+
+            // Rows with Id 0 do not navigate.
+            if (_story.Id != 0)
+            {
+                // The product page reads the chosen subcategory from the children_id preference,
+                // so it must be set before navigating.
+                Preferences.Set("children_id", _story.Id);
+
+               
+                await RootPage.NavigateFromMenu(4);
+            }
+        }
+
+        private async void OnSwiped(Object Sender, EventArgs e)
+        {
+            FilterOverlays_otkl();
+        }
+        private async Task RefreshDataAsync_Categories_list()
+        {
+            bool connect;
+            //Есть ли соединение с интернетом?
+            if (!CrossConnectivity.Current.IsConnected)
+            {
+                connect = false;
+            }
+            else
+            {
+                connect = true;
+            }
+
+            //Ждем ответа от сервера
+            if (connect == true)
+            {
+                //Подключение к Sqlie
+                var _connection = DependencyService.Get<ISQLiteConnector>().GetConnection();
+
+                try
+                {
+                        
+                // Sent as key_m, with "1" as the default when no authorization value has been
+                // stored.
+                string Timer_Data = Preferences.Get("avtorization", "1");
+                // The server base comes from the link_main preference. With no value stored, the
+                // Uri is built from the path alone.
+                Uri uri = new Uri(Preferences.Get("link_main", "") + "/application_v2/categories.php");
+                        
+                        HttpClient client = new HttpClient();
+                        HttpContent content = new FormUrlEncodedContent(new[]
+                        {
+                            new KeyValuePair<string, string>("K_E_Y", "YOUR_API_KEY"),
+                            new KeyValuePair<string, string>("endatas", "6"),
+                            new KeyValuePair<string, string>("key_m", Timer_Data),
+                            new KeyValuePair<string, string>("object", "stock"),
+                        });
+                        HttpResponseMessage response = await client.PostAsync(uri, content).ConfigureAwait(continueOnCapturedContext: true);
+                        var student = await response.Content.ReadAsStringAsync();
+                        // The reply is parsed only when it differs from this fixed marker string.
+                        // When it matches, nothing is stored and the slide-out list keeps its
+                        // current items.
+                        if (student.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                        {
+                            
+                            List<Categories> cars_categories_new = JsonConvert.DeserializeObject<List<Categories>>(student.ToString()).ToList<Categories>();
+                            ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(cars_categories_new);
+                            // With no stored count (the first load), rows are inserted without
+                            // clearing. A second load with the same data then goes through the
+                            // count comparison above.
+                            if (Preferences.ContainsKey("Count_Categories"))
+                            {
+
+                                // The local cache is rebuilt only when the server's category count
+                                // differs from the stored row count. If the count is the same but
+                                // names, images or children have changed, the old rows stay.
+                                if ((await _connection.QueryAsync<Categories>("SELECT * FROM Categories")).Count != trends_new.Count)
+                                {
+                                    Preferences.Set("Count_Categories", trends_new.Count.ToString());
+                                    // Both tables are cleared together. Otherwise children, which
+                                    // are reinserted below for every category, would pile up as
+                                    // duplicates next to the old rows.
+                                    await _connection.DeleteAllAsync<Categories>();
+                                    await _connection.DeleteAllAsync<Categories_children>();
+                                    for (int i = 0; i < trends_new.Count; i++)
+                                    {
+                                        var ans_item =
+                                            new Categories { Id = trends_new[i].Id,
+                                                Parent_id = trends_new[i].Parent_id,
+                                                Name = trends_new[i].Name,
+                                                Url = trends_new[i].Url,
+                                                Image = trends_new[i].Image,
+                                            };
+
+                                        // Children may be null or empty in the JSON, and either
+                                        // way the category row is still stored.
+                                        if (trends_new[i].Children != null)
+                                        {
+                                            ObservableCollection<Categories_children> trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
+                                            if (trends_new_chil.Count > 0)
+                                            {
+                                                for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                                {
+                                                    Categories_children chil = trends_new_chil[i_chil];
+                                                    await _connection.InsertAsync(chil);
+                                                }
+                                            }
+                                        }
+
+                                        // Children are inserted before their parent row. Nothing
+                                        // here depends on that order, since the two are linked
+                                        // only by parent_id.
+                                        await _connection.InsertAsync(ans_item);
+
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                Preferences.Set("Count_Categories", trends_new.Count.ToString());
+                                for (int i = 0; i < trends_new.Count; i++)
+                                {
+                                    var ans_item =
+                                        new Categories { Id = trends_new[i].Id,
+                                            Parent_id = trends_new[i].Parent_id,
+                                            Name = trends_new[i].Name,
+                                            Url = trends_new[i].Url,
+                                            Image = trends_new[i].Image,
+                                        };
+
+                                    if (trends_new[i].Children != null)
+                                    {
+                                        ObservableCollection<Categories_children> trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
+                                        if (trends_new_chil.Count > 0)
+                                        {
+                                            for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                            {
+                                                Categories_children chil = trends_new_chil[i_chil];
+                                                await _connection.InsertAsync(chil);
+                                            }
+                                        }
+                                    }
+
+                                    await _connection.InsertAsync(ans_item);
+
+                                }
+                            }
+
+                        List<Categories> carsCategories;
+                        // The slide-out list is built from the database, not the reply, so each
+                        // category gets its Children from the categories_children table.
+                        carsCategories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                        for (int i = 0; i < carsCategories.Count; i++)
+                        {
+                            List<Categories_children> carsCategorieschl = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", carsCategories[i].Id).Result;
+                            for (int i2 = 0; i2 < carsCategorieschl.Count; i2++)
+                            {
+                                // Every child returned already has this parent_id, so the same
+                                // list is assigned once per child. For 3 children it is set 3
+                                // times, and it is never set when there are none.
+                                if (Convert.ToInt32(carsCategories[i].Id) == Convert.ToInt32(carsCategorieschl[i2].Parent_id))
+                                {
+                                    carsCategories[i].Children = carsCategorieschl.ToList<Categories_children>();
+
+                                }
+                                //Если id совподают, то выводим данные
+
+                            }
+                        }
+
+                          // This fills only the slide-out list. The picture cards come from
+                          // RefreshDataAsync_Categories.
+                          Categories_List_left.ItemsSource = carsCategories;
+                            
+                    }
+
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+        public async void OnItemSelected_list(Object Sender)
+        {
+            Label label_item = (Label)Sender;
+            FilterOverlays_otkl();
+            // Sender is the hidden Id label passed as CommandParameter, so its Text is the
+            // category Id.
+            int parentid = Convert.ToInt32(label_item.Text);
+            Preferences.Set("children_id", parentid);
+            await RootPage.NavigateFromMenu(4);
+
+        }
+        private async void Click_categories_list(Object Sender)
+        {
+            //читаем id элемента
+            int parentid = Convert.ToInt32(((Label)Sender).Text);
+            // Same hand-off as the other handlers: the id goes through the children_id preference,
+            // then page 4 opens.
+            Preferences.Set("children_id", parentid);
+            await RootPage.NavigateFromMenu(4);
+        }
+    }
+  
+}

@@ -1,0 +1,141 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Rg.Plugins.Popup.Extensions;
+using Xamarin.Essentials;
+using System.Net.Mail;
+using System.Net.Http.Headers;
+using FFImageLoading;
+
+namespace Vallaza.ViewsPage
+{
+    public partial class Settings : ContentPage
+    {
+
+        private ContentPage nSetting;
+        private global::Xamarin.Forms.StackLayout gldiv;
+        private global::Xamarin.Forms.Label Bals_text;
+        private global::Xamarin.Forms.Label fio_text;
+        private global::Xamarin.Forms.Label telephone_text;
+        private global::Xamarin.Forms.Label email_text;
+        private global::Vallaza.Controls.CustomEntry adres_text;
+        private global::Xamarin.Forms.Button save_data_button;
+        private global::Xamarin.Forms.Button exists_button;
+        private global::Xamarin.Forms.Button Delete_button;
+        private global::Xamarin.Forms.StackLayout login_div;
+        private global::Vallaza.Controls.CustomEntry Login;
+        private global::Vallaza.Controls.PhoneNumberMaskBehavior PhoneMask;
+        private global::Vallaza.Controls.CustomEntry Password;
+        private global::Xamarin.Forms.Button send_logining;
+        private global::Xamarin.Forms.Button send_register;
+        private global::Xamarin.Forms.Label Reset_password;
+        private global::Xamarin.Forms.StackLayout stckHome;
+        private global::Xamarin.Forms.Image imgHome;
+        private global::Xamarin.Forms.StackLayout stckOrders;
+        private global::Xamarin.Forms.Image imgAlarm;
+        private global::Xamarin.Forms.StackLayout stckIvents;
+        private global::Xamarin.Forms.Image imgCamera;
+        private global::Xamarin.Forms.StackLayout stckBascket;
+        private global::Xamarin.Forms.Image imgSettings;
+        private global::Xamarin.Forms.ContentView FilterOverlay_registered;
+        private global::Vallaza.Controls.CustomEntry Name_reg;
+        private global::Vallaza.Controls.CustomEntry Phone_reg;
+        private global::Vallaza.Controls.PhoneNumberMaskBehavior PhoneMask_reg;
+        private global::Vallaza.Controls.CustomEntry Reg_mails;
+        private global::Vallaza.Controls.CustomEntry Password_reg;
+        private global::Xamarin.Forms.Button send_logining_reg;
+        private global::Xamarin.Forms.Button send_register_reg;
+        private global::Xamarin.Forms.ContentView FilterOverlay_reset_password;
+        private global::Vallaza.Controls.CustomEntry email_reset;
+        private global::Xamarin.Forms.Button xsend_reset_password;
+        private global::Xamarin.Forms.Button xlogining_in_back_reset;
+        private global::Xamarin.Forms.ContentView FilterOverlay;
+        private global::Xamarin.Forms.Label FilterText;
+        private global::Xamarin.Forms.CollectionView Categories_List_left;
+
+        private async void Delete_button_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+
+                // Fire-and-forget call: it is not awaited, so the catch below only sees exceptions
+                // thrown before its first await, and any later failure goes unobserved. When no
+                // credentials are stored, "0" is sent for both login and password.
+                Async_delete_accounts(Preferences.Get("login", "0"), Preferences.Get("pass", "0"));
+
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        /// <summary>
+        /// A new frame, layout, button and label are built for each realised item in the category
+        /// list.
+        /// </summary>
+        private DataTemplate CreateCategoryItemTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                // The frame clips its content so the tap highlight and children follow the 10-unit
+                // rounded corners instead of showing square edges.
+                var frame = new Frame
+                {
+                    IsClippedToBounds = true,
+                    Padding = new Thickness(0),
+                    CornerRadius = 10,
+                    BackgroundColor = Color.Transparent
+                };
+
+                var stackLayout = new StackLayout
+                {
+                    Padding = new Thickness(0)
+                };
+                // Tap highlight colour for the XamEffects touch effect; the command itself is
+                // attached through TouchEffect below, so two touch libraries act on the same
+                // layout.
+                stackLayout.SetValue(global::XamEffects.TouchEffect.ColorProperty, Color.LightGray);
+
+                var nameButton = new Button
+                {
+                    FontFamily = "Lobster",
+                    TextColor = Color.White,
+                    BackgroundColor = Color.Transparent,
+                    Padding = new Thickness(15, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.End,
+                    Opacity = 3,
+                    Margin = new Thickness(0),
+                    FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Button)),
+                    HorizontalOptions = LayoutOptions.Start
+                };
+                nameButton.SetBinding(Button.TextProperty, new Binding("Name"));
+
+                // The label is never shown; it only carries the Id so it can be handed to the
+                // command.
+                var idLabel = new Label
+                {
+                    FontFamily = "Lobster",
+                    IsVisible = false,
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    StyleId = "Id"
+                };
+                idLabel.SetBinding(Label.TextProperty, new Binding("Id"));
+
+                // The source is the page, not the item, so every card calls the page's
+                // ShortPressCommandSelection while the item stays the binding context for the name
+                // and id.
+                stackLayout.SetBinding(global::TouchEffect.TouchEff.CommandProperty, new Binding("ShortPressCommandSelection", source: this));
+                // The parameter is the hidden Id label itself, not its text, so the command
+                // receives a Label and must read its Text to get the category id. Each item made
+                // by the template gets its own label, so the parameter always matches that item's
+                // binding context.
+                stackLayout.SetValue(global::TouchEffect.TouchEff.CommandParameterProperty, idLabel);
+
+                stackLayout.Children.Add(nameButton);
+                stackLayout.Children.Add(idLabel);
+                frame.Content = stackLayout;
+                return frame;
+            });
+        }
+    }
+}

@@ -1,0 +1,89 @@
+namespace Vallaza.ViewsPage
+{
+    using Xamarin.Forms;
+    using Xamarin.Forms.Internals;
+    using Xamarin.Forms.Xaml;
+
+
+    //************************************** XAML Class *************************************************************
+
+    public partial class View_Orders : ContentPage
+    {
+        /// <summary>
+        /// Builds the view for one order in the list; each call returns a new card whose bindings
+        /// resolve against that order's item.
+        /// </summary>
+        private sealed class OrderItemTemplate
+        {
+            internal object[] parentValues;
+            internal View_Orders root;
+
+            //****************** DATA TEMPLATE ************************
+
+            internal object LoadDataTemplate()
+            {
+                Frame frame = new Frame
+                    {
+                    Padding = new Thickness(0),
+                    BackgroundColor = Color.Transparent,
+                    CornerRadius = 10,
+                    IsClippedToBounds = true,
+
+                };
+
+                // Each card gets its own name scope, so every card can register "Id" without
+                // clashing with the other cards.
+                INameScope x = new NameScope();
+                NameScope.SetNameScope(frame, x);
+
+                Label label_id = new Label();
+                x.RegisterName("Id", label_id);
+                if (label_id.StyleId == null)
+                {
+                    label_id.StyleId = "Id";
+                }
+
+                StackLayout stackLayout = new StackLayout
+                {
+                    Padding = new Thickness(0),
+                };
+                stackLayout.SetValue(XamEffects.TouchEffect.ColorProperty, Color.LightGray);
+                // The command comes from root.nView_orders rather than from the order item, so
+                // every card shares one selection command.
+                var shortPressCommand12 = new Binding { Source = root.nView_orders, Path = "ShortPressCommandSelection" };
+                stackLayout.SetBinding(TouchEffect.TouchEff.CommandProperty, shortPressCommand12);
+                // The hidden label itself is passed as the parameter, so the command reads the
+                // tapped order's identifier from its bound Text.
+                stackLayout.SetValue(TouchEffect.TouchEff.CommandParameterProperty, label_id);
+
+                Button label_button = new Button
+                {
+                    FontFamily = "Lobster",
+                    TextColor = Color.White,
+                    BackgroundColor = Color.Transparent,
+                    Padding = new Thickness(15, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.End,
+                    Opacity = 3,
+                    Margin = new Thickness(0),
+                    FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Button)),
+                };
+                label_button.HorizontalOptions = LayoutOptions.Start;
+                label_button.SetBinding(Button.TextProperty, new Binding("Name"));
+                stackLayout.Children.Add(label_button);
+
+                label_id.FontFamily = "Lobster";
+                label_id.SetBinding(Label.TextProperty, new Binding("Id"));
+                // The identifier is bound but never shown; it exists only to travel with the tap.
+                label_id.IsVisible = false;
+                label_id.FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label));
+                stackLayout.Children.Add(label_id);
+
+                // The frame's corner radius and clipping round off the stack layout's touch
+                // highlight.
+                frame.Content = stackLayout;
+
+                return frame;
+            }
+        }
+    }
+}

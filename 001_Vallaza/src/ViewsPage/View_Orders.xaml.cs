@@ -1,0 +1,407 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Vallaza.Controls;
+using Vallaza.Models;
+using App;
+using FFImageLoading.Forms;
+using Newtonsoft.Json;
+using Plugin.Connectivity;
+using Plugin.Toast;
+using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Services;
+using SQLite;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
+
+namespace Vallaza.ViewsPage
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class View_Orders : ContentPage
+	{
+		private readonly SQLiteAsyncConnection _connection;
+
+		private ICommand ata;
+
+		private ICommand atb;
+
+		[Obsolete]
+		private MainPage RootPage => Application.Current.MainPage as MainPage;
+
+		public ICommand ShortPressCommandSelection
+		{
+			get
+			{
+				return ata;
+			}
+			set
+			{
+				if (object.Equals(ata, value))
+				{
+					return;
+				}
+				ata = value;
+				OnPropertyChanged("ShortPressCommandSelection");
+			}
+		}
+
+		public ICommand ShortPressCommandSelectionCategories
+		{
+			get
+			{
+				return atb;
+			}
+			set
+			{
+				if (object.Equals(atb, value))
+				{
+					return;
+				}
+				atb = value;
+				OnPropertyChanged("ShortPressCommandSelectionCategories");
+			}
+		}
+
+		public async Task FilterOverlays_otkl()
+		{
+			await FilterOverlay.TranslateTo(-500.0, 0.0, 200u);
+			FilterOverlay.Opacity = 0.0;
+		}
+
+		private string cash_price = "";
+
+		private bool alive = true;
+
+		public View_Orders()
+		{
+			if (Device.RuntimePlatform == "iOS" && DeviceInfo.Version.Major > 11)
+			{
+				Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetPrefersHomeIndicatorAutoHidden(On<iOS>(), value: true);
+			}
+			InitializeComponent();
+			// This runs without await, so the panel starts moving off-screen while construction
+			// goes on; setting the opacity to zero hides it at once.
+			FilterOverlay.TranslateTo(-500.0, 0.0, 200u);
+			FilterOverlay.Opacity = 0.0;
+			_connection = DependencyService.Get<ISQLiteConnector>().GetConnection();
+			if (_connection.QueryAsync<Account>("select * from account", new object[0]).Result.Count > 0)
+			{
+				// The cash column is added only when an account row exists. It takes the lowest
+				// variant price, divides by 100, multiplies by product.cash and cuts the text at
+				// the first '.'. A price of 250 with cash 10 gives 25.0, shown as 25.
+				cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash";
+			}
+			else
+			{
+				cash_price = "";
+			}
+			TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
+			tapGestureRecognizer.Tapped += async delegate
+			{
+				stckHome.Opacity = 1.0;
+				stckHome.BackgroundColor = Color.FromHex("11183c");
+				// The timer returns alive, which is never set to false here, so it keeps restoring
+				// the Home tab style every second for as long as the page lives.
+				Device.StartTimer(TimeSpan.FromSeconds(1.0), Opacity_stck);
+				FilterOverlay.Opacity = 1.0;
+				FilterOverlay.IsVisible = true;
+				// The panel is made visible and opaque before it slides in, so the slide itself is
+				// what the user sees.
+				await FilterOverlay.TranslateTo(0.0, 0.0, 200u);
+			};
+			stckHome.GestureRecognizers.Add(tapGestureRecognizer);
+			TapGestureRecognizer tapGestureRecognizer2 = new TapGestureRecognizer();
+			tapGestureRecognizer2.Tapped += delegate
+			{
+				RootPage.NavigateFromMenu(9);
+			};
+			stckOrders.GestureRecognizers.Add(tapGestureRecognizer2);
+			TapGestureRecognizer tapGestureRecognizer3 = new TapGestureRecognizer();
+			tapGestureRecognizer3.Tapped += delegate
+			{
+				RootPage.NavigateFromMenu(1);
+			};
+			stckIvents.GestureRecognizers.Add(tapGestureRecognizer3);
+			TapGestureRecognizer tapGestureRecognizer4 = new TapGestureRecognizer();
+			tapGestureRecognizer4.Tapped += delegate
+			{
+				RootPage.NavigateFromMenu(7);
+			};
+			stckBascket.GestureRecognizers.Add(tapGestureRecognizer4);
+		}
+
+		private bool Opacity_stck()
+		{
+			stckHome.Opacity = 0.8;
+			stckHome.BackgroundColor = Color.FromHex("1a224d");
+			return alive;
+		}
+
+		[Obsolete]
+		private void Menu_item_command()
+		{
+			// The commands are recreated on each appearance, and each setter raises a change only
+			// when the instance differs. The category panel bindings then pick up the new command.
+			ShortPressCommandSelection = new Command(OnItemSelected_list);
+			ShortPressCommandSelectionCategories = new Command(Click_categories_list);
+		}
+
+		protected override async void OnDisappearing()
+		{
+			FilterOverlay.Opacity = 0.0;
+			FilterOverlay.TranslateTo(-500.0, 0.0, 200u);
+		}
+
+		protected override async void OnAppearing()
+		{
+			if (!CrossConnectivity.Current.IsConnected)
+			{
+				CrossToastPopUp.Current.ShowToastMessage("Нет соединения с интернетом!", Plugin.Toast.Abstractions.ToastLength.Short);
+			}
+			// The account check runs again on every appearance, so the cash column follows a login
+			// or logout made on another page.
+			if (_connection.QueryAsync<Account>("select * from account", new object[0]).Result.Count > 0)
+			{
+				cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash";
+			}
+			else
+			{
+				cash_price = "";
+			}
+			Menu_item_command();
+			// The order details load before the categories, so a slow category request cannot hold
+			// back the order view.
+			await RefreshDataAsync_ViewOrders();
+			await RefreshDataAsync_Categories_list();
+		}
+
+		private void ImageWave_Finish(object sender, CachedImageEvents.FinishEventArgs e)
+		{
+		}
+
+		private void ImageWave_DownloadStarted(object sender, CachedImageEvents.DownloadStartedEventArgs e)
+		{
+		}
+
+		private async Task RefreshDataAsync_ViewOrders()
+		{
+			int num = 0;
+			int num2 = 0;
+			try
+			{
+				// Only the order whose id is stored under "Order_view" is read; with no stored id
+				// the query uses "0". The join drops any item whose product or variant row is
+				// missing locally, so those items add nothing to the count or total.
+				List<Basket_views> result = _connection.QueryAsync<Basket_views>("select order_products.id_product,product.body" + cash_price + ",order_products.count,order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
+				for (int i = 0; i < result.Count; i++)
+				{
+					num += result[i].Count;
+					// The total is unit price times count, summed in whole units. Two items at 150
+					// and one at 300 give a count of 3 and a total of 600.
+					num2 += result[i].Price * result[i].Count;
+					List<Images> result2 = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=?", result[i].Id_product).Result;
+					if (result2.Count != 0)
+					{
+						// Only the first image row of each product is attached; a product without
+						// images keeps Images_one unset.
+						result[i].Images_one = result2[0];
+					}
+				}
+				Col_tovar.Text = "В корзине " + num + " товаров на сумму " + num2 + "р";
+				List<Orders> result3 = _connection.QueryAsync<Orders>("select * from orders where  Order_id=?", Preferences.Get("Order_view", "0")).Result;
+				// This throws when no orders row matches, and the catch below then leaves the
+				// totals label set but the list unfilled.
+				CName.Text = result3[0].Name;
+				CContact.Text = result3[0].Contact;
+				CStreet.Text = result3[0].Streets;
+				CComents.Text = result3[0].Comments;
+				basket_list.ItemsSource = result;
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		[Obsolete]
+		protected override bool OnBackButtonPressed()
+		{
+			RootPage.NavigateFromMenu(9);
+			// Returning true consumes the back press and sends the user to menu entry 9 instead of
+			// popping the page.
+			return true;
+		}
+
+		private async void Called(object sender, EventArgs args)
+		{
+			// The short delay lets the button tap finish before the popup is pushed.
+			await Task.Delay(100);
+			await base.Navigation.PushPopupAsync(new called_view(), animate: true);
+		}
+
+		[Obsolete]
+		private async void Click_orders_buttom_restart(object Sender, EventArgs e)
+		{
+			Preferences.Get("Order_view", "0");
+			// The basket is emptied before the reorder. The old contents are discarded, not
+			// merged, even if re-adding items later fails.
+			_ = _connection.QueryAsync<Basket>("delete FROM basket  ", new object[0]).Result;
+			List<Basket_views> trends = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
+			for (int i = 0; i < trends.Count; i++)
+			{
+				// Each item is sent once by variant id and its count is not passed along. Which
+				// quantity the basket gets therefore depends on product_add_basket.
+				await InternetConnectGetPost.product_add_basket(trends[i].Variants.ToString());
+			}
+			RootPage.NavigateFromMenu(7);
+		}
+
+		private async void OnSwiped(object Sender, EventArgs e)
+		{
+			FilterOverlays_otkl();
+		}
+
+		private async Task RefreshDataAsync_Categories_list()
+		{
+			if (CrossConnectivity.Current.IsConnected)
+			{
+				SQLiteAsyncConnection _connection = DependencyService.Get<ISQLiteConnector>().GetConnection();
+				try
+				{
+					string key_m = Preferences.Get("avtorization", "1");
+					Uri requestUri = new Uri(Preferences.Get("link_main", "") + "/application_v2/categories.php");
+					HttpClient httpClient = new HttpClient();
+					FormUrlEncodedContent content = new FormUrlEncodedContent(new KeyValuePair<string, string>[3]
+					{
+						new KeyValuePair<string, string>("K_E_Y", "YOUR_API_KEY"),
+						new KeyValuePair<string, string>("key_m", key_m),
+						new KeyValuePair<string, string>("endatas", "6")
+					});
+					string response = await (await httpClient.PostAsync(requestUri, content).ConfigureAwait(continueOnCapturedContext: true)).Content.ReadAsStringAsync();
+					// Only a reply different from this fixed marker string is parsed as a category
+					// list; a matching reply leaves the panel and cache unchanged.
+					if (response.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+					{
+						List<Categories> source = JsonConvert.DeserializeObject<List<Categories>>(response.ToString()).ToList();
+						ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(source);
+						// The cached tables are rebuilt only when the row count changes. A list
+						// with the same number of categories but changed names or children keeps
+						// the old cached rows.
+						if (Preferences.ContainsKey("Count_Categories"))
+						{
+							if ((await _connection.QueryAsync<Categories>("SELECT * FROM Categories")).Count != trends_new.Count)
+							{
+								Preferences.Set("Count_Categories", trends_new.Count.ToString());
+								// Children are cleared together with the parents so that stale
+								// child rows cannot attach to new parent ids.
+								await _connection.DeleteAllAsync<Categories>();
+								await _connection.DeleteAllAsync<Categories_children>();
+								for (int i = 0; i < trends_new.Count; i++)
+								{
+									Categories ans_item = new Categories
+									{
+										Id = trends_new[i].Id,
+										Parent_id = trends_new[i].Parent_id,
+										Name = trends_new[i].Name,
+										Url = trends_new[i].Url,
+										Image = trends_new[i].Image
+									};
+									if (trends_new[i].Children != null)
+									{
+										ObservableCollection<Categories_children> observableCollection = new ObservableCollection<Categories_children>(trends_new[i].Children);
+										if (observableCollection.Count > 0)
+										{
+											for (int j = 0; j < observableCollection.Count; j++)
+											{
+												Categories_children ans_chil_item = observableCollection[j];
+												await _connection.InsertAsync(ans_chil_item);
+											}
+										}
+									}
+									Categories ans_item2 = ans_item;
+									await _connection.InsertAsync(ans_item2);
+								}
+							}
+						}
+						else
+						{
+							Preferences.Set("Count_Categories", trends_new.Count.ToString());
+							for (int i = 0; i < trends_new.Count; i++)
+							{
+								Categories ans_item = new Categories
+								{
+									Id = trends_new[i].Id,
+									Parent_id = trends_new[i].Parent_id,
+									Name = trends_new[i].Name,
+									Url = trends_new[i].Url,
+									Image = trends_new[i].Image
+								};
+								if (trends_new[i].Children != null)
+								{
+									ObservableCollection<Categories_children> observableCollection2 = new ObservableCollection<Categories_children>(trends_new[i].Children);
+									if (observableCollection2.Count > 0)
+									{
+										for (int j = 0; j < observableCollection2.Count; j++)
+										{
+											Categories_children ans_chil_item = observableCollection2[j];
+											await _connection.InsertAsync(ans_chil_item);
+										}
+									}
+								}
+								Categories ans_item3 = ans_item;
+								await _connection.InsertAsync(ans_item3);
+							}
+						}
+						// The panel is always filled from the local cache, not from the response,
+						// so the cached copy is shown even when nothing was rewritten.
+						List<Categories> obj = _connection.QueryAsync<Categories>("SELECT * FROM categories ", new object[0]).Result;
+						for (int k = 0; k < obj.Count; k++)
+						{
+							// Because the query already filters on parent_id, the comparison below
+							// always holds for every returned row. It only reassigns the same list
+							// once per child.
+							List<Categories_children> result = await _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", obj[k].Id);
+							for (int l = 0; l < result.Count; l++)
+							{
+								if (Convert.ToInt32(obj[k].Id) == Convert.ToInt32(result[l].Parent_id))
+								{
+									obj[k].Children = result.ToList();
+								}
+							}
+						}
+						Categories_List_left.ItemsSource = obj;
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
+		}
+
+		public async void OnItemSelected_list(object Sender)
+		{
+			Label label = (Label)Sender;
+			FilterOverlays_otkl();
+			// The parameter is the hidden label bound to the category Id. A non-numeric Id throws
+			// here, after the panel has already started closing.
+			int num = Convert.ToInt32(label.Text);
+			Preferences.Set("children_id", num);
+			await RootPage.NavigateFromMenu(4);
+		}
+
+		[Obsolete]
+		private async void Click_categories_list(object Sender)
+		{
+			int num = Convert.ToInt32(((Label)Sender).Text);
+			Preferences.Set("children_id", num);
+			await RootPage.NavigateFromMenu(4);
+		}
+	}
+}

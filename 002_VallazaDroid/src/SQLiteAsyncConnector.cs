@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using Vallaza.Droid;
+using App;
+using SQLite;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(SQLiteAsyncConnector))]
+namespace Vallaza.Droid
+{
+    //Dependency is a feature provided by Xamarin.Forms to use native functionality, by custom implementation, 
+    //per platform and allowing sharing it throughout the Xamarin.Forms project
+    public class SQLiteAsyncConnector : ISQLiteConnector
+    {
+        //Creating SQLite database connection
+        public SQLiteAsyncConnection GetConnection()
+        {
+            // Any failure here returns null, so callers must check for a missing connection.
+            try
+            {
+                string docfolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                string path = System.IO.Path.Combine(docfolder, "database_Vallaza_newbd.db");
+
+                // The packaged database is copied once, on first run; afterwards the local copy is
+                // kept and only its schema is checked.
+                if (!File.Exists(path))
+                {
+                    var context = Android.App.Application.Context;
+                    Stream ds_database = context.Assets.Open("database_Vallaza_newbd.db");
+                    FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate);
+                    // Copies in 1 KB chunks until Read returns 0 at end of asset.
+                    var length = 1024;
+                    byte[] buffer = new byte[length];
+                    int bytesRead = length;
+                    while ((bytesRead = ds_database.Read(buffer, 0, length)) > 0)
+                    {
+                        fileStream.Write(buffer, 0, bytesRead);
+                    }
+                    fileStream.Flush();
+                    fileStream.Close();
+                    ds_database.Close();
+                }
+                else
+                {
+                    var db2 = new SQLiteConnection((string)System.IO.Path.Combine(docfolder, "database_Vallaza_newbd.db"), true);
+                    try
+                    {
+                        // Used as a probe: if the NamePrice column is missing the query throws.
+                        var db2_ds_list = db2.Query<Type_Delivery>("SELECT * FROM type_delivery Where NamePrice=?");
+
+                        if (db2_ds_list == null)
+                        {
+                            System.Console.WriteLine("Есть поле NamePrice:");
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // Matching the exact SQLite message ties this check to that wording; other
+                        // errors are ignored.
+                        if (ex.Message == "no such column: NamePrice")
+                        {
+                            // CreateTable on an existing table adds columns missing from the
+                            // Type_Delivery model.
+                            db2.CreateTable<Type_Delivery>();
+                            System.Console.WriteLine("Нет поля NamePrice:" + ex.Message);
+                        }
+                    }
+                }
+                // Dates are stored as ticks; this must match how existing rows were written.
+                var db = new SQLiteAsyncConnection(path, storeDateTimeAsTicks: true);
+                return db;
+            }
+            catch (Exception ex)
+            {
+            }
+            return null;
+        }
+    }
+}
