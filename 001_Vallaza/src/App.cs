@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Security;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Vallaza.Views.Filial;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Vallaza.Models;
@@ -58,9 +57,10 @@ namespace Vallaza
             InternetConnectGetPost.Enabled();
 
             // These preferences are rewritten on every start, so values saved elsewhere under
-            // these keys never survive a restart.
+            // these keys never survive a restart. The setting VALLAZA_SHOP_URL points the app at
+            // another shop server.
             Preferences.Set("phone_call", @"tel:+7(000)00-00-00");
-            Preferences.Set("link_main", "https://shop.example/");
+            Preferences.Set("link_main", Environment.GetEnvironmentVariable("VALLAZA_SHOP_URL") ?? "https://shop.example/");
             MainPage = new MainPage();
 
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.NavigationPage.SetPrefersLargeTitles(

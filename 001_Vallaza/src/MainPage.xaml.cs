@@ -31,8 +31,8 @@ namespace Vallaza
                 new HomeMenuItem{ Id = MenuItemType.Home, Title = "Меню", Icon = "home.png"},
                 new HomeMenuItem{ Id = MenuItemType.Ivents, Title = "Акции", Icon = "ivent.png"},
                 new HomeMenuItem{ Id = MenuItemType.Vallaza, Title = "Доставка", Icon = "delivery.png"},
-                new HomeMenuItem{ Id = MenuItemType.Payment, Title = "Способы оплаты", Icon = "payment.png"},
-                new HomeMenuItem{ Id = MenuItemType.Contact, Title = "Контакты", Icon = "contact.png"},
+                new HomeMenuItem{ Id = MenuItemType.Bronirovanie, Title = "Способы оплаты", Icon = "payment.png"},
+                new HomeMenuItem{ Id = MenuItemType.Support, Title = "Контакты", Icon = "contact.png"},
                 new HomeMenuItem{ Id = MenuItemType.Settings, Title = "Личный кабинет", Icon = "lk.png"}
             };
 

@@ -693,7 +693,7 @@ namespace Vallaza.Models
                     var c = await t.Content.ReadAsStringAsync();
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Vallaza.Models.Type_payment>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Type_payment>>(c.ToString()).ToList();
                         var trends_new = new ObservableCollection<Type_payment>(ServicesList);
                         // The same first-run rule applies as for the other lists: without the key,
                         // rows are appended to whatever the table holds.
@@ -740,7 +740,7 @@ namespace Vallaza.Models
                     var c = await t.Content.ReadAsStringAsync();
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Vallaza.Models.Type_Delivery>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Type_Delivery>>(c.ToString()).ToList();
                         var trends_new = new ObservableCollection<Type_Delivery>(ServicesList);
                         if (Preferences.ContainsKey("Count_Type_Delivery"))
                         {
@@ -793,7 +793,7 @@ namespace Vallaza.Models
                     var c = await t.Content.ReadAsStringAsync();
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Vallaza.Models.Type_contact>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Type_contact>>(c.ToString()).ToList();
                         var trends_new = new ObservableCollection<Type_contact>(ServicesList);
                         // The table is cleared only when Count_Type_Contact already exists.
                         if (Preferences.ContainsKey("Count_Type_Contact"))

@@ -1,4 +1,3 @@
-using Vallaza.Databases;
 using Plugin.Connectivity;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;

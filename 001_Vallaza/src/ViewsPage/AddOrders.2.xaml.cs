@@ -13,7 +13,7 @@ namespace Vallaza.ViewsPage
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using App;
+    using static Vallaza.App;
 
     public partial class AddOrders : ContentPage
     {

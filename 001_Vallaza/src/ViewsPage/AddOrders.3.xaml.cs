@@ -1,6 +1,4 @@
 using Vallaza.Controls;
-using Vallaza.EntityVallaza;
-using Vallaza.Interfaces;
 using FFImageLoading.Cache;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;

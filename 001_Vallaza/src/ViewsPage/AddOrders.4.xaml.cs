@@ -1,4 +1,3 @@
-using Vallaza.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

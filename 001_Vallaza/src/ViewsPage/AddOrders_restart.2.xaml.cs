@@ -1,4 +1,3 @@
-using Vallaza.FileManget;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Rg.Plugins.Popup.Services;

@@ -1,5 +1,3 @@
-using Vallaza.Services;
-using Vallaza.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

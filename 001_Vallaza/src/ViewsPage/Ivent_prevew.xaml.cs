@@ -1,6 +1,4 @@
 using Vallaza.Models;
-using Vallaza.ModelsApi;
-using FFImageLoading.Helpers;
 using Plugin.Connectivity;
 using Plugin.Toast;
 using Rg.Plugins.Popup.Extensions;

@@ -1,5 +1,5 @@
 using Vallaza.Models;
-using App;
+using static Vallaza.App;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Toast;

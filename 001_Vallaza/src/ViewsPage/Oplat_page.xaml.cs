@@ -1,4 +1,4 @@
-using App;
+using static Vallaza.App;
 using Plugin.Connectivity;
 using Plugin.Toast;
 using Refractored.XamForms.PullToRefresh;

@@ -131,10 +131,10 @@ namespace Vallaza.ViewsPage
                 try
                 {
                     // .Result blocks the calling thread until the query finishes.
-                    var result = _connection.QueryAsync<Models.Categories>("SELECT * FROM categories ").Result;
+                    var result = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
                     for (int j = 0; j < result.Count; j++)
                     {
-                        var res_parent_ch = _connection.QueryAsync<Models.Categories_children>("SELECT * FROM categories_children where parent_id=?", result[j].Id).Result;
+                        var res_parent_ch = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", result[j].Id).Result;
                         for (int div_ch = 0; div_ch < res_parent_ch.Count; div_ch++)
                         {
                             // Each child is already filtered by parent_id, so this comparison

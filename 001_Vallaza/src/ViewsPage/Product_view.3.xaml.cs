@@ -1,4 +1,3 @@
-using Vallaza.DATA;
 using Plugin.Toast;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

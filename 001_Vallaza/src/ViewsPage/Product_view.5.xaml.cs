@@ -1,4 +1,3 @@
-using Vallaza.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,4 +1,3 @@
-using Vallaza.Style;
 using Plugin.Connectivity;
 using Plugin.Toast;
 using SQLite;

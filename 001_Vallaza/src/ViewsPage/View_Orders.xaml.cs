@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Vallaza.Controls;
 using Vallaza.Models;
-using App;
+using static Vallaza.App;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
 using Plugin.Connectivity;

@@ -8,14 +8,10 @@ namespace Vallaza.ViewsPage
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using Newtonsoft.Json;
-    using DataBase;
     using System.Timers;
     using Rg.Plugins.Popup.Services;
     using TouchEffect;
     using Plugin.Connectivity;
-    using Vallaza.ViewsPage.Test;
-    using Notifications;
-    using Vallaza.Baskett;
 
 	public partial class Basket_view : ContentPage
 	{

@@ -1,4 +1,3 @@
-using Vallaza.Fuctions;
 using Vallaza.Models;
 using Rg.Plugins.Popup.Services;
 using Refractored.XamForms.PullToRefresh;

@@ -1,6 +1,4 @@
 using Vallaza.Models;
-using Vallaza.Service;
-using Vallaza.service;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
 using Plugin.Toast;
