@@ -17,6 +17,8 @@ namespace Vallaza.ViewsPage
     {
         private sealed partial class w
         {
+            internal AddOrders root;
+
             /// <summary>
             /// Builds one product card for the order list; called once per templated item, so every
             /// view, binding and event hookup below is created fresh for each card.
@@ -112,7 +114,7 @@ namespace Vallaza.ViewsPage
                     CacheType = CacheType.All,
                     LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("image_clock")
                 };
-                string productUrlFormat = (string)FindResource("Url_product");
+                string productUrlFormat = (string)(OnPlatform<string>)FindResource("Url_product");
                 // The resource "Url_product" is a format string into which the bound filename is
                 // substituted as {0}, so the image source becomes the full product URL; a null
                 // Images_one leaves the binding without a value.

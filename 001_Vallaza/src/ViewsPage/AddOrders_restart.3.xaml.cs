@@ -65,7 +65,7 @@ namespace Vallaza.ViewsPage
             // resource string, so that resource must contain a {0} placeholder where the file name
             // goes; if the resource is missing, stringFormat is null and the raw file name is used
             // as the source.
-            imageWave.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding("Images_one.Filename", stringFormat: Application.Current.Resources["Url_product"] as string));
+            imageWave.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding("Images_one.Filename", stringFormat: (string)(OnPlatform<string>)Application.Current.Resources["Url_product"]));
             // Set Event and Action
             imageWave.Finish += ImageWave_Finish;
             // Both handlers are attached to every card this method builds, so they run once per

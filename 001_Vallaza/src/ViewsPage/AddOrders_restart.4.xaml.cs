@@ -3,14 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Vallaza.ViewsPage
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AddOrders_restart : ContentPage
 	{
-		public AddOrders_restart()
-		{
-			InitializeComponent();
-		}
-
 		private DataTemplate CreateOrderItemTemplate()
 		{
 			return new DataTemplate(() =>

@@ -76,6 +76,8 @@ namespace Vallaza.ViewsPage
             if (Device.RuntimePlatform == Device.iOS && (DeviceInfo.Version.Major > 11))
                 On<iOS>().SetPrefersHomeIndicatorAutoHidden(true);
             InitializeComponent(); FilterOverlay.TranslateTo(-500, 0, 200); FilterOverlay.Opacity = 0;
+            BindableLayout.SetItemTemplate(basket_list, new DataTemplate(LoadDataTemplate));
+            Categories_List_left.ItemTemplate = CreateOrderItemTemplate();
             _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
 
             //Установка программы външнего вида ПОДВАЛ

@@ -50,7 +50,7 @@ namespace Vallaza.ViewsPage
         }
         int scrol_activ = 0;
         [Obsolete]
-        MainPage RootPage => Application.Current.MainPage as MainPage;
+        MainPage RootPage => Xamarin.Forms.Application.Current.MainPage as MainPage;
         public async void FilterOverlays_otkl()
         {
             // Slides the category panel out to the left before fading it. The move is awaited so
@@ -143,7 +143,7 @@ namespace Vallaza.ViewsPage
             // Compares this build's version code with the one kept in preferences under
             // "app_version_code". The default "0" means no warning until a value is stored. Either
             // value must parse as an integer, or Convert throws.
-            if (System.Convert.ToInt32((string)(OnPlatform<string>)Application.Current.Resources["Version_code"]) < System.Convert.ToInt32(Preferences.Get("app_version_code", "0")))
+            if (System.Convert.ToInt32((string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["Version_code"]) < System.Convert.ToInt32(Preferences.Get("app_version_code", "0")))
             {
                 DisplayAlert("Важно!", "Версия приложения устарела!Обновите приложение!", "Ок");
             }

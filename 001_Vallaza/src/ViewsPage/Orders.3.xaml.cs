@@ -1,39 +1,10 @@
 using System;
-using System.Threading.Tasks;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using Vallaza.helpers;
-using static Vallaza.Telegram.telegram_bot;
-using Xamarin.Essentials;
-using static Vallaza.View_payment.paySbor;
-using System.Threading.Tasks;
-using System;
-
-using Newtonsoft.Json;
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using Vallaza.Api_class_response;
-using Plugin.Connectivity;
-using Vallaza.ViewsPage.Product;
-
-using Refractored.XamForms.PullToRefresh;
-using Xamarin.Essentials;
 
 namespace Vallaza.ViewsPage
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Orders_list : ContentPage
     {
-
-        /// <summary>
-        /// Every card in the list is built by Order_template, so changes to card layout and
-        /// behaviour go there, not into this constructor.
-        /// </summary>
-        public Orders_list()
-        {
-            InitializeComponent();
-            root = this;
-        }
 
         //шаблон карточки заказа
         DataTemplate Order_template()
@@ -332,115 +303,6 @@ namespace Vallaza.ViewsPage
             var trigger = new DataTrigger(target) { Binding = new Binding(path), Value = value };
             trigger.Setters.Add(new Setter { Property = property, Value = setterValue });
             return trigger;
-        }
-
-        //клик по заказу
-        async void Click_orders(object sender, EventArgs e)
-        {
-            // Checks connectivity before any work, so a missing connection shows only a toast and
-            // nothing is opened.
-            if (CrossConnectivity.Current.IsConnected == true)
-            {
-                await Task.Run(async () =>
-                {
-                    var TapGestureRecognizer = sender as TapGestureRecognizer;
-                    var paser = TapGestureRecognizer as TapGestureRecognizer;
-                    var id = paser.CommandParameter as OrderDB;
-                    // The selected order is stored under the key "ord" before the page is pushed,
-                    // so it is already set when the new page is built.
-                    Application.Current.Properties["ord"] = id;
-                    await Application.Current.MainPage.Navigation.PushModalAsync(new Pay());
-
-                });
-            }
-            else
-            {
-                Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Нет интернета");
-            }
-
-        }
-        /// <summary>
-        /// Same flow as Click_orders, but the sender here is the view button instead of the tap
-        /// recognizer.
-        /// </summary>
-        async void Click_orders_buttom(object sender, EventArgs e)
-        {
-            if (CrossConnectivity.Current.IsConnected == true)
-            {
-                await Task.Run(async () =>
-                {
-                    var TapGestureRecognizer = sender as Button;
-                    var paser = TapGestureRecognizer as Button;
-                    var id = paser.CommandParameter as OrderDB;
-                    Application.Current.Properties["ord"] = id;
-                    await Application.Current.MainPage.Navigation.PushModalAsync(new Pay());
-
-                });
-            }
-            else
-            {
-                Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Нет интернета");
-            }
-
-        }
-        /// <summary>
-        /// Starts an online payment for one order. The result from PaySbor.Payment picks the
-        /// outcome: 1 opens the payment page, 400 means the order is reported as already paid
-        /// through a mobile bank, and any other value shows the generic error.
-        /// </summary>
-        public async void next_step_payment(object sender, EventArgs e)
-        {
-            try
-            {
-                // With no connection, the payment call is never made.
-                if (CrossConnectivity.Current.IsConnected == true)
-                {
-                    await Task.Run(async () =>
-                    {
-                        var TapGestureRecognizer = sender as Button;
-                        var paser = TapGestureRecognizer as Button;
-                        var id = paser.CommandParameter as OrderDB;
-                       // идет оплата по сбору
-                        var payRes = await PaySbor.Payment(id);
-                        if (payRes == 1)
-                        {
-                            // The toast shows while the payment page is being built and pushed.
-                            Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Загружаем ссылку на оплату");
-                            //мы получили значения верные значит можем отображать страницу оплаты
-                            PayWeb pay = new PayWeb();
-                            // Set before the push, like in Click_orders, under the same "ord" key.
-                            Application.Current.Properties["ord"] = id;
-                            await Application.Current.MainPage.Navigation.PushModalAsync(pay);
-
-                        }
-                        else if (payRes == 400)
-                        {
-                            Plugin.Toast.CrossToastPopUp.
-                                Current.ShowToastMessage("Заказ уже оплачен через мобильный банк, ожидайте подтверждение поступление платежа от Банка");
-
-                        }
-                        else
-                        {
-                            Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Ошибка, попробуйте другой способ оплата или позднее");
-
-
-                        }
-
-                        return;
-                    });
-                }
-                else
-                {
-                    Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Нет интернета");
-                }
-            }
-            catch (Exception)
-            {
-                // This catches only exceptions that reach the awaited Task.Run or the connectivity
-                // check. The shopper gets the same message as for an unknown result code.
-                Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Ошибка, попробуйте другой способ оплата или позднее");
-            }
-
         }
     }
 }

@@ -1,38 +1,9 @@
-using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using Plugin.Toast;
-using Vallaza.ViewModels;
-using Rg.Plugins.Popup.Services;
-using Vallaza.PopUpPage;
-using static Vallaza.DB.DataBank;
-using Vallaza.DB;
-using Plugin.Connectivity;
-using FFImageLoading.Forms;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
-using Vallaza.Data.API;
-using FFImageLoading;
-using FFImageLoading.Work;
-using SQLite;
 
 namespace Vallaza.ViewsPage
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Orders_list : ContentPage
     {
-        private SQLiteAsyncConnection _con;
-        public Orders_list()
-        {
-            InitializeComponent();
-            _con = DependencyService.Get<ISQLiteDb>().GetConnection();
-            // These table creations are not awaited, so the constructor returns before the tables
-            // exist; queries issued right after construction may run first.
-            _con.CreateTableAsync<Games>();
-            _con.CreateTableAsync<Valutes>();
-            _con.CreateTableAsync<Siteinfos>();
-        }
-
         private DataTemplate CreateOrderItemTemplate()
         {
             // The factory runs once per displayed item, so each card gets its own controls and its

@@ -1,4 +1,3 @@
-using Plugin.Toast;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -6,7 +5,7 @@ namespace Vallaza.ViewsPage
 {
     public partial class Product_view : ContentPage
     {
-        private DataTemplate CreateCategoryTemplate()
+        private DataTemplate LoadChildrenTemplate()
         {
             // The factory runs once per category item, so every button gets its own frame,
             // triggers and tap handler, all bound to that item.

@@ -3,10 +3,9 @@ using Xamarin.Forms.Xaml;
 
 namespace Vallaza.ViewsPage
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Product_view : ContentPage
     {
-        private DataTemplate CreateProductTemplate()
+        private DataTemplate LoadLeftCategoryTemplate()
         {
             // The factory runs once per item, so each card gets its own label, button and layout,
             // and the parameter below points at that card's own label.
@@ -40,10 +39,9 @@ namespace Vallaza.ViewsPage
                     Padding = new Thickness(0)
                 };
                 content.SetValue(XamEffects.TouchEffect.ColorProperty, Color.LightGray);
-                // The command is resolved on the element named "nProduct_view", not on the item's
-                // BindingContext.
+                // The command is resolved on the page, not on the item's BindingContext.
                 content.SetBinding(global::TouchEffect.TouchEff.CommandProperty,
-                    new Binding("ShortPressCommandSelection", source: this.FindByName("nProduct_view")));
+                    new Binding("ShortPressCommandSelection", source: nProduct_view));
                 // The parameter is the Label object itself, not its text. The handler reads its
                 // Text to get the bound Id.
                 content.SetValue(global::TouchEffect.TouchEff.CommandParameterProperty, idLabel);

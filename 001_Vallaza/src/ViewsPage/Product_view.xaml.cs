@@ -38,7 +38,7 @@ namespace Vallaza.ViewsPage
             {
                 Text = "Меню",
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                TextColor = (Color)Application.Current.Resources["Title_color"],
+                TextColor = (Color)(OnPlatform<Color>)Application.Current.Resources["Title_color"],
                 FontAttributes = FontAttributes.Bold
             };
             NavigationPage.SetTitleView(this, titleLabel);
@@ -71,7 +71,7 @@ namespace Vallaza.ViewsPage
                 Margin = new Thickness(5)
             };
             children_view.SetBinding(ItemsView.ItemsSourceProperty, new Binding("."));
-            children_view.ItemTemplate = new DataTemplate(LoadChildrenTemplate);
+            children_view.ItemTemplate = LoadChildrenTemplate();
             children_view.ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Horizontal)
             {
                 Span = 1,
@@ -243,7 +243,7 @@ namespace Vallaza.ViewsPage
                 SnapPointsType = SnapPointsType.Mandatory,
                 ItemSpacing = 5
             };
-            Categories_List_left.ItemTemplate = new DataTemplate(LoadLeftCategoryTemplate);
+            Categories_List_left.ItemTemplate = LoadLeftCategoryTemplate();
             menuStack.Children.Add(Categories_List_left);
 
             menuFrame.Content = menuStack;

@@ -11,48 +11,6 @@ namespace Vallaza.ViewsPage
 {
     public partial class Settings : ContentPage
     {
-
-        private ContentPage nSetting;
-        private global::Xamarin.Forms.StackLayout gldiv;
-        private global::Xamarin.Forms.Label Bals_text;
-        private global::Xamarin.Forms.Label fio_text;
-        private global::Xamarin.Forms.Label telephone_text;
-        private global::Xamarin.Forms.Label email_text;
-        private global::Vallaza.Controls.CustomEntry adres_text;
-        private global::Xamarin.Forms.Button save_data_button;
-        private global::Xamarin.Forms.Button exists_button;
-        private global::Xamarin.Forms.Button Delete_button;
-        private global::Xamarin.Forms.StackLayout login_div;
-        private global::Vallaza.Controls.CustomEntry Login;
-        private global::Vallaza.Controls.PhoneNumberMaskBehavior PhoneMask;
-        private global::Vallaza.Controls.CustomEntry Password;
-        private global::Xamarin.Forms.Button send_logining;
-        private global::Xamarin.Forms.Button send_register;
-        private global::Xamarin.Forms.Label Reset_password;
-        private global::Xamarin.Forms.StackLayout stckHome;
-        private global::Xamarin.Forms.Image imgHome;
-        private global::Xamarin.Forms.StackLayout stckOrders;
-        private global::Xamarin.Forms.Image imgAlarm;
-        private global::Xamarin.Forms.StackLayout stckIvents;
-        private global::Xamarin.Forms.Image imgCamera;
-        private global::Xamarin.Forms.StackLayout stckBascket;
-        private global::Xamarin.Forms.Image imgSettings;
-        private global::Xamarin.Forms.ContentView FilterOverlay_registered;
-        private global::Vallaza.Controls.CustomEntry Name_reg;
-        private global::Vallaza.Controls.CustomEntry Phone_reg;
-        private global::Vallaza.Controls.PhoneNumberMaskBehavior PhoneMask_reg;
-        private global::Vallaza.Controls.CustomEntry Reg_mails;
-        private global::Vallaza.Controls.CustomEntry Password_reg;
-        private global::Xamarin.Forms.Button send_logining_reg;
-        private global::Xamarin.Forms.Button send_register_reg;
-        private global::Xamarin.Forms.ContentView FilterOverlay_reset_password;
-        private global::Vallaza.Controls.CustomEntry email_reset;
-        private global::Xamarin.Forms.Button xsend_reset_password;
-        private global::Xamarin.Forms.Button xlogining_in_back_reset;
-        private global::Xamarin.Forms.ContentView FilterOverlay;
-        private global::Xamarin.Forms.Label FilterText;
-        private global::Xamarin.Forms.CollectionView Categories_List_left;
-
         private async void Delete_button_Clicked(object sender, EventArgs e)
         {
             try

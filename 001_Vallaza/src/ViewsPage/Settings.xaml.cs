@@ -46,6 +46,7 @@ namespace Vallaza.ViewsPage
             }
 
             InitializeComponent();
+            Categories_List_left.ItemTemplate = CreateCategoryItemTemplate();
             FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
             _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();

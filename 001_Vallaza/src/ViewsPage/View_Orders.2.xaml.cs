@@ -1,33 +1,12 @@
 namespace Vallaza.ViewsPage
 {
     using System;
-    using System.Collections.Generic;
-    using System.Linq;
-    using Newtonsoft.Json;
-    using Vallaza.Services;
-    using Vallaza.Models;
     using Vallaza.Controls;
     using FFImageLoading.Forms;
-    using Xamarin.Essentials;
     using Xamarin.Forms;
-    using Vallaza.Utils;
 
     public partial class View_Orders : ContentPage
     {
-        private View_Menu _Menu;
-
-        private View_Orders_Detail _Orders;
-
-        private View_Events _Events;
-
-        private View_BasketList _BasketList;
-
-        private View_Сamera _Cam;
-
-        private InfoService infoService;
-
-        private MenuService menuService;
-
         private View_Orders nView_orders;
 
         private Label Col_tovar;
@@ -64,194 +43,6 @@ namespace Vallaza.ViewsPage
 
         private CollectionView Categories_List_left;
 
-        public View_Orders()
-        {
-            InitializeComponent();
-        }
-
-        protected override void OnAppearing()
-        {
-            // Both subscriptions are made on every appearance. Only NewMenu_OrdersRest is removed
-            // on disappearing.
-            MessagingCenter.Subscribe<ClientServer, String>(this, "NewMenu_OrdersRest", async (message, value) => Navigation.PushAsync(_Orders = new View_Orders_Detail(value)));
-            MessagingCenter.Subscribe<View_BasketList, Dictionary<string, bool>>(this, "MessIn_basket_count", (message, mg) => IcoEnable(mg));
-        }
-
-        protected override void OnDisappearing()
-        {
-            MessagingCenter.Unsubscribe<ClientServer, String>(this, "NewMenu_OrdersRest");
-            base.OnDisappearing();
-        }
-
-        private bool TimerNotification()
-        {
-            // The flag is cleared before refreshing, so one raised flag triggers one refresh.
-            if (TimeService.Refresh)
-            {
-                TimeService.Refresh = false;
-                RefreshOrders();
-            }
-            // The returned value comes from TimerStop, not from whether a refresh happened.
-            return TimeService.TimerStop;
-        }
-
-        private void ClosePopupFilter()
-        {
-            // The overlay is hidden only after the fade-out finishes, so it stays visible while it
-            // fades.
-            AnimationExtensions.FadeTo(FilterOverlay, 0, 250).ContinueWith((t) =>
-            {
-                FilterOverlay.IsVisible = false;
-            });
-        }
-
-        private void OpenPopupFilter()
-        {
-            // The overlay is made visible before fading in, so the fade is seen.
-            FilterOverlay.IsVisible = true;
-            AnimationExtensions.FadeTo(FilterOverlay, 1, 250);
-        }
-
-        private async void OnItemSelected_list(object sender, SelectionChangedEventArgs e)
-        {
-            Category_item category;
-            category = e.CurrentSelection.FirstOrDefault() as Category_item;
-            if (category == null)
-                return;
-
-            // category.Id_cat serves as an index into CategoryItems, not as a key.
-            string Id_Cat = DataModel.Menu_data.CategoryItems[category.Id_cat].Category_Id;
-            await Navigation.PushAsync(_Menu = new View_Menu(Id_Cat));
-            ClosePopupFilter();
-        }
-
-        private async void OnItem_category_Click(object sender, EventArgs e)
-        {
-            string Id_cat = ((sender as Grid).BindingContext as Basket_item_order).Id_cat;
-            Category_item category = new Category_item
-            {
-                Category_NameRu = DataModel.Menu_data.CategoryDictionary[Id_cat].Category_NameRu,
-                Category_NameEn = DataModel.Menu_data.CategoryDictionary[Id_cat].Category_NameEn,
-                Id_cat = Id_cat
-            };
-            // The selection is cleared before navigating and set again afterwards, so the same
-            // category can be assigned anew.
-            Categories_List_left.SelectedItem = null;
-            await Navigation.PushAsync(new View_Menu(Id_cat));
-            Categories_List_left.SelectedItem = category;
-        }
-
-        private async void Click_stckHome(object sender, System.EventArgs e)
-        {
-            Login();
-            await Navigation.PopToRootAsync();
-        }
-
-        private async void Click_stckOrders(object sender, System.EventArgs e)
-        {
-            RefreshOrders();
-        }
-
-        private async void Click_stckIvents(object sender, System.EventArgs e)
-        {
-            // The registration page opens when the user code is null or has no non-space
-            // characters.
-            if (DataModel.Kod_user == null || DataModel.Kod_user.LengthWithoutSpaces() == 0)
-                await Navigation.PushAsync(new View_Resistration());
-            else
-                await Navigation.PushAsync(_Events = new View_Events());
-        }
-
-        private async void Click_stckBascket(object sender, System.EventArgs e)
-        {
-            await Navigation.PushAsync(_BasketList = new View_BasketList());
-        }
-
-        private async void Click_stckSettings(object sender, System.EventArgs e)
-        {
-            await Navigation.PushAsync(_Cam = new View_Сamera());
-        }
-
-        private void IcoEnable(Dictionary<string, bool> mg)
-        {
-            DataModel.IcoEnable = mg;
-
-            imgHome.IsEnabled = mg["imgHome"];
-            // The other three icons are enabled only while imgHome is enabled. All four keys must
-            // be present in mg, otherwise the dictionary indexer throws. Here imgAlarm is the
-            // orders button, imgCamera is promotions and imgSettings is the basket.
-            imgAlarm.IsEnabled = mg["imgHome"] && mg["imgAlarm"];
-            imgCamera.IsEnabled = mg["imgHome"] && mg["imgCamera"];
-            imgSettings.IsEnabled = mg["imgHome"] && mg["imgSettings"];
-        }
-
-        private async void OnSwiped(object sender, EventArgs e)
-        {
-            ClosePopupFilter();
-        }
-
-        private void OnSwiped(object sender, SwipedEventArgs e)
-        {
-            switch (e.Direction)
-            {
-                case SwipeDirection.Left:
-                    ClosePopupFilter();
-                    break;
-            }
-        }
-
-        private void FilterCategory_Clicked(object sender, EventArgs e)
-        {
-            OpenPopupFilter();
-        }
-
-        private void Click_orders_buttom_restart(object sender, EventArgs e)
-        {
-            int idx = -1;
-            int auto_cat = -1;
-            // idx is the position in selected_items and is reused as an index into CategoryItems,
-            // so both lists are taken to be in the same order.
-            foreach (Selected_item item in DataModel.StaticMainPage.selected_items)
-            {
-                idx++;
-                // A selected item whose product is no longer shown (View is false) is unselected
-                // in both the database and memory.
-                if (item.IsSelected && !DataModel.StaticMainPage.TovarOnCategoryItems[item.NameTovar].View)
-                {
-                    DataService.dbUpdateSelect(item.NameTovar, false);
-                    item.IsSelected = false;
-                    // Only the last such position is kept. With hits at 2 and 5, only category 5
-                    // gets its UpdateBaket refreshed.
-                    auto_cat = idx;
-                }
-            }
-
-            // A fresh Guid always differs from the old value, which forces listeners of
-            // UpdateBaket to react.
-            if (auto_cat >= 0)
-                DataModel.Menu_data.CategoryItems[auto_cat].UpdateBaket = Guid.NewGuid();
-
-            // The order date is checked before the old items are added back to the basket.
-            DataModel.Check_dataModif(DataModel.Order_id_date);
-
-            // Order_detail must be a Basket_item_order array. The as-cast gives null for any other
-            // type, and the loop then throws.
-            foreach (var item in (Order_detail as Basket_item_order[]))
-            {
-                DataModel.AddItemBasket(item);
-                // Marks the entry as selected first, then stores its count.
-                DataService.dbUpdateSelect(item.Category_Id, true);
-                DataService.dbUpdateSelect(item.Category_Id, item.Count);
-            }
-
-            Navigation.PushAsync(_BasketList = new View_BasketList());
-        }
-
-        private void Close_Click(object sender, EventArgs e)
-        {
-            CloseSalon(null, null);
-        }
-
         private static T GetResource<T>(string key)
         {
             return (T)Application.Current.Resources[key];
@@ -286,6 +77,98 @@ namespace Vallaza.ViewsPage
         }
 
         /// <summary>
+        /// The card of one order line: picture, title, description, bonus points, price and count.
+        /// </summary>
+        private object CreateOrderItemView()
+        {
+            var image = new CachedImage
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Aspect = Aspect.AspectFill,
+                HeightRequest = 120,
+                WidthRequest = 150,
+                VerticalOptions = LayoutOptions.Start,
+                LoadingPlaceholder = "image_clock",
+                CacheType = FFImageLoading.Cache.CacheType.All,
+                Margin = new Thickness(0, 10, 0, 0)
+            };
+            image.SetBinding(CachedImage.SourceProperty, new Binding("Images_one.Filename", stringFormat: GetResource<OnPlatform<string>>("Url_product")));
+            image.Finish += ImageWave_Finish;
+            image.DownloadStarted += ImageWave_DownloadStarted;
+
+            var title = new Label { FontFamily = "Lobster", TextColor = Color.Black, Opacity = 3, FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)), FontAttributes = FontAttributes.Bold };
+            title.SetBinding(Label.TextProperty, "Meta_title");
+            var body = new Label { FontFamily = "Lobster", VerticalOptions = LayoutOptions.FillAndExpand, TextType = TextType.Html, TextColor = Color.FromHex("#1C1C1C"), Opacity = 3, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) };
+            body.SetBinding(Label.TextProperty, "Body");
+
+            var cash = new Label { FontFamily = "Lobster", TextColor = Color.Black, VerticalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.EndAndExpand, BackgroundColor = Color.Transparent, Opacity = 0.9, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), Padding = new Thickness(5, 0, 0, 0), FontAttributes = FontAttributes.Bold };
+            cash.SetBinding(Label.TextProperty, new Binding("Cash", stringFormat: "{0}"));
+            var bonus = new Image { Source = "bonus", WidthRequest = 20, HorizontalOptions = LayoutOptions.End };
+            var noCash = new DataTrigger(typeof(Image)) { Binding = new Binding("Cash", stringFormat: "{0}"), Value = "" };
+            noCash.Setters.Add(new Setter { Property = IsVisibleProperty, Value = false });
+            bonus.Triggers.Add(noCash);
+
+            var price = new Label { FontFamily = "Lobster", TextColor = Color.Black, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, Opacity = 3, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), FontAttributes = FontAttributes.Bold };
+            price.SetBinding(Label.TextProperty, new Binding("Price", stringFormat: "{0} руб."));
+            var count = new Label { FontFamily = "Lobster", TextColor = Color.Black, Padding = new Thickness(5), HorizontalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, VerticalOptions = LayoutOptions.Center };
+            count.SetBinding(Label.TextProperty, new Binding("Count", stringFormat: "{0} шт."));
+
+            var lines = new StackLayout
+            {
+                Padding = new Thickness(0, 0, 0, 10),
+                Children =
+                {
+                    new StackLayout
+                    {
+                        Padding = new Thickness(10),
+                        BackgroundColor = Color.White,
+                        Orientation = StackOrientation.Horizontal,
+                        Children =
+                        {
+                            new Frame { BackgroundColor = Color.White, CornerRadius = 2, IsClippedToBounds = true, HasShadow = false, Padding = new Thickness(0), Content = image },
+                            new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, HeightRequest = 150, Opacity = 0.7, Padding = new Thickness(5), Children = { title, body } }
+                        }
+                    },
+                    new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(0, 0, 5, 0), Children = { cash, bonus } },
+                    new BoxView { Margin = new Thickness(10, 0, 10, 0), HorizontalOptions = LayoutOptions.Fill, Color = GetResource<Color>("Border_color"), HeightRequest = 1 },
+                    new StackLayout
+                    {
+                        HorizontalOptions = LayoutOptions.FillAndExpand,
+                        Opacity = 0.7,
+                        Padding = new Thickness(10, 0, 10, 0),
+                        Orientation = StackOrientation.Horizontal,
+                        Children =
+                        {
+                            price,
+                            new Frame
+                            {
+                                CornerRadius = 15, IsClippedToBounds = true, HasShadow = false, HorizontalOptions = LayoutOptions.EndAndExpand, BackgroundColor = Color.LightGray, Padding = new Thickness(0),
+                                Content = new StackLayout { HorizontalOptions = LayoutOptions.EndAndExpand, BackgroundColor = Color.LightGray, Padding = new Thickness(0), Margin = new Thickness(0), Orientation = StackOrientation.Horizontal, Children = { count } }
+                            }
+                        }
+                    }
+                }
+            };
+            return new StackLayout
+            {
+                BackgroundColor = Color.White,
+                Children =
+                {
+                    new Frame
+                    {
+                        BackgroundColor = Color.White, CornerRadius = 2, IsClippedToBounds = true, Margin = new Thickness(1), Padding = new Thickness(0),
+                        Content = new Frame { BackgroundColor = Color.White, CornerRadius = 4, IsClippedToBounds = true, HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(0), Content = lines }
+                    }
+                }
+            };
+        }
+
+        /// <summary>
+        /// The item of the category panel.
+        /// </summary>
+        private object CreateCategoryItemView() => new OrderItemTemplate { root = this }.LoadDataTemplate();
+
+        /// <summary>
         /// The page is built in code. Both lists bind ItemsSource to ".", so each uses its
         /// BindingContext as the item source.
         /// </summary>
@@ -298,7 +181,7 @@ namespace Vallaza.ViewsPage
             {
                 Text = "Просмотр заказа",
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                TextColor = GetResource<Color>("Title_color"),
+                TextColor = GetResource<OnPlatform<Color>>("Title_color"),
                 FontAttributes = FontAttributes.Bold
             };
             NavigationPage.SetTitleView(this, titleLabel);

@@ -34,7 +34,7 @@ namespace Vallaza.ViewsPage
 		private ICommand atb;
 
 		[Obsolete]
-		private MainPage RootPage => Application.Current.MainPage as MainPage;
+		private MainPage RootPage => Xamarin.Forms.Application.Current.MainPage as MainPage;
 
 		public ICommand ShortPressCommandSelection
 		{

@@ -15,6 +15,24 @@ namespace Vallaza.ViewsPage
 
 	public partial class Basket_view : ContentPage
 	{
+		private Basket_view nbasket_view;
+		private Label Col_tovar;
+		private StackLayout not_tovar;
+		private FlexLayout basket_list;
+		private Button not_tovar_button;
+		private Button sendOrders;
+		private StackLayout stckHome;
+		private Image imgHome;
+		private StackLayout stckOrders;
+		private Image imgAlarm;
+		private StackLayout stckIvents;
+		private Image imgCamera;
+		private StackLayout stckBascket;
+		private Image imgSettings;
+		private ContentView FilterOverlay;
+		private Label FilterText;
+		private CollectionView Categories_List_left;
+
 		/// <summary>
 		/// Builds the basket screen in code: the page tree, the bottom navigation bar, the category
 		/// side panel and the toolbar button. Fields assigned here are used by handlers elsewhere
@@ -30,7 +48,7 @@ namespace Vallaza.ViewsPage
 			{
 				Text = "Корзина",
 				VerticalOptions = LayoutOptions.CenterAndExpand,
-				TextColor = (Color)Application.Current.Resources["Title_color"],
+				TextColor = (Color)(OnPlatform<Color>)Application.Current.Resources["Title_color"],
 				FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)),
 				FontAttributes = FontAttributes.Bold
 			};
@@ -89,7 +107,7 @@ namespace Vallaza.ViewsPage
 			// context must be a collection of basket items; the category list below binds to that
 			// same context.
 			basket_list.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("."));
-			BindableLayout.SetItemTemplate(basket_list, new DataTemplate(LoadBasketItemTemplate));
+			BindableLayout.SetItemTemplate(basket_list, LoadDataTemplate());
 
 			var basketListHolder = new StackLayout
 			{
@@ -271,7 +289,7 @@ namespace Vallaza.ViewsPage
 					SnapPointsType = SnapPointsType.Mandatory,
 					ItemSpacing = 5
 				},
-				ItemTemplate = new DataTemplate(LoadCategoryItemTemplate)
+				ItemTemplate = new DataTemplate(CreateItemView)
 			};
 			AbsoluteLayout.SetLayoutBounds(Categories_List_left, new Rectangle(0, 0, 1, 1));
 			AbsoluteLayout.SetLayoutFlags(Categories_List_left, AbsoluteLayoutFlags.All);

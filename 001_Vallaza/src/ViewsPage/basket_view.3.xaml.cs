@@ -93,7 +93,7 @@ namespace Vallaza.ViewsPage
                 // The picture URL is built by putting Images_one.Filename into the "Url_product"
                 // format string. If that resource has no {0} placeholder, every line would show
                 // the same URL.
-                imageav.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding() { StringFormat = (string)Find_resource("Url_product"), Path = "Images_one.Filename" });
+                imageav.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding() { StringFormat = (string)(OnPlatform<string>)Find_resource("Url_product"), Path = "Images_one.Filename" });
                 imageav.IsVisible = true;
                 // Parsing "All" and casting back through int gives the same value as
                 // CacheType.All. The picture is cached in both memory and disk, so reused cells

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace Vallaza.ViewsPage
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Basket_view : ContentPage
     {
         /// <summary>

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace Vallaza.ViewsPage
+{
+    /// <summary>
+    /// The map section of the menu (item 14).
+    /// </summary>
+    public class Map_cur : ContentPage
+    {
+        public Map_cur()
+        {
+            Title = "Карта";
+        }
+    }
+}
