@@ -1,6 +1,6 @@
 using System.Net.Http;
 using Vallaza.Droid;
-using App;
+using static Vallaza.App;
 using Xamarin.Android.Net;
 [assembly: Xamarin.Forms.Dependency(typeof(AndroidHttpMessageHandlerProvider))]
 namespace Vallaza.Droid

@@ -1,5 +1,5 @@
 using Vallaza.Droid;
-using App;
+using static Vallaza.App;
 using Xamarin.Forms;
 [assembly: Dependency(typeof(CloseApplication))]
 namespace Vallaza.Droid

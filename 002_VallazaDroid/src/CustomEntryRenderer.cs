@@ -5,6 +5,8 @@ using Android.Graphics.Drawables;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Vallaza.Controls.CustomEntry), typeof(Vallaza.Droid.CustomEntryRenderer))]
+
 namespace Vallaza.Droid
 {
     /// <summary>

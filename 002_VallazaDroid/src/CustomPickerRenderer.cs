@@ -4,6 +4,8 @@ using Android.Graphics.Drawables;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Picker), typeof(Vallaza.Droid.CustomPickerRenderer))]
+
 namespace Vallaza.Droid
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Net.Security;
-using App;
+using static Vallaza.App;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Android.App;
@@ -10,7 +10,6 @@ using Android.OS;
 using Android.Runtime;
 using Xamarin.Forms.Platform.Android;
 using Android.Gms.Common;
-using Plugin.FirebasePushNotification;
 using FFImageLoading.Forms.Platform;
 using TouchEffect.Android;
 using Rg.Plugins.Popup;
@@ -26,8 +25,8 @@ namespace Vallaza.Droid
         {
             // Pixels divided by density gives device-independent units; 1920 px at density 3 is
             // 640.
-            App.App.ScreenHeight = (int)(Resources.DisplayMetrics.HeightPixels / Resources.DisplayMetrics.Density);
-            App.App.ScreenWidth = (int)(Resources.DisplayMetrics.WidthPixels / Resources.DisplayMetrics.Density);
+            App.ScreenHeight = (int)(Resources.DisplayMetrics.HeightPixels / Resources.DisplayMetrics.Density);
+            App.ScreenWidth = (int)(Resources.DisplayMetrics.WidthPixels / Resources.DisplayMetrics.Density);
 
             TabLayoutResource = Resource.Layout.Tabbar;
             ToolbarResource = Resource.Layout.Toolbar;
@@ -60,7 +59,7 @@ namespace Vallaza.Droid
             Xamarin.Forms.FormsMaterial.Init(this, savedInstanceState);
 
             // The shared app is loaded only after Forms, Firebase and Material are initialised.
-            LoadApplication(new App.App());
+            LoadApplication(new App());
             Firebase.FirebaseApp.InitializeApp(Android.App.Application.Context);
             IsPlayServicesAvailable();
 

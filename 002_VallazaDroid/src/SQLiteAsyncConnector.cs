@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Vallaza.Droid;
-using App;
+using static Vallaza.App;
 using SQLite;
 using Xamarin.Forms;
 
