@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.OS;
+using Plugin.Connectivity;
+using Plugin.Toast;
+using Rg.Plugins.Popup.Services;
+using Vallaza.Droid;
+using ShopServerApp = Vallaza.ShopServer.ShopServerApp;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Vallaza.Tests
+{
+    /// <summary>
+    /// Starts what the program starts: the shop server in-process on a free port, a fresh personal
+    /// folder, the setting pointed at the server, and MainActivity launched as the host launches
+    /// it. A test then acts as a user would and runs the main looper until the result shows.
+    /// </summary>
+    public sealed class AppRun : IDisposable
+    {
+        public ShopServerApp Server { get; }
+        public string Home { get; }
+        public MainActivity Activity { get; private set; }
+
+        AppRun()
+        {
+            Home = Directory.CreateTempSubdirectory("vallaza-").FullName;
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Server = ShopServerApp.Start();
+            Environment.SetEnvironmentVariable("VALLAZA_SHOP_URL", Server.BaseAddress);
+            CrossToastPopUp.Shown.Clear();
+            Platform.Alerts.Clear();
+            Platform.OpenedUris.Clear();
+            Platform.AlertAnswer = null;
+            Android.App.NotificationManager.Posted.Clear();
+            ((ConnectivityImplementation)CrossConnectivity.Current).IsConnected = true;
+            while (PopupNavigation.Instance.PopupStack.Count > 0)
+                PopupNavigation.Instance.PopAsync();
+        }
+
+        /// <summary>
+        /// A fresh install; launched unless the test first prepares the device.
+        /// </summary>
+        public static AppRun Start(bool launch = true)
+        {
+            var run = new AppRun();
+            if (launch)
+                run.Launch();
+            return run;
+        }
+
+        /// <summary>
+        /// What the host does: the main looper, the application context, the launcher activity.
+        /// Returns once Menu_main is shown and its data loaded.
+        /// </summary>
+        public void Launch()
+        {
+            Looper.Prepare();
+            Android.App.Application.Context = new Android.App.Application(Path.Combine(AppContext.BaseDirectory, "Assets"));
+            Activity = new MainActivity();
+            Activity.PerformCreate(null);
+            RunUntil(() => Activity.IsFinishing || Shown<ViewsPage.Menu_main>() != null);
+            Settle();
+        }
+
+        public MainPage Main => (MainPage)Application.Current.MainPage;
+
+        /// <summary>
+        /// The top shown page of that type, or null.
+        /// </summary>
+        public T Shown<T>() where T : Page => Platform.ShownPages.OfType<T>().LastOrDefault();
+
+        public bool RunUntil(Func<bool> condition, double seconds = 15) => Looper.RunUntil(condition, TimeSpan.FromSeconds(seconds));
+
+        /// <summary>
+        /// Lets the work that the last action started (server calls, database writes) finish.
+        /// </summary>
+        public void Settle(double seconds = 1) => Looper.RunFor(TimeSpan.FromSeconds(seconds));
+
+        /// <summary>
+        /// Waits for the page to show and to finish what its appearing started.
+        /// </summary>
+        public T WaitFor<T>() where T : Page
+        {
+            Assert.True(RunUntil(() => Shown<T>() != null), typeof(T).Name + " is not shown");
+            Settle();
+            return Shown<T>();
+        }
+
+        /// <summary>
+        /// Chooses an item of the drawer by its title.
+        /// </summary>
+        public void Drawer(string title)
+        {
+            var list = Main.FindByName<ListView>("navigationDrawerList");
+            list.SelectedItem = ((IEnumerable<Models.HomeMenuItem>)list.ItemsSource).Single(i => i.Title == title);
+        }
+
+        public static void Tap(View view)
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                tap.SendTapped(view);
+        }
+
+        public static void Click(Button button) => ((IButtonController)button).SendClicked();
+
+        /// <summary>
+        /// A tap on an element carrying the TouchEffect command.
+        /// </summary>
+        public static void Touch(BindableObject view) =>
+            TouchEffect.TouchEff.GetCommand(view).Execute(TouchEffect.TouchEff.GetCommandParameter(view));
+
+        /// <summary>
+        /// The elements under root, depth first.
+        /// </summary>
+        public static IEnumerable<T> All<T>(Element root) where T : Element
+        {
+            if (root is T match)
+                yield return match;
+            foreach (var child in ((IElementController)root).LogicalChildren)
+                foreach (var found in All<T>(child))
+                    yield return found;
+        }
+
+        public static T Named<T>(Element root, string name) where T : Element =>
+            All<T>(root).First(e => e.StyleId == name);
+
+        /// <summary>
+        /// The view that a list shows for one of its items, as the device makes it.
+        /// </summary>
+        public static View Item(ItemsView list, object item)
+        {
+            var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
+            var view = (View)template.CreateContent();
+            view.BindingContext = item;
+            view.Parent = list;
+            return view;
+        }
+
+        public static List<T> Items<T>(ItemsView list) => ((System.Collections.IEnumerable)list.ItemsSource).Cast<T>().ToList();
+
+        /// <summary>
+        /// Rows of the app's database.
+        /// </summary>
+        public List<T> Db<T>(string sql, params object[] args) where T : new()
+        {
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "database_Vallaza_newbd.db");
+            using (var db = new SQLite.SQLiteConnection(path))
+                return db.Query<T>(sql, args);
+        }
+
+        public void Dispose()
+        {
+            Looper.MainLooper?.Quit();
+            // The looper's context takes no more work; the server stops on a plain one.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Server.Dispose();
+        }
+    }
+}
