@@ -64,7 +64,9 @@ namespace Firebase.Database.Query
 
         public Task PutAsync(string data, TimeSpan? timeout = null) => Task.Run(() => Update(JToken.Parse(data)));
 
-        public Task PutAsync<T>(T obj) => Task.Run(() => Update(JToken.FromObject(obj)));
+        // A string is JSON text, as the overload above takes it (the library's PutAsync<T> is an
+        // extension, which an instance PutAsync(string) always wins over).
+        public Task PutAsync<T>(T obj) => obj is string data ? PutAsync(data, null) : Task.Run(() => Update(JToken.FromObject(obj)));
 
         public Task DeleteAsync(TimeSpan? timeout = null) => Task.Run(() => Update(null));
 

@@ -31,6 +31,7 @@ namespace Vallaza.Tests
         {
             Home = Directory.CreateTempSubdirectory("vallaza-").FullName;
             Environment.SetEnvironmentVariable("HOME", Home);
+            Android.App.Application.Context = new Android.App.Application(Path.Combine(AppContext.BaseDirectory, "Assets"));
             Server = ShopServerApp.Start();
             Environment.SetEnvironmentVariable("VALLAZA_SHOP_URL", Server.BaseAddress);
             CrossToastPopUp.Shown.Clear();
@@ -55,13 +56,12 @@ namespace Vallaza.Tests
         }
 
         /// <summary>
-        /// What the host does: the main looper, the application context, the launcher activity.
+        /// What the host does after the application context: the main looper, the launcher activity.
         /// Returns once Menu_main is shown and its data loaded.
         /// </summary>
         public void Launch()
         {
             Looper.Prepare();
-            Android.App.Application.Context = new Android.App.Application(Path.Combine(AppContext.BaseDirectory, "Assets"));
             Activity = new MainActivity();
             Activity.PerformCreate(null);
             RunUntil(() => Activity.IsFinishing || Shown<ViewsPage.Menu_main>() != null);

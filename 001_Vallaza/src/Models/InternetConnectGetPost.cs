@@ -384,9 +384,9 @@ namespace Vallaza.Models
                         // Count_product is written before the tables are refilled, so it can
                         // report a count whose rows have not been stored yet.
                         Preferences.Set("Count_product", trends_new.Count.ToString());
-                        _connection.DeleteAllAsync<Product>();
-                        _connection.DeleteAllAsync<Images>();
-                        _connection.DeleteAllAsync<Variants>();
+                        await _connection.DeleteAllAsync<Product>();
+                        await _connection.DeleteAllAsync<Images>();
+                        await _connection.DeleteAllAsync<Variants>();
                         for (int i = 0; i < trends_new.Count; i++)
                         {
                             var ans_item = new Product

@@ -241,7 +241,7 @@ namespace Vallaza.ViewsPage
 
                         // The local table is emptied and then refilled with only Id, Name, Url and
                         // Image from each offer.
-                        _connection.DeleteAllAsync<Ivent>();
+                        await _connection.DeleteAllAsync<Ivent>();
                         for (int i = 0; i < trends2.Count; i++)
                         {
                             Ivent todoItem = new Ivent()

@@ -332,7 +332,7 @@ namespace Vallaza.ViewsPage
                             // the latest server set. Categories and children are replaced
                             // together.
                             Preferences.Set("Count_Categories", trends_new.Count.ToString());
-                            _connection.DeleteAllAsync<Categories>();
+                            await _connection.DeleteAllAsync<Categories>();
                             await _connection.DeleteAllAsync<Categories_children>();
 
                             for (int i = 0; i < trends_new.Count; i++)
