@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using SQLite;
 
 namespace Vallaza
@@ -22,16 +23,28 @@ namespace Vallaza
 
     /// <summary>
     /// A child category, stored in the "categories_children" table as received. Active is "True"
-    /// for the chip chosen in the product list.
+    /// for the chip chosen in the product list, whose look follows it.
     /// </summary>
     [Table("categories_children")]
-    public class Categories_children
+    public class Categories_children : INotifyPropertyChanged
     {
+        string active;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public int Id { get; set; }
         public int Parent_id { get; set; }
         public string Name { get; set; }
         public string Url { get; set; }
         public string Image { get; set; }
-        public string Active { get; set; }
+        public string Active
+        {
+            get => active;
+            set
+            {
+                active = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Active)));
+            }
+        }
     }
 }

@@ -65,10 +65,38 @@ namespace Vallaza.Tests
             Activity = new MainActivity();
             Activity.PerformCreate(null);
             RunUntil(() => Activity.IsFinishing || Shown<ViewsPage.Menu_main>() != null);
+            // Online, the start downloads the catalogue; a user waits for it.
+            RunUntil(() => Activity.IsFinishing || !CrossConnectivity.Current.IsConnected
+                || (Db<Product>("select id from product").Count > 0 && Xamarin.Essentials.Preferences.Get("check_loader", 0) == 0));
             Settle();
         }
 
+        /// <summary>
+        /// The program started again on the same device, as after closing it.
+        /// </summary>
+        public void Relaunch()
+        {
+            while (PopupNavigation.Instance.PopupStack.Count > 0)
+                PopupNavigation.Instance.PopAsync();
+            Launch();
+        }
+
         public MainPage Main => (MainPage)Application.Current.MainPage;
+
+        /// <summary>
+        /// A named element of a page, whether its view is XAML or built in code.
+        /// </summary>
+        public static T Field<T>(Page page, string name) =>
+            (T)page.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(page);
+
+        /// <summary>
+        /// Opens a section of the menu as the app's own taps do.
+        /// </summary>
+        public T Open<T>(int menu) where T : Page
+        {
+            Main.NavigateFromMenu(menu);
+            return WaitFor<T>();
+        }
 
         /// <summary>
         /// The top shown page of that type, or null.
@@ -142,7 +170,14 @@ namespace Vallaza.Tests
             return view;
         }
 
-        public static List<T> Items<T>(ItemsView list) => ((System.Collections.IEnumerable)list.ItemsSource).Cast<T>().ToList();
+        /// <summary>
+        /// A tap on an item of a list whose template carries the TouchEffect command.
+        /// </summary>
+        public static void TouchItem(ItemsView list, object item) =>
+            Touch(All<VisualElement>(Item(list, item)).First(e => TouchEffect.TouchEff.GetCommand(e) != null));
+
+        public static List<T> Items<T>(VisualElement list) =>
+            ((System.Collections.IEnumerable)(list is ListView listView ? listView.ItemsSource : ((ItemsView)list).ItemsSource)).Cast<T>().ToList();
 
         /// <summary>
         /// Rows of the app's database.

@@ -277,9 +277,9 @@ namespace Vallaza.ViewsPage
         {
         }
 
-        async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
+        async void OnItemSelected(object sender, SelectionChangedEventArgs e)
         {
-             Ivent todo = (Ivent)e.SelectedItem;
+             Ivent todo = (Ivent)e.CurrentSelection.FirstOrDefault();
              // The details page opened by menu index 11 reads the chosen offer from the
              // "ivent_view" preference.
              Xamarin.Essentials.Preferences.Set("ivent_view", todo.Id);

@@ -50,7 +50,7 @@ namespace Vallaza.ViewsPage
         {
             // The slide is not awaited, and opacity drops to 0 at once, so the panel vanishes
             // before the movement finishes.
-            FilterOverlay.TranslateTo(-100, FilterOverlay.Y, 250);
+            FilterOverlay.TranslateTo(-500, FilterOverlay.Y, 250);
             FilterOverlay.Opacity = 0;
         
           

@@ -61,9 +61,9 @@ namespace Vallaza.ViewsPage
         }
         public void FilterOverlays_otkl()
         {
-            // Hides the panel by sliding it left and setting its opacity to zero, while IsVisible
-            // stays true. The home tap slides it back to 0 and sets opacity 1.
-            FilterOverlay.TranslateTo(-100, FilterOverlay.Y, 250);
+            // Hides the panel by sliding it off the screen to the left and setting its opacity to
+            // zero. The home tap slides it back to 0 and sets opacity 1.
+            FilterOverlay.TranslateTo(-500, FilterOverlay.Y, 250);
             FilterOverlay.Opacity = 0;
         }
         public Menu_children()

@@ -265,9 +265,9 @@ namespace Vallaza.ViewsPage
         bool OnTimerTick()
         {
             // Advances the banner index and wraps it to 0 past the last one, based on the stored
-            // "baner_count". With a count of 3 the index runs 0, 1, 2, 0: at index 2 the test is 3
+            // "Count_Baners". With a count of 3 the index runs 0, 1, 2, 0: at index 2 the test is 3
             // - 1 < 3, so it wraps. With a count of 0 or 1 the index always stays 0.
-            if (Preferences.Get("baner_count", 0) - 1 < scrol_activ + 1)
+            if (Convert.ToInt32(Preferences.Get("Count_Baners", "0")) - 1 < scrol_activ + 1)
             {
                 scrol_activ = 0;
             }
@@ -437,9 +437,14 @@ namespace Vallaza.ViewsPage
         [Obsolete]
         async void OnItemSelected(object sender, SelectionChangedEventArgs e)
         {
+            Open_category(e.CurrentSelection.FirstOrDefault() as Categories);
+        }
+
+        [Obsolete]
+        async void Open_category(Categories section)
+        {
             // Null Children opens the product list for this category via "children_id". A
             // non-empty list opens the submenu via "Menu_children". An empty list opens nothing.
-            var section = e.CurrentSelection.FirstOrDefault() as Categories;
             if (section.Children != null)
             {
                 if (section.Children.Count > 0)
@@ -469,13 +474,11 @@ namespace Vallaza.ViewsPage
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         [Obsolete]
-        async void Click_categories(object Sender)
+        void Click_categories(object Sender)
         {
-            // Same hidden Id label as in the side list. Grid taps always go to the product list,
-            // whatever the children.
-            int id_list = Convert.ToInt32(((Label)Sender).Text);
-            Preferences.Set("children_id", id_list);
-            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
+            // Same hidden Id label as in the side list; its binding context is the tile's
+            // category, opened by the rule of OnItemSelected.
+            Open_category((Categories)((Label)Sender).BindingContext);
         }
         async void OnSwiped(object Sender, EventArgs e)
         {

@@ -6,6 +6,7 @@ using SQLite;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -29,7 +30,27 @@ namespace Vallaza.ViewsPage
         {
             webs.Source = (string)Preferences.Get("Confirmation_url_Payment", "");
             Return_url_NEW = (string)Preferences.Get("Return_url_Payment", "");
+            ShortPressCommandSelection = new Command(OnItemSelected_list);
             await RefreshDataAsync_Categories_list();
+        }
+        ICommand shortPressCommand_selection;
+        /// <summary>
+        /// Runs when an item of the category panel is tapped, as on the sibling pages.
+        /// </summary>
+        public ICommand ShortPressCommandSelection
+        {
+            get => shortPressCommand_selection;
+            set
+            {
+                shortPressCommand_selection = value;
+                OnPropertyChanged("ShortPressCommandSelection");
+            }
+        }
+        public async void OnItemSelected_list(object Sender)
+        {
+            FilterOverlays_otkl();
+            Preferences.Set("children_id", Convert.ToInt32(((Label)Sender).Text));
+            await RootPage.NavigateFromMenu(4);
         }
         bool alive = true;
         string Return_url_NEW;

@@ -65,7 +65,6 @@ namespace Vallaza.ViewsPage
                     else
                     {
 
-                        children_view.IsVisible = true;
                         // The chosen category has no children, so its products are matched on
                         // product_categories.category_id directly instead of through the parent.
                         Mdl = _connection.QueryAsync<Product_view_class>

@@ -542,10 +542,8 @@ namespace Vallaza.ViewsPage
             product.Price = variant.Price;
             product.Stock = variant.Stock;
             product.Weight = variant.Weight;
-            // The card's bindings are read again from the changed product.
-            var card = (View)picker.Parent.Parent;
-            card.BindingContext = null;
-            card.BindingContext = product;
+            // The list shows its cards again, this one from the changed product.
+            Categories_List2.ItemsSource = ((IEnumerable<Product_view_class>)Categories_List2.ItemsSource).ToList();
         }
 
     }
