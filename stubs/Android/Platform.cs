@@ -176,7 +176,8 @@ namespace Xamarin.Forms.Platform.Android
         // A browser: Navigating, the page fetched (redirects followed), Navigated where it ended.
         void Load(WebView webView)
         {
-            if (!(webView.Source is UrlWebViewSource source)
+            // A browser given no address loads nothing.
+            if (!(webView.Source is UrlWebViewSource source) || string.IsNullOrEmpty(source.Url)
                 || (_loading.TryGetValue(webView, out var loaded) && loaded.Item1 == source && loaded.Item2 == source.Url))
                 return;
             var url = source.Url;

@@ -8,7 +8,7 @@ using Vallaza.Models;
 using Vallaza.ViewsPage;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
+using Platform = Xamarin.Forms.Platform.Android.Platform;
 using Xunit;
 
 namespace Vallaza.Tests
@@ -140,6 +140,168 @@ namespace Vallaza.Tests
                 var add = AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "but_add");
                 Assert.Equal("Нет в наличии", add.Text);
                 Assert.False(add.IsEnabled);
+            }
+        }
+
+        [Fact]
+        public void The_category_panel_of_every_page_lists_the_categories_and_opens_a_product_list()
+        {
+            using (var run = AppRun.Start())
+            {
+                var pages = new (int Menu, Type Page)[]
+                {
+                    (0, typeof(Menu_main)), (1, typeof(Ivent_page)), (2, typeof(Delivery_page)), (3, typeof(Menu_children)),
+                    (5, typeof(Contact_page)), (6, typeof(Oplat_page)), (7, typeof(Basket_view)), (8, typeof(AddOrders)),
+                    (9, typeof(Orders_list)), (10, typeof(View_Orders)), (12, typeof(AddOrders_restart)), (13, typeof(Settings)),
+                    (15, typeof(PaymentView)), (4, typeof(Product_view)),
+                };
+                foreach (var (menu, type) in pages)
+                {
+                    run.Main.NavigateFromMenu(menu);
+                    Assert.True(run.RunUntil(() => Platform.ShownPages.Any(p => p.GetType() == type)), type.Name);
+                    run.Settle();
+                    var page = Platform.ShownPages.Last(p => p.GetType() == type);
+                    var overlay = AppRun.Field<View>(page, "FilterOverlay");
+                    AppRun.Tap(AppRun.Field<StackLayout>(page, "stckHome"));
+                    Assert.True(run.RunUntil(() => overlay.IsVisible && overlay.TranslationX == 0 && overlay.Opacity == 1), type.Name);
+                    var panel = AppRun.Field<CollectionView>(page, "Categories_List_left");
+                    var categories = AppRun.Items<Categories>(panel);
+                    Assert.Equal(new[] { "Пицца", "Напитки", "Десерты" }, categories.Select(c => c.Name));
+
+                    AppRun.Tap(overlay);
+                    Assert.True(run.RunUntil(() => overlay.TranslationX == -500 && overlay.Opacity == 0), type.Name);
+
+                    AppRun.TouchItem(panel, categories[2]);
+                    Assert.True(run.RunUntil(() => Preferences.Get("children_id", 0) == 3 && run.Shown<Product_view>() != null), type.Name);
+                    var list = AppRun.Field<CollectionView>(run.Shown<Product_view>(), "Categories_List2");
+                    Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Select(p => p.Id).SequenceEqual(new[] { 104 })), type.Name);
+                    Preferences.Set("children_id", 0);
+                }
+            }
+        }
+
+        [Fact]
+        public void Promotions_list_the_servers_offers_and_one_opens_its_preview()
+        {
+            using (var run = AppRun.Start())
+            {
+                run.Drawer("Акции");
+                var page = run.WaitFor<Ivent_page>();
+                var list = AppRun.Field<CollectionView>(page, "Categories_List2");
+                Assert.True(run.RunUntil(() => AppRun.Items<Ivent>(list).Count == 2));
+                var offer = AppRun.Items<Ivent>(list).Last();
+                Assert.Equal(run.Server.Shop.Promotions.Select(p => p.Name), AppRun.Items<Ivent>(list).Select(i => i.Name));
+                Assert.Equal("http://shop.example/files/stock/" + offer.Image, ((UriImageSource)AppRun.All<FFImageLoading.Forms.CachedImage>(AppRun.Item(list, offer)).Single().Source).Uri.ToString());
+
+                list.SelectedItem = offer;
+                var preview = run.WaitFor<Ivent_prevew>();
+                Assert.Equal(offer.Name, AppRun.Field<Label>(preview, "title").Text);
+                Assert.EndsWith("/" + offer.Image, ((UriImageSource)AppRun.Field<Image>(preview, "images").Source).Uri.ToString());
+            }
+        }
+
+        [Fact]
+        public void Contacts_show_the_servers_page_and_offline_the_stored_one()
+        {
+            using (var run = AppRun.Start())
+            {
+                var body = run.Server.Shop.Pages.Single(p => p.Id == 6).Body;
+                run.Drawer("Контакты");
+                var label = AppRun.Field<Label>(run.WaitFor<Contact_page>(), "body_contact");
+                Assert.True(run.RunUntil(() => label.Text == body));
+                Assert.Equal(TextType.Html, label.TextType);
+
+                ((ConnectivityImplementation)CrossConnectivity.Current).IsConnected = false;
+                run.Relaunch();
+                run.Drawer("Контакты");
+                label = AppRun.Field<Label>(run.WaitFor<Contact_page>(), "body_contact");
+                Assert.Equal(body, label.Text);
+            }
+        }
+
+        [Fact]
+        public void Delivery_and_payment_pages_show_the_servers_types_on_every_visit()
+        {
+            using (var run = AppRun.Start())
+            {
+                for (int visit = 0; visit < 2; visit++)
+                {
+                    run.Drawer("Доставка");
+                    var deliveries = AppRun.Field<CollectionView>(run.WaitFor<Delivery_page>(), "Delivery_list");
+                    Assert.True(run.RunUntil(() => deliveries.ItemsSource is IEnumerable<Type_Delivery>));
+                    Assert.Equal(run.Server.Shop.Deliveries.Select(d => d.Name + d.Description), AppRun.Items<Type_Delivery>(deliveries).Select(d => d.Name + d.Description));
+
+                    run.Drawer("Способы оплаты");
+                    var payments = AppRun.Field<CollectionView>(run.WaitFor<Oplat_page>(), "Payment_list");
+                    Assert.True(run.RunUntil(() => payments.ItemsSource is IEnumerable<Type_payment>));
+                    Assert.Equal(run.Server.Shop.PaymentTypes.Select(p => p.Name + p.Description), AppRun.Items<Type_payment>(payments).Select(p => p.Name + p.Description));
+                }
+            }
+        }
+
+        [Fact]
+        public void Data_calls_fill_their_tables_and_keep_them_when_the_server_has_no_data()
+        {
+            using (var run = AppRun.Start())
+            {
+                void Call(Func<Task> refresh)
+                {
+                    var task = refresh();
+                    Assert.True(run.RunUntil(() => task.IsCompleted));
+                }
+                void RefreshAll()
+                {
+                    Call(InternetConnectGetPost.RefreshDataAsync_Categories);
+                    Call(InternetConnectGetPost.RefreshDataAsync_Ivent);
+                    Call(InternetConnectGetPost.RefreshDataAsync_Baners);
+                    Call(InternetConnectGetPost.RefreshDataAsyncContact);
+                }
+                string Tables() => string.Join(";", new[]
+                {
+                    string.Join(",", run.Db<Categories>("select * from categories").Select(c => c.Name)),
+                    string.Join(",", run.Db<Categories_children>("select * from categories_children").Select(c => c.Name)),
+                    string.Join(",", run.Db<Ivent>("select * from Ivent").Select(i => i.Name)),
+                    string.Join(",", run.Db<Baners>("select * from Baners").Select(b => b.Filename)),
+                    string.Join(",", run.Db<Type_contact>("select * from type_contact").Select(p => p.Id)),
+                });
+
+                RefreshAll();
+                var shop = run.Server.Shop;
+                var expected = string.Join(";", new[]
+                {
+                    string.Join(",", shop.Categories.Select(c => c.Name)),
+                    string.Join(",", shop.Categories.SelectMany(c => c.Children ?? new List<Vallaza.ShopServer.Category>()).Select(c => c.Name)),
+                    string.Join(",", shop.Promotions.Select(p => p.Name)),
+                    string.Join(",", shop.Banners.Select(b => b.Filename)),
+                    string.Join(",", shop.Pages.Select(p => p.Id)),
+                });
+                Assert.Equal(expected, Tables());
+
+                lock (shop)
+                {
+                    shop.Categories.Clear();
+                    shop.Promotions.Clear();
+                    shop.Banners.Clear();
+                    shop.Pages.Clear();
+                }
+                RefreshAll();
+                Assert.Equal(expected, Tables());
+            }
+        }
+
+        [Fact]
+        public void Offline_the_menu_warns_and_shows_the_categories_of_an_earlier_start()
+        {
+            using (var run = AppRun.Start())
+            {
+                ((ConnectivityImplementation)CrossConnectivity.Current).IsConnected = false;
+                run.Relaunch();
+                var menu = run.Shown<Menu_main>();
+                Assert.Contains("Нет соединения с интернетом!", CrossToastPopUp.Shown);
+                Assert.Contains(Platform.Alerts, a => a.Title == "Нет соединения с интернетом");
+                var categories = AppRun.Items<Categories>(AppRun.Field<CollectionView>(menu, "Categories_List2"));
+                Assert.Equal(new[] { "Пицца", "Напитки", "Десерты" }, categories.Select(c => c.Name));
+                Assert.Equal(2, categories[0].Children.Count);
             }
         }
     }

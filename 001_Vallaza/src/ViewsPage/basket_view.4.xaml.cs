@@ -43,7 +43,7 @@ namespace Vallaza.ViewsPage
             // The command resolves against the named page element, not the item, since items don't
             // own the selection command.
             layout.SetBinding(global::TouchEffect.TouchEff.CommandProperty,
-                new Binding("ShortPressCommandSelection", source: this.FindByName<object>("nbasket_view")));
+                new Binding("ShortPressCommandSelection", source: nbasket_view));
             // The parameter is the label itself, not its text, so the command gets the Id through
             // the label's Text at tap time.
             layout.SetValue(global::TouchEffect.TouchEff.CommandParameterProperty, idLabel);
