@@ -40,11 +40,4 @@ namespace Vallaza
         [Ignore]
         public Images Images_one { get; set; }
     }
-
-    [Table("baskets")]
-    public class Baskets
-    {
-        public string User_id { get; set; }
-        public string Local_id { get; set; }
-    }
 }

@@ -191,7 +191,9 @@ namespace Vallaza.ShopServer
         {
             var items = Items(Field(fields, "item")).Where(i => i.Count > 0).ToList();
             var contact = Field(fields, "contact").Trim();
-            if (items.Count == 0 || contact == "")
+            // No items, no contact, or an item the shop does not sell: the order is refused.
+            var sold = shop.Products.SelectMany(p => p.Variants).Select(v => v.Id).ToList();
+            if (items.Count == 0 || contact == "" || items.Any(i => !sold.Contains(i.Variants)))
                 return Plain("Not orders");
             int col;
             if (!int.TryParse(Field(fields, "col"), out col))

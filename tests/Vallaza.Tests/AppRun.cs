@@ -121,6 +121,43 @@ namespace Vallaza.Tests
         }
 
         /// <summary>
+        /// Puts a product's variant in the basket as a user does: the product list of its
+        /// category, the variant picked on its card, then "+" once a time (the card's "В КОРЗИНУ"
+        /// adds its shown variant the same way).
+        /// </summary>
+        public void AddToBasket(int category, int product, int variant, int count)
+        {
+            Main.NavigateFromMenu(7);
+            WaitFor<ViewsPage.Basket_view>();
+            Xamarin.Essentials.Preferences.Set("children_id", category);
+            var list = Field<CollectionView>(Open<ViewsPage.Product_view>(4), "Categories_List2");
+            View Card() => Item(list, Items<Product_view_class>(list).Single(p => p.Id == product));
+            for (int i = 0; i < count; i++)
+            {
+                var picker = Named<Picker>(Card(), "ccc");
+                picker.SelectedItem = ((IEnumerable<Variants>)picker.ItemsSource).Single(v => v.Id == variant);
+                int before = Db<Basket>("select * from basket where variants=?", variant).Sum(b => b.Count);
+                Click(Named<Button>(Card(), "Button_pl"));
+                Assert.True(RunUntil(() => Db<Basket>("select * from basket where variants=?", variant).Sum(b => b.Count) == before + 1));
+                Settle(0.3);
+            }
+        }
+
+        /// <summary>
+        /// Logs in on the account page with the shop's user, as a user types it.
+        /// </summary>
+        public void LogIn(string phone = "9991234567", string password = "12345")
+        {
+            Drawer("Личный кабинет");
+            var page = WaitFor<ViewsPage.Settings>();
+            Field<Entry>(page, "Login").Text = "+7(" + phone;
+            Field<Entry>(page, "Password").Text = password;
+            Click(Field<Button>(page, "send_logining"));
+            Assert.True(RunUntil(() => Platform.Alerts.Any(a => a.Message == "Авторизация прошла успешно!")));
+            Settle();
+        }
+
+        /// <summary>
         /// Chooses an item of the drawer by its title.
         /// </summary>
         public void Drawer(string title)

@@ -742,18 +742,18 @@ namespace Vallaza.Models
                     {
                         var ServicesList = JsonConvert.DeserializeObject<List<Type_Delivery>>(c.ToString()).ToList();
                         var trends_new = new ObservableCollection<Type_Delivery>(ServicesList);
+                        // NamePrice is built here for both branches: it has no DataMember, so the
+                        // reply never fills it.
+                        for (int ii = 0; ii < trends_new.Count; ii++)
+                        {
+                            // For example, Name "Courier" and Price 200 give "Courier(200
+                            // руб.)", with no space before the bracket.
+                            trends_new[ii].NamePrice = trends_new[ii].Name + "(" + trends_new[ii].Price.ToString() + " руб.)";
+                        }
                         if (Preferences.ContainsKey("Count_Type_Delivery"))
                         {
-                            // NamePrice is built only in this branch. On the first run, when the
-                            // key is absent, rows are stored with NamePrice as received.
                             Preferences.Set("Count_Type_Delivery", trends_new.Count.ToString());
                             await _connection.DeleteAllAsync<Type_Delivery>();
-                            for (int ii = 0; ii < trends_new.Count; ii++)
-                            {
-                                // For example, Name "Courier" and Price 200 give "Courier(200
-                                // руб.)", with no space before the bracket.
-                                trends_new[ii].NamePrice = trends_new[ii].Name + "(" + trends_new[ii].Price.ToString() + " руб.)";
-                            }
                             await _connection.InsertAllAsync(trends_new);
                         }
                         else

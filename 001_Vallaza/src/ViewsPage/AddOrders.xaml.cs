@@ -466,10 +466,9 @@ namespace Vallaza.ViewsPage
                     {
 
                         next_delivery.IsVisible = true;
-                        // The label and the button use the stored type Price, while the server
-                        // returned cost is only used to decide whether to show them.
-                        next_delivery.Text = "Стоимость доставки: " + trends[0].Price.ToString() + " руб.";
-                        sendOrders.Text = "ОФОРМИТЬ ЗА " + (Sum_total + trends[0].Price).ToString() + " руб.";
+                        // The label and the button show the server-computed cost.
+                        next_delivery.Text = "Стоимость доставки: " + Check_Cost_Deliverys.ToString() + " руб.";
+                        sendOrders.Text = "ОФОРМИТЬ ЗА " + (Sum_total + Check_Cost_Deliverys).ToString() + " руб.";
 						RefreshDataAccountRefresh_bals();
 					}
                     else

@@ -144,7 +144,7 @@ namespace Vallaza.ViewsPage
                                 Variant_Id = trends[i].Variants,
                                 Id_product = trends[i].Id_product,
                                 Id_order = IdOrd,
-                                Comments = trends[i].Comment,
+                                Comments = trends[i].Comments,
                                 Count = trends[i].Count,
                                 Date_add = DateTime.Now.ToString()
                             };

@@ -281,10 +281,9 @@ namespace Vallaza.ViewsPage
                     if (Check_Cost_Deliverys != 0)
                     {
                         next_delivery.IsVisible = true;
-                        // The label uses the stored price of the type, while the zero check uses
-                        // the server-computed cost.
-                        next_delivery.Text = "Стоимость доставки: " + trends[0].Price + " руб.";
-                        sendOrders.Text = "ОФОРМИТЬ ЗА " + (Sum_total + trends[0].Price) + " руб.";
+                        // The label and the button show the server-computed cost.
+                        next_delivery.Text = "Стоимость доставки: " + Check_Cost_Deliverys + " руб.";
+                        sendOrders.Text = "ОФОРМИТЬ ЗА " + (Sum_total + Check_Cost_Deliverys) + " руб.";
 
                     }
                     else
@@ -493,8 +492,6 @@ namespace Vallaza.ViewsPage
                     ChildQuery dbref_basket = new FirebaseClient("https://shop-delivery-db.example/", new FirebaseOptions { AuthTokenAsyncFactory = () => Task.FromResult("YOUR_FIREBASE_AUTH_TOKEN") }).Child("basket").Child(Preferences.Get("FirebaseInstanceId", "0"));
                     dbref_basket.DeleteAsync();
 
-
-                    await RootPage.NavigateFromMenu(9);
                     sendOrders.IsEnabled = true;
                 }
                 else

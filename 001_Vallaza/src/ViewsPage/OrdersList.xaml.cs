@@ -192,29 +192,8 @@ namespace Vallaza.ViewsPage
         }
         async Task GetOrders_list()
         {
-
-            if (CrossConnectivity.Current.IsConnected)
-            {
-                try
-                {
-                    // Blocks on .Result instead of awaiting; the empty-basket placeholder
-                    // Col_order is shown only when no basket row matches the stored user_id and
-                    // local_id, and is left as it was when offline or when the query throws.
-                    var trends = _connection.QueryAsync<Baskets>("select * from baskets where user_id=? and local_id=?", Preferences.Get("user_id", "11"), Preferences.Get("local_id", "11")).Result;
-                    if (trends.Count == 0)
-                    {
-                        Col_order.IsVisible = true;
-                    }
-                    else
-                    {
-                        Col_order.IsVisible = false;
-                    }
-
-                }
-                catch
-                {
-                }
-            }
+            // The stored orders fill the list; with none, the "no orders yet" panel shows.
+            await LoadDataAsync();
         }
         async Task GetOrders()
         {

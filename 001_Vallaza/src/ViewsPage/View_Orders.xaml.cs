@@ -256,11 +256,11 @@ namespace Vallaza.ViewsPage
 			List<Basket_views> trends = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
 			for (int i = 0; i < trends.Count; i++)
 			{
-				// Each item is sent once by variant id and its count is not passed along. Which
-				// quantity the basket gets therefore depends on product_add_basket.
-				await InternetConnectGetPost.product_add_basket(trends[i].Variants.ToString());
+				// Each item is added by variant id as many times as the order had of it.
+				for (int count = 0; count < trends[i].Count; count++)
+					await InternetConnectGetPost.product_add_basket(trends[i].Variants.ToString());
 			}
-			RootPage.NavigateFromMenu(7);
+			RootPage.NavigateFromMenu((int)MenuItemType.orders_restart);
 		}
 
 		private async void OnSwiped(object Sender, EventArgs e)

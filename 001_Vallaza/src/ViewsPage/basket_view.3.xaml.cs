@@ -4,6 +4,7 @@ using Refractored.XamForms.PullToRefresh;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Xamarin.Forms.Internals;
 using Xamarin.Essentials;
 using System.Net.Http;
 using Plugin.Toast;
@@ -304,6 +305,12 @@ namespace Vallaza.ViewsPage
                 frm_back1.Content = stcach;
                 frameav.Content = frm_back1;
                 stcach1.Children.Add(frameav);
+                // The row's own name scope, where the plus and minus handlers find its count and
+                // its plus button.
+                INameScope names = new NameScope();
+                NameScope.SetNameScope(stcach1, names);
+                names.RegisterName("count_binding", count);
+                names.RegisterName("addbask", add);
                 return stcach1;
             });
         }

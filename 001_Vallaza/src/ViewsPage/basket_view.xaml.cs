@@ -300,10 +300,10 @@ namespace Vallaza.ViewsPage
             }
         }
 
-        async void addkorz_count(string ID)
+        Task addkorz_count(string ID)
         {
             // Changes every basket row with this variant id.
-            await _connection.QueryAsync<Basket>("update  basket  set count=count+1  where variants=?", ID);
+            return _connection.QueryAsync<Basket>("update  basket  set count=count+1  where variants=?", ID);
         }
 
         //Метод добавления одной ячейки
@@ -320,7 +320,7 @@ namespace Vallaza.ViewsPage
             var Column = (((button.Parent) as StackLayout)).FindByName<Label>("count_binding");
             //изменение в корзине
             Column.Text = (Convert.ToInt32(Column.Text) + 1).ToString();
-            addkorz_count(Args);
+            addkorz_count(Args).Wait();
             var DbBasket = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,variants.stock-basket.count as stock,basket.date_add,basket.comment,basket.variants"+ cash_price + ",product.meta_title,product.meta_description,variants.price from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants").Result;
             //Получаем количество и сумму чего либо в корзине
             for (int i = 0; i < DbBasket.Count; i++)
@@ -375,15 +375,15 @@ namespace Vallaza.ViewsPage
             if (DbBasketall[0].Count > 1)
             {
                 Column.Text = (Convert.ToInt32(Column.Text) - 1).ToString();
-                _connection.QueryAsync<Basket>("update  basket  set count=count-1  where variants=?", Args);
+                _connection.QueryAsync<Basket>("update  basket  set count=count-1  where variants=?", Args).Wait();
             }
             else
             {
                 //Производим удаление из корзины и заменяем иконку на доступный к корзине
-                _connection.QueryAsync<Basket>("delete from  basket  where variants=?", Args);
+                _connection.QueryAsync<Basket>("delete from  basket  where variants=?", Args).Wait();
                 // Once the variant leaves the cart, its product is flagged as not in the basket,
                 // so its icon shows it can be added again.
-                _connection.QueryAsync<Product>("update  product  set add_basket=False where id in  (select product_id from variants where id=?)", Args);
+                _connection.QueryAsync<Product>("update  product  set add_basket=False where id in  (select product_id from variants where id=?)", Args).Wait();
                 // The list is rebound only after a deletion, because a plain decrement already
                 // changed the row's label in place.
                 var DbBasketd = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,variants.stock-basket.count as stock,basket.date_add,basket.comment,product.body"+ cash_price + ",basket.variants,product.meta_title,product.meta_description,variants.price from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants").Result;
