@@ -9,6 +9,7 @@ using Rg.Plugins.Popup.Services;
 using Vallaza.Droid;
 using ShopServerApp = Vallaza.ShopServer.ShopServerApp;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -142,6 +143,44 @@ namespace Vallaza.Tests
                 Settle(0.3);
             }
         }
+
+        /// <summary>
+        /// The basket's "ОФОРМИТЬ ЗАКАЗ", as a user leaves the basket for the checkout.
+        /// </summary>
+        public ViewsPage.AddOrders Checkout()
+        {
+            var basket = Open<ViewsPage.Basket_view>(7);
+            Click(Field<Button>(basket, "sendOrders"));
+            return WaitFor<ViewsPage.AddOrders>();
+        }
+
+        public static void FillForm(Page page, string name = "Пётр", string street = "ул. Мира, 1", string comment = null)
+        {
+            Field<Entry>(page, "CName").Text = name;
+            Field<Entry>(page, "CContact").Text = "+7(9997654321";
+            Field<Entry>(page, "CStreet").Text = street;
+            if (comment != null)
+                Field<Entry>(page, "CComents").Text = comment;
+        }
+
+        /// <summary>
+        /// Checks out the basket and sends the order, paying online or later; returns the
+        /// server's order.
+        /// </summary>
+        public ShopServer.Order PlaceOrder(bool payOnline = false, string comment = null)
+        {
+            var page = Checkout();
+            FillForm(page, comment: comment);
+            int orders = Server.Shop.Orders.Count;
+            AlertAnswer(a => a.Title == "Оплата онлайн" && payOnline);
+            Click(Field<Button>(page, "sendOrders"));
+            Assert.True(RunUntil(() => Shown<ViewsPage.AddOrders>() == null));
+            Settle();
+            AlertAnswer(null);
+            return Server.Shop.Orders.Skip(orders).Single();
+        }
+
+        static void AlertAnswer(Func<AlertArguments, bool> answer) => Platform.AlertAnswer = answer;
 
         /// <summary>
         /// Logs in on the account page with the shop's user, as a user types it.

@@ -68,30 +68,13 @@ namespace Vallaza.Tests
             }
         }
 
-        /// <summary>
-        /// The basket's "ОФОРМИТЬ ЗАКАЗ", as a user leaves the basket for the checkout.
-        /// </summary>
-        static AddOrders Checkout(AppRun run)
-        {
-            var basket = run.Open<Basket_view>(7);
-            AppRun.Click(AppRun.Field<Button>(basket, "sendOrders"));
-            return run.WaitFor<AddOrders>();
-        }
-
-        static void FillForm(Page page, string name = "Пётр", string street = "ул. Мира, 1")
-        {
-            AppRun.Field<Entry>(page, "CName").Text = name;
-            AppRun.Field<Entry>(page, "CContact").Text = "+7(9997654321";
-            AppRun.Field<Entry>(page, "CStreet").Text = street;
-        }
-
         [Fact]
         public void Checkout_shows_the_basket_the_servers_delivery_cost_and_payment_types_and_checks_the_form()
         {
             using (var run = AppRun.Start())
             {
                 run.AddToBasket(11, 101, 1011, 3);
-                var page = Checkout(run);
+                var page = run.Checkout();
                 Assert.Single(AppRun.Field<StackLayout>(page, "basket_list").Children);
                 Assert.Equal("В корзине 3 товаров на сумму 1050 руб.", AppRun.Field<Label>(page, "Col_tovar").Text);
                 var delivery = AppRun.Field<Picker>(page, "Delivery_type");
@@ -111,7 +94,7 @@ namespace Vallaza.Tests
                 Assert.True(run.RunUntil(() => cost.IsVisible && send.Text == "ОФОРМИТЬ ЗА 1400 руб."));
                 Assert.Equal("Стоимость доставки: 350 руб.", cost.Text);
 
-                FillForm(page, name: "");
+                AppRun.FillForm(page, name: "");
                 AppRun.Click(send);
                 Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Оформление заказа")));
                 run.Settle();
@@ -128,7 +111,7 @@ namespace Vallaza.Tests
                 run.LogIn();
                 run.AddToBasket(11, 101, 1011, 1);
                 run.AddToBasket(3, 104, 1041, 1);
-                var page = Checkout(run);
+                var page = run.Checkout();
                 Assert.Equal("Иван Петров", AppRun.Field<Entry>(page, "CName").Text);
                 Assert.Equal("+7(999)123-45-67", AppRun.Field<Entry>(page, "CContact").Text);
                 Assert.Equal(run.Server.Shop.Users.Single(u => u.Id == 2).Adres, AppRun.Field<Entry>(page, "CStreet").Text);
@@ -152,7 +135,7 @@ namespace Vallaza.Tests
 
                 run.AddToBasket(3, 104, 1041, 1);
                 Platform.AlertAnswer = a => a.Title == "Оплата онлайн";
-                page = Checkout(run);
+                page = run.Checkout();
                 AppRun.Click(AppRun.Field<Button>(page, "sendOrders"));
                 run.WaitFor<PaymentView>();
                 var second = run.Server.Shop.Orders.Last();
@@ -167,8 +150,8 @@ namespace Vallaza.Tests
             using (var run = AppRun.Start())
             {
                 run.AddToBasket(3, 104, 1041, 1);
-                var page = Checkout(run);
-                FillForm(page);
+                var page = run.Checkout();
+                AppRun.FillForm(page);
                 run.Server.Shop.Products.RemoveAll(p => p.Id == 104);
                 AppRun.Click(AppRun.Field<Button>(page, "sendOrders"));
                 Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Ошибка при оформлении заказа!")));
@@ -184,11 +167,52 @@ namespace Vallaza.Tests
             {
                 run.AddToBasket(11, 101, 1012, 3);
                 run.Server.Shop.Products.Single(p => p.Id == 101).Variants.Single(v => v.Id == 1012).Stock = 2;
-                Checkout(run);
+                run.Checkout();
                 Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Внимвние")));
                 run.WaitFor<Basket_view>();
                 Assert.Equal(2, run.Db<Basket>("select * from basket where variants=1012").Single().Count);
                 Assert.Equal(2, run.Db<Variants>("select * from Variants where id=1012").Single().Stock);
+            }
+        }
+
+        [Fact]
+        public void Repeat_checkout_sends_the_viewed_orders_lines_as_a_new_order_and_keeps_the_payment_page()
+        {
+            using (var run = AppRun.Start())
+            {
+                run.AddToBasket(11, 101, 1011, 2);
+                run.AddToBasket(3, 104, 1041, 1);
+                var first = run.PlaceOrder();
+                // The user will stay on the bank's page.
+                run.Open<PaymentView>(15);
+                AppRun.Field<WebView>(run.Shown<PaymentView>(), "webs").Navigating += (s, e) => e.Cancel = true;
+
+                var list = run.Open<Orders_list>(9);
+                var card = AppRun.Field<FlexLayout>(list, "order_list").Children.Single(c => ((Orders)c.BindingContext).Order_id == first.Id);
+                AppRun.Click(AppRun.All<Button>(card).Single(b => b.Text == "Просмотреть"));
+                var view = run.WaitFor<View_Orders>();
+                AppRun.Click((Button)((StackLayout)AppRun.Field<CollectionView>(view, "basket_list").Footer).Children[0]);
+                var page = run.WaitFor<AddOrders_restart>();
+                Assert.Equal(2, AppRun.Field<StackLayout>(page, "basket_list").Children.Count);
+                Assert.Equal("В корзине 3 товаров на сумму 950 руб.", AppRun.Field<Label>(page, "Col_tovar").Text);
+                Assert.Equal(run.Server.Shop.Deliveries.Select(d => d.Name), AppRun.Field<Picker>(page, "Delivery_type").ItemsSource.Cast<Type_Delivery>().Select(d => d.Name));
+                Assert.Equal(run.Server.Shop.PaymentTypes.Select(p => p.Name), AppRun.Field<Picker>(page, "oplat_type").ItemsSource.Cast<Type_payment>().Select(p => p.Name));
+                Assert.Equal("Стоимость доставки: 200 руб.", AppRun.Field<Label>(page, "next_delivery").Text);
+                Assert.Equal("ОФОРМИТЬ ЗА 1150 руб.", AppRun.Field<Button>(page, "sendOrders").Text);
+
+                AppRun.FillForm(page);
+                Platform.AlertAnswer = a => a.Title == "Оплата онлайн";
+                AppRun.Click(AppRun.Field<Button>(page, "sendOrders"));
+                run.WaitFor<PaymentView>();
+                run.Settle(2);
+                Assert.NotNull(run.Shown<PaymentView>());
+                var second = run.Server.Shop.Orders.Last();
+                Assert.NotEqual(first.Id, second.Id);
+                Assert.Equal(first.Items.Select(i => (i.Variants, i.Count)), second.Items.Select(i => (i.Variants, i.Count)));
+                Assert.Equal("Принят", run.Db<Orders>("select * from orders where order_id=?", second.Id).Single().Status);
+                Assert.Equal(2, run.Db<Order_products>("select * from order_products where Id_order=?", second.Id.ToString()).Count);
+                Assert.Empty(run.Db<Basket>("select * from basket"));
+                Assert.Equal(second.Id, run.Server.Shop.Payments.Single().OrderId);
             }
         }
     }
