@@ -125,6 +125,8 @@ namespace Vallaza.Tests
                 Assert.Equal("550.00 руб.", AppRun.Named<Label>(card, "Price").Text);
                 AppRun.Click(AppRun.Named<Button>(card, "Button_pl"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket").Count == 2));
+                // The list is loaded again, showing the cheapest variant.
+                Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Single().Variant_id == 1011));
                 AppRun.Click(AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "Button_min"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket where variants=1011").Single().Count == 1));
             }

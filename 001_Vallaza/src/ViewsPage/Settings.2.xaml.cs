@@ -71,7 +71,7 @@ namespace Vallaza.ViewsPage
                         // both sides, so Error is read even when Id is not positive.
                         if (serializer.Id > 0 & serializer.Error == null)
                         {
-                            Preferences.Set("User_id", serializer.User);
+                            Preferences.Set("user_id", serializer.User);
 
                             // Login is done with the text of the form fields, not with the
                             // stripped login passed to this method.

@@ -275,7 +275,7 @@ namespace Vallaza.ViewsPage
         private async void Exists(object Sender, EventArgs e)
         {
             await Task.Delay(100);
-            _connection.QueryAsync<Account>("delete from account");
+            await _connection.QueryAsync<Account>("delete from account");
             Preferences.Remove("login");
             Preferences.Remove("pass");
             RefreshDataAccount();
@@ -384,7 +384,7 @@ namespace Vallaza.ViewsPage
                     login = login.Remove(10, 1);
                     login = login.Remove(6, 1);
                     login = login.Remove(2, 1);
-                    login = login_full.Remove(0, 1);
+                    login = login.Remove(0, 1);
                     string Avtorization = Preferences.Get("avtorization", "1");
                     var client_token_uri2 = new Uri($"{Preferences.Get("link_main", "")}/application_v2/user.php");
                     var content = new FormUrlEncodedContent(new[]
@@ -406,7 +406,7 @@ namespace Vallaza.ViewsPage
                         {
                             Preferences.Set("login", login);
                             Preferences.Set("pass", pass);
-                            _connection.QueryAsync<Account>("delete from account");
+                            await _connection.QueryAsync<Account>("delete from account");
                             if (_connection.QueryAsync<Account>("select * from account").Result.Count == 0)
                             {
                                 Account Add = new Account
@@ -420,7 +420,7 @@ namespace Vallaza.ViewsPage
                                 Add.Streets = rees.Adres;
                                 Add.Bals = rees.Cash;
                                 Add.Contact = login_full;
-                                _connection.InsertAsync(Add);
+                                await _connection.InsertAsync(Add);
                             }
                             List<Account> listResult = _connection.QueryAsync<Account>("select * from account").Result;
                             InternetConnectGetPost.Refresh_firebase_id();
