@@ -202,6 +202,8 @@ namespace Vallaza.Tests
         public void Drawer(string title)
         {
             var list = Main.FindByName<ListView>("navigationDrawerList");
+            // The drawer clears its choice once the page it opened is in place.
+            Assert.True(RunUntil(() => list.SelectedItem == null));
             list.SelectedItem = ((IEnumerable<Models.HomeMenuItem>)list.ItemsSource).Single(i => i.Title == title);
         }
 
