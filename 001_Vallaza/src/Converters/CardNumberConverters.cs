@@ -4,32 +4,30 @@ using Xamarin.Forms;
 
 namespace Vallaza.Converters
 {
-    /// <summary>
-    /// The card brands told apart by a card number's first digits.
-    /// </summary>
-    enum CardBrand { NotRecognized, Amex, Dinners, Discover, JCB, MasterCard, Visa }
-
     static class CardNumber
     {
-        public static CardBrand BrandOf(object value)
+        /// <summary>
+        /// The value given for the brand of a card number, told apart by its first digits.
+        /// </summary>
+        public static T Pick<T>(object value, T amex, T dinners, T discover, T jcb, T masterCard, T visa, T notRecognized)
         {
             var number = (value as string ?? "").Replace(" ", "");
             int Prefix(int length) => number.Length >= length ? int.Parse(number.Substring(0, length)) : -1;
             if (number.Length == 0 || !long.TryParse(number, out _))
-                return CardBrand.NotRecognized;
+                return notRecognized;
             if (Prefix(2) == 34 || Prefix(2) == 37)
-                return CardBrand.Amex;
+                return amex;
             if ((Prefix(3) >= 300 && Prefix(3) <= 305) || Prefix(2) == 36 || Prefix(2) == 38)
-                return CardBrand.Dinners;
+                return dinners;
             if (Prefix(4) == 6011 || Prefix(2) == 65 || (Prefix(3) >= 644 && Prefix(3) <= 649))
-                return CardBrand.Discover;
+                return discover;
             if (Prefix(2) == 35)
-                return CardBrand.JCB;
+                return jcb;
             if ((Prefix(2) >= 51 && Prefix(2) <= 55) || (Prefix(4) >= 2221 && Prefix(4) <= 2720))
-                return CardBrand.MasterCard;
+                return masterCard;
             if (Prefix(1) == 4)
-                return CardBrand.Visa;
-            return CardBrand.NotRecognized;
+                return visa;
+            return notRecognized;
         }
     }
 
@@ -46,19 +44,8 @@ namespace Vallaza.Converters
         public string Visa { get; set; }
         public string NotRecognized { get; set; }
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            switch (CardNumber.BrandOf(value))
-            {
-                case CardBrand.Amex: return ImageSource.FromFile(Amex);
-                case CardBrand.Dinners: return ImageSource.FromFile(Dinners);
-                case CardBrand.Discover: return ImageSource.FromFile(Discover);
-                case CardBrand.JCB: return ImageSource.FromFile(JCB);
-                case CardBrand.MasterCard: return ImageSource.FromFile(MasterCard);
-                case CardBrand.Visa: return ImageSource.FromFile(Visa);
-                default: return ImageSource.FromFile(NotRecognized);
-            }
-        }
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
+            ImageSource.FromFile(CardNumber.Pick(value, Amex, Dinners, Discover, JCB, MasterCard, Visa, NotRecognized));
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
@@ -76,19 +63,8 @@ namespace Vallaza.Converters
         public Color Visa { get; set; }
         public Color NotRecognized { get; set; }
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            switch (CardNumber.BrandOf(value))
-            {
-                case CardBrand.Amex: return Amex;
-                case CardBrand.Dinners: return Dinners;
-                case CardBrand.Discover: return Discover;
-                case CardBrand.JCB: return JCB;
-                case CardBrand.MasterCard: return MasterCard;
-                case CardBrand.Visa: return Visa;
-                default: return NotRecognized;
-            }
-        }
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
+            CardNumber.Pick(value, Amex, Dinners, Discover, JCB, MasterCard, Visa, NotRecognized);
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
