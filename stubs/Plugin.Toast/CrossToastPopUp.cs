@@ -11,8 +11,6 @@ namespace Plugin.Toast.Abstractions
     public interface IToastPopUp
     {
         void ShowToastMessage(string message, ToastLength toastLength = ToastLength.Short);
-        void ShowToastError(string message, ToastLength toastLength = ToastLength.Short);
-        void ShowToastSuccess(string message, ToastLength toastLength = ToastLength.Short);
     }
 }
 
@@ -27,9 +25,9 @@ namespace Plugin.Toast
 
     class ToastPopUp : IToastPopUp
     {
-        static void Show(string kind, string message)
+        public void ShowToastMessage(string message, ToastLength toastLength = ToastLength.Short)
         {
-            Console.WriteLine($"[toast {kind}] {message}");
+            Console.WriteLine($"[toast] {message}");
             lock (CrossToastPopUp.Shown)
             {
                 CrossToastPopUp.Shown.Add(message);
@@ -37,11 +35,5 @@ namespace Plugin.Toast
                     CrossToastPopUp.Shown.RemoveAt(0);
             }
         }
-
-        public void ShowToastMessage(string message, ToastLength toastLength = ToastLength.Short) => Show("message", message);
-
-        public void ShowToastError(string message, ToastLength toastLength = ToastLength.Short) => Show("error", message);
-
-        public void ShowToastSuccess(string message, ToastLength toastLength = ToastLength.Short) => Show("success", message);
     }
 }
