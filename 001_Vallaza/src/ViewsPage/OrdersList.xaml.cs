@@ -154,7 +154,7 @@ namespace Vallaza.ViewsPage
             // Commands are set before data loads so the category menu items are already bound to
             // handlers when the list appears.
             await Menu_item_command();
-            // Statuses are refreshed before the basket check so the lists shown reflect the latest
+            // Statuses are refreshed before the orders are listed so the cards reflect the latest
             // server state.
             await GetOrders();
             await RefreshDataAsync_Categories_list();
