@@ -101,6 +101,7 @@ namespace Vallaza.Tests
         {
             using (var run = AppRun.Start())
             {
+                run.LogIn();
                 Preferences.Set("children_id", 11);
                 var page = run.Open<Product_view>((int)MenuItemType.menu_list);
                 var list = AppRun.Field<CollectionView>(page, "Categories_List2");
@@ -108,6 +109,8 @@ namespace Vallaza.Tests
                 var add = AppRun.Named<Button>(card, "but_add");
                 Assert.Equal("В КОРЗИНУ", add.Text);
                 Assert.Equal("350.00 руб.", AppRun.Named<Label>(card, "Price").Text);
+                // 5% of the cheapest variant in bonus points, for a user with an account.
+                Assert.Equal("17", AppRun.Named<StackLayout>(card, "stcach").Children.OfType<Label>().Single().Text);
 
                 AppRun.Click(add);
                 run.RunUntil(() => AppRun.Items<Product_view_class>(list).Single().Add_basket == "1");
