@@ -151,7 +151,10 @@ namespace Vallaza.Tests
         {
             var basket = Open<ViewsPage.Basket_view>(7);
             Click(Field<Button>(basket, "sendOrders"));
-            return WaitFor<ViewsPage.AddOrders>();
+            var page = WaitFor<ViewsPage.AddOrders>();
+            // The form is ready once its loading indicator stops.
+            Assert.True(RunUntil(() => !Field<ActivityIndicator>(page, "indicator_load").IsRunning));
+            return page;
         }
 
         public static void FillForm(Page page, string name = "Пётр", string street = "ул. Мира, 1", string comment = null)

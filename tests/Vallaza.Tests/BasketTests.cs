@@ -167,7 +167,7 @@ namespace Vallaza.Tests
             {
                 run.AddToBasket(11, 101, 1012, 3);
                 run.Server.Shop.Products.Single(p => p.Id == 101).Variants.Single(v => v.Id == 1012).Stock = 2;
-                run.Checkout();
+                AppRun.Click(AppRun.Field<Button>(run.Open<Basket_view>(7), "sendOrders"));
                 Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Внимвние")));
                 run.WaitFor<Basket_view>();
                 Assert.Equal(2, run.Db<Basket>("select * from basket where variants=1012").Single().Count);
@@ -188,11 +188,12 @@ namespace Vallaza.Tests
                 AppRun.Field<WebView>(run.Shown<PaymentView>(), "webs").Navigating += (s, e) => e.Cancel = true;
 
                 var list = run.Open<Orders_list>(9);
-                var card = AppRun.Field<FlexLayout>(list, "order_list").Children.Single(c => ((Orders)c.BindingContext).Order_id == first.Id);
+                var card = OrdersTests.Card(list, first.Id);
                 AppRun.Click(AppRun.All<Button>(card).Single(b => b.Text == "Просмотреть"));
                 var view = run.WaitFor<View_Orders>();
                 AppRun.Click((Button)((StackLayout)AppRun.Field<CollectionView>(view, "basket_list").Footer).Children[0]);
                 var page = run.WaitFor<AddOrders_restart>();
+                Assert.True(run.RunUntil(() => AppRun.Field<Picker>(page, "Delivery_type").ItemsSource != null && AppRun.Field<Label>(page, "next_delivery").IsVisible));
                 Assert.Equal(2, AppRun.Field<StackLayout>(page, "basket_list").Children.Count);
                 Assert.Equal("В корзине 3 товаров на сумму 950 руб.", AppRun.Field<Label>(page, "Col_tovar").Text);
                 Assert.Equal(run.Server.Shop.Deliveries.Select(d => d.Name), AppRun.Field<Picker>(page, "Delivery_type").ItemsSource.Cast<Type_Delivery>().Select(d => d.Name));

@@ -170,6 +170,7 @@ namespace Vallaza.Tests
                     AppRun.Tap(AppRun.Field<StackLayout>(page, "stckHome"));
                     Assert.True(run.RunUntil(() => overlay.IsVisible && overlay.TranslationX == 0 && overlay.Opacity == 1), type.Name);
                     var panel = AppRun.Field<CollectionView>(page, "Categories_List_left");
+                    Assert.True(run.RunUntil(() => panel.ItemsSource is IEnumerable<Categories> list && list.Count() == 3), type.Name);
                     var categories = AppRun.Items<Categories>(panel);
                     Assert.Equal(new[] { "Пицца", "Напитки", "Десерты" }, categories.Select(c => c.Name));
 

@@ -12,8 +12,15 @@ namespace Vallaza.Tests
     {
         static List<string> Texts(Element view) => AppRun.All<Label>(view).Select(l => l.Text).ToList();
 
-        static View Card(Orders_list page, int orderId) =>
-            AppRun.Field<FlexLayout>(page, "order_list").Children.Single(c => ((Orders)c.BindingContext).Order_id == orderId);
+        /// <summary>
+        /// The order's card, once the list shows it.
+        /// </summary>
+        internal static View Card(Orders_list page, int orderId)
+        {
+            var list = AppRun.Field<FlexLayout>(page, "order_list");
+            Assert.True(Android.OS.Looper.RunUntil(() => list.Children.Any(c => ((Orders)c.BindingContext).Order_id == orderId), System.TimeSpan.FromSeconds(15)));
+            return list.Children.Single(c => ((Orders)c.BindingContext).Order_id == orderId);
+        }
 
         static Button Named(View card, string text) => AppRun.All<Button>(card).Single(b => b.Text == text);
 
@@ -36,8 +43,8 @@ namespace Vallaza.Tests
                 run.AddToBasket(11, 101, 1011, 2);
                 var order = run.PlaceOrder();
                 run.WaitFor<Orders_list>();
-                Assert.False(empty.IsVisible);
                 var card = Card(page, order.Id);
+                Assert.False(empty.IsVisible);
                 var texts = Texts(card);
                 Assert.Contains(order.Id.ToString(), texts);
                 Assert.Contains("Новый", texts);
@@ -88,8 +95,7 @@ namespace Vallaza.Tests
                 var stored = run.Db<Orders>("select * from orders where order_id=?", paid.Id).Single();
                 Assert.Equal(("Принят", "Оплачен"), (stored.Status, stored.Status_payment));
                 Refresh(run, page);
-                Assert.Contains("Оплачен", Texts(Card(page, paid.Id)));
-                Assert.Contains("Принят", Texts(Card(page, paid.Id)));
+                Assert.True(run.RunUntil(() => Texts(Card(page, paid.Id)).Contains("Оплачен") && Texts(Card(page, paid.Id)).Contains("Принят")));
             }
         }
 
@@ -180,7 +186,7 @@ namespace Vallaza.Tests
                 Assert.True(order.Paid);
                 Assert.True(run.RunUntil(() => run.Db<Orders>("select * from orders").Single().Status_payment == "Оплачен"));
                 Refresh(run, page);
-                Assert.Contains("Оплачен", Texts(Card(page, order.Id)));
+                Assert.True(run.RunUntil(() => Texts(Card(page, order.Id)).Contains("Оплачен")));
                 Assert.False(Named(Card(page, order.Id), "Оплатить Онлайн").IsVisible);
             }
         }
