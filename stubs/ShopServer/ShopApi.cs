@@ -31,7 +31,7 @@ namespace Vallaza.ShopServer
             this.shop = shop;
         }
 
-        public Reply Handle(string path, Dictionary<string, string> fields, string origin)
+        public Reply Handle(string method, string path, Dictionary<string, string> fields, string origin)
         {
             var name = path.Substring(path.LastIndexOf('/') + 1).ToLowerInvariant();
             var folder = path.Substring(0, path.LastIndexOf('/') + 1);
@@ -52,7 +52,7 @@ namespace Vallaza.ShopServer
                     case "order.php": return CheckOrder(fields);
                     case "payment_orders.php": return CreatePayment(fields, origin);
                     case "payment_check.php": return CheckPayment(fields);
-                    case "payment_confirm.php": return ConfirmPayment(fields);
+                    case "payment_confirm.php": return method == "POST" ? ConfirmPayment(fields) : PaymentPage(fields);
                     case "payment_return.php": return PaymentReturn(fields);
                     case "add_called.php": return AddCalled(fields);
                     default: return NotFound(path);
@@ -294,7 +294,17 @@ namespace Vallaza.ShopServer
             return PaymentReply(payment);
         }
 
-        /// <summary>The payment form: paying marks the payment and its order paid, then goes back to the app.</summary>
+        /// <summary>The payer's page: a form that posts back to its own address; showing it changes nothing.</summary>
+        private Reply PaymentPage(Dictionary<string, string> fields)
+        {
+            var payment = shop.Payments.FirstOrDefault(p => p.Id == Field(fields, "pay_id"));
+            if (payment == null || payment.Status == "canceled")
+                return Html(404, "Платеж не найден");
+            return Html(200, "Заказ №" + payment.OrderId + ": " + Waiting,
+                "<form method=\"post\" action=\"" + WebUtility.HtmlEncode(payment.ConfirmationUrl) + "\"><button name=\"pay\" value=\"1\">Оплатить</button></form>");
+        }
+
+        /// <summary>The payer's "pay" on that form: marks the payment and its order paid, then goes back to the app.</summary>
         private Reply ConfirmPayment(Dictionary<string, string> fields)
         {
             var payment = shop.Payments.FirstOrDefault(p => p.Id == Field(fields, "pay_id"));
@@ -390,13 +400,13 @@ namespace Vallaza.ShopServer
             return new Reply { ContentType = "text/plain; charset=utf-8", Body = text };
         }
 
-        private static Reply Html(int status, string text)
+        private static Reply Html(int status, string text, string form = "")
         {
             return new Reply
             {
                 Status = status,
                 ContentType = "text/html; charset=utf-8",
-                Body = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Оплата</title></head><body><p>" + WebUtility.HtmlEncode(text) + "</p></body></html>",
+                Body = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Оплата</title></head><body><p>" + WebUtility.HtmlEncode(text) + "</p>" + form + "</body></html>",
             };
         }
 

@@ -61,7 +61,7 @@ namespace Vallaza.ShopServer
                     fields[pair.Key] = pair.Value.ToString();
             }
             var origin = request.Scheme + "://" + request.Host.Value;
-            var reply = api.Handle(path, fields, origin);
+            var reply = api.Handle(request.Method, path, fields, origin);
             context.Response.StatusCode = reply.Status;
             if (reply.Location != null)
                 context.Response.Headers.Location = reply.Location;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using Android.OS;
 using Plugin.Connectivity;
 using Plugin.Toast;
@@ -181,6 +182,18 @@ namespace Vallaza.Tests
             Settle();
             AlertAnswer(null);
             return Server.Shop.Orders.Skip(orders).Single();
+        }
+
+        /// <summary>
+        /// The payer's step on the bank's page shown in the payment's web view: posts its form, and
+        /// the web view goes on to the address the reply redirects to, as a browser does.
+        /// </summary>
+        public void Pay()
+        {
+            var web = Field<WebView>(WaitFor<ViewsPage.PaymentView>(), "webs");
+            using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            using (var reply = http.PostAsync(((UrlWebViewSource)web.Source).Url, new FormUrlEncodedContent(new Dictionary<string, string> { ["pay"] = "1" })).Result)
+                web.Source = reply.Headers.Location.ToString();
         }
 
         static void AlertAnswer(Func<AlertArguments, bool> answer) => Platform.AlertAnswer = answer;

@@ -183,9 +183,6 @@ namespace Vallaza.Tests
                 run.AddToBasket(11, 101, 1011, 2);
                 run.AddToBasket(3, 104, 1041, 1);
                 var first = run.PlaceOrder();
-                // The user will stay on the bank's page.
-                run.Open<PaymentView>(15);
-                AppRun.Field<WebView>(run.Shown<PaymentView>(), "webs").Navigating += (s, e) => e.Cancel = true;
 
                 var list = run.Open<Orders_list>(9);
                 var card = OrdersTests.Card(list, first.Id);

@@ -72,9 +72,6 @@ namespace Vallaza.Tests
                 var unpaid = run.PlaceOrder();
                 var page = run.WaitFor<Orders_list>();
 
-                // The user leaves the bank's page before it loads: the payment stays open.
-                run.Open<PaymentView>(15);
-                AppRun.Field<WebView>(run.Shown<PaymentView>(), "webs").Navigating += (s, e) => e.Cancel = true;
                 page = run.Open<Orders_list>(9);
                 AppRun.Click(Named(Card(page, unpaid.Id), "Оплатить Онлайн"));
                 run.WaitFor<PaymentView>();
@@ -156,6 +153,9 @@ namespace Vallaza.Tests
                 AppRun.Click(Named(Card(page, first.Id), "Оплатить Онлайн"));
                 run.WaitFor<PaymentView>();
                 Assert.Equal(first.Id, run.Server.Shop.Payments.Single().OrderId);
+                run.Pay();
+                run.WaitFor<Orders_list>();
+                Assert.True(first.Paid);
 
                 lock (run.Server.Shop)
                     run.Server.Shop.Orders.Remove(second);
@@ -174,15 +174,26 @@ namespace Vallaza.Tests
             using (var run = AppRun.Start())
             {
                 run.AddToBasket(11, 101, 1011, 1);
-                var shown = new List<Page>();
-                Application.Current.PageAppearing += (sender, appeared) => shown.Add(appeared);
+                var loaded = new List<string>();
+                Application.Current.PageAppearing += (sender, appeared) =>
+                {
+                    if (appeared is PaymentView view)
+                        AppRun.Field<WebView>(view, "webs").Navigated += (s, e) => loaded.Add(e.Url);
+                };
                 var order = run.PlaceOrder(payOnline: true);
+                var payment = run.WaitFor<PaymentView>();
+                var started = run.Server.Shop.Payments.Single();
+                // The bank's page shown alone pays nothing.
+                Assert.True(run.RunUntil(() => loaded.Contains(started.ConfirmationUrl)));
+                run.Settle();
+                Assert.Same(payment, run.Shown<PaymentView>());
+                Assert.Equal("pending", started.Status);
+                Assert.False(order.Paid);
+
+                run.Pay();
                 var page = run.WaitFor<Orders_list>();
-                var payment = shown.OfType<PaymentView>().Single();
-                Assert.True(shown.IndexOf(payment) < shown.IndexOf(page));
-                var web = AppRun.Field<WebView>(payment, "webs");
-                Assert.Equal(run.Server.Shop.Payments.Single().ConfirmationUrl, ((UrlWebViewSource)web.Source).Url);
-                Assert.Equal("succeeded", run.Server.Shop.Payments.Single().Status);
+                Assert.Equal(new[] { started.ConfirmationUrl, started.ReturnUrl }, loaded);
+                Assert.Equal("succeeded", started.Status);
                 Assert.True(order.Paid);
                 Assert.True(run.RunUntil(() => run.Db<Orders>("select * from orders").Single().Status_payment == "Оплачен"));
                 Refresh(run, page);
