@@ -179,8 +179,11 @@ namespace Vallaza.Tests
                 Assert.True(run.RunUntil(() => run.Db<Account>("select * from account").Single().Bals == 500));
                 var account = run.Db<Account>("select * from account").Single();
                 Assert.Equal(("пр. Победы, 7", "Иван Сидоров"), (account.Streets, account.Name));
+                lock (run.Server.Shop)
+                    run.Server.Shop.Users.Single(u => u.Id == 2).Cash = 140;
                 run.Drawer("Личный кабинет");
-                AssertAccountShown(run.WaitFor<Settings>(), "Иван Сидоров", "+7(999)123-45-67", "ivan@example.com", "500", "пр. Победы, 7");
+                // The account page shows what its own refresh brought on that visit.
+                AssertAccountShown(run.WaitFor<Settings>(), "Иван Сидоров", "+7(999)123-45-67", "ivan@example.com", "140", "пр. Победы, 7");
             }
         }
 

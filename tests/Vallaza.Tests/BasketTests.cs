@@ -166,11 +166,17 @@ namespace Vallaza.Tests
             using (var run = AppRun.Start())
             {
                 run.AddToBasket(11, 101, 1012, 3);
+                run.AddToBasket(3, 104, 1041, 2);
                 run.Server.Shop.Products.Single(p => p.Id == 101).Variants.Single(v => v.Id == 1012).Stock = 2;
+                run.Server.Shop.Products.Single(p => p.Id == 104).Variants.Single().Stock = 1;
                 AppRun.Click(AppRun.Field<Button>(run.Open<Basket_view>(7), "sendOrders"));
                 Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Внимвние")));
-                run.WaitFor<Basket_view>();
-                Assert.Equal(2, run.Db<Basket>("select * from basket where variants=1012").Single().Count);
+                var page = run.WaitFor<Basket_view>();
+                run.Settle();
+                // The first short line is cut and the basket opened; the next waits for the next pass.
+                Assert.Single(Platform.Alerts, a => a.Title == "Внимвние");
+                Assert.Equal(new[] { (1012, 2), (1041, 2) }, run.Db<Basket>("select * from basket").Select(b => (b.Variants, b.Count)).OrderBy(b => b));
+                Assert.Equal("В корзине 4 товаров на сумму 1600 руб.", AppRun.Field<Label>(page, "Col_tovar").Text);
                 Assert.Equal(2, run.Db<Variants>("select * from Variants where id=1012").Single().Stock);
             }
         }
@@ -183,13 +189,17 @@ namespace Vallaza.Tests
                 run.AddToBasket(11, 101, 1011, 2);
                 run.AddToBasket(3, 104, 1041, 1);
                 var first = run.PlaceOrder();
-
-                var list = run.Open<Orders_list>(9);
-                var card = OrdersTests.Card(list, first.Id);
-                AppRun.Click(AppRun.All<Button>(card).Single(b => b.Text == "Просмотреть"));
-                var view = run.WaitFor<View_Orders>();
-                AppRun.Click((Button)((StackLayout)AppRun.Field<CollectionView>(view, "basket_list").Footer).Children[0]);
+                run.AddToBasket(12, 102, 1021, 1);
+                void Repeat()
+                {
+                    var card = OrdersTests.Card(run.Open<Orders_list>(9), first.Id);
+                    AppRun.Click(AppRun.All<Button>(card).Single(b => b.Text == "Просмотреть"));
+                    var view = run.WaitFor<View_Orders>();
+                    AppRun.Click((Button)((StackLayout)AppRun.Field<CollectionView>(view, "basket_list").Footer).Children[0]);
+                }
+                Repeat();
                 var page = run.WaitFor<AddOrders_restart>();
+                Assert.Equal(new[] { (1011, 2), (1041, 1) }, run.Db<Basket>("select * from basket").Select(b => (b.Variants, b.Count)).OrderBy(b => b));
                 Assert.True(run.RunUntil(() => AppRun.Field<Picker>(page, "Delivery_type").ItemsSource != null && AppRun.Field<Label>(page, "next_delivery").IsVisible));
                 Assert.Equal(2, AppRun.Field<StackLayout>(page, "basket_list").Children.Count);
                 Assert.Equal("В корзине 3 товаров на сумму 950 руб.", AppRun.Field<Label>(page, "Col_tovar").Text);
@@ -197,6 +207,11 @@ namespace Vallaza.Tests
                 Assert.Equal(run.Server.Shop.PaymentTypes.Select(p => p.Name), AppRun.Field<Picker>(page, "oplat_type").ItemsSource.Cast<Type_payment>().Select(p => p.Name));
                 Assert.Equal("Стоимость доставки: 200 руб.", AppRun.Field<Label>(page, "next_delivery").Text);
                 Assert.Equal("ОФОРМИТЬ ЗА 1150 руб.", AppRun.Field<Button>(page, "sendOrders").Text);
+
+                AppRun.FillForm(page, street: "");
+                AppRun.Click(AppRun.Field<Button>(page, "sendOrders"));
+                Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Оформление заказа")));
+                Assert.Single(run.Server.Shop.Orders);
 
                 AppRun.FillForm(page);
                 Platform.AlertAnswer = a => a.Title == "Оплата онлайн";
@@ -211,6 +226,15 @@ namespace Vallaza.Tests
                 Assert.Equal(2, run.Db<Order_products>("select * from order_products where Id_order=?", second.Id.ToString()).Count);
                 Assert.Empty(run.Db<Basket>("select * from basket"));
                 Assert.Equal(second.Id, run.Server.Shop.Payments.Single().OrderId);
+
+                // Short of stock: the first short line is cut and the basket opened.
+                run.Server.Shop.Products.Single(p => p.Id == 101).Variants.Single(v => v.Id == 1011).Stock = 1;
+                run.Server.Shop.Products.Single(p => p.Id == 104).Variants.Single().Stock = 0;
+                Repeat();
+                Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Внимвние")));
+                run.WaitFor<Basket_view>();
+                Assert.Single(Platform.Alerts, a => a.Title == "Внимвние");
+                Assert.Equal(new[] { (1011, 1), (1041, 1) }, run.Db<Basket>("select * from basket").Select(b => (b.Variants, b.Count)).OrderBy(b => b));
             }
         }
     }

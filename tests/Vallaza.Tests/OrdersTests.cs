@@ -122,25 +122,6 @@ namespace Vallaza.Tests
         }
 
         [Fact]
-        public void Repeating_an_order_puts_its_lines_in_the_basket_and_opens_the_repeat_checkout()
-        {
-            using (var run = AppRun.Start())
-            {
-                run.AddToBasket(11, 101, 1011, 2);
-                run.AddToBasket(3, 104, 1041, 1);
-                var order = run.PlaceOrder();
-                run.AddToBasket(12, 102, 1021, 1);
-                var page = run.Open<Orders_list>(9);
-                AppRun.Click(Named(Card(page, order.Id), "Просмотреть"));
-                var view = run.WaitFor<View_Orders>();
-                var repeat = (Button)((StackLayout)AppRun.Field<CollectionView>(view, "basket_list").Footer).Children[0];
-                AppRun.Click(repeat);
-                run.WaitFor<AddOrders_restart>();
-                Assert.Equal(new[] { (1011, 2), (1041, 1) }, run.Db<Basket>("select * from basket").Select(b => (b.Variants, b.Count)).OrderBy(b => b));
-            }
-        }
-
-        [Fact]
         public void Paying_online_from_the_list_opens_the_payment_and_a_server_error_stays()
         {
             using (var run = AppRun.Start())

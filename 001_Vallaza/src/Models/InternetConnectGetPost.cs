@@ -201,11 +201,10 @@ namespace Vallaza.Models
         // <summary>
         /// Аутентификация через API
         /// </summary>
-        public static async void Async_Auorization_refresh(string login, string pass)
+        public static async Task Async_Auorization_refresh(string login, string pass)
         {
-            // async void: the caller cannot await this or observe its completion, and it returns
-            // at the first await. Every exception is caught inside, so none reaches the
-            // synchronization context.
+            // The account page awaits this; the other callers go on at its first await. Every
+            // exception is caught inside, so none reaches the caller.
             if (CrossConnectivity.Current.IsConnected)
             {
                 var _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();

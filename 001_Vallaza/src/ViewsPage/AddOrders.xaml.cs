@@ -568,6 +568,7 @@ namespace Vallaza.ViewsPage
                         // that swallows everything, so a network or JSON failure leaves the totals
                         // already computed.
                         await RootPage.NavigateFromMenu(7);
+                        break;
 
 
                     }

@@ -351,7 +351,7 @@ namespace Vallaza.ViewsPage
             var trends1 = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body" + cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants").Result;
             // Stock is checked one variant at a time against the server; any shortfall lowers
             // local stock and basket count to what is available and sends the user back to the
-            // basket.
+            // basket; later variants are not checked on this pass.
             for (int i = 0; i < trends1.Count; i++)
             {
 
@@ -373,6 +373,7 @@ namespace Vallaza.ViewsPage
 
                     await DisplayAlert("Внимвние", "Нет нужного количества " + trends1[i].Meta_title + " на складе!", "OK");
                     await RootPage.NavigateFromMenu(7);
+                    break;
                 }
 
             }
@@ -431,7 +432,7 @@ namespace Vallaza.ViewsPage
             }
             // Contact must be at least 16 characters long, for a phone number with its formatting
             // mask.
-            if ((CName).Text == null || (CContact).Text == null || (CStreet).Text == null || (CContact).Text.Length < 16)
+            if ((CName).Text == null || (CName).Text == "" || (CContact).Text == null || (CStreet).Text == null || (CStreet).Text == "" || (CContact).Text.Length < 16)
             {
                 DisplayAlert("Оформление заказа", "Не все поля заполненны! Проверьте, личные данные!", "Ок");
                 sendOrders.IsEnabled = true;

@@ -113,7 +113,7 @@ namespace Vallaza.ViewsPage
             }
             else
             {
-                InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), Preferences.Get("pass", "11"));
+                await InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), Preferences.Get("pass", "11"));
             }
             Menu_item_command();
             RefreshDataAsync_Categories_list();
