@@ -41,6 +41,7 @@ namespace Firebase.Database.Query
         {
             _host = host;
             _path = path;
+            FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".firebase", host + ".json");
         }
 
         public ChildQuery Child(string resourceName)
@@ -70,7 +71,8 @@ namespace Firebase.Database.Query
 
         public Task DeleteAsync(TimeSpan? timeout = null) => Task.Run(() => Update(null));
 
-        string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".firebase", _host + ".json");
+        // The device's file when the query was made: work that runs later stays on that device.
+        readonly string FilePath;
 
         JObject Load() => File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
 
