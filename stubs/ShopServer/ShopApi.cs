@@ -52,7 +52,7 @@ namespace Vallaza.ShopServer
                     case "order.php": return CheckOrder(fields);
                     case "payment_orders.php": return CreatePayment(fields, origin);
                     case "payment_check.php": return CheckPayment(fields);
-                    case "payment_confirm.php": return method == "POST" ? ConfirmPayment(fields) : PaymentPage(fields);
+                    case "payment_confirm.php": return ConfirmPayment(fields, method == "POST");
                     case "payment_return.php": return PaymentReturn(fields);
                     case "add_called.php": return AddCalled(fields);
                     default: return NotFound(path);
@@ -294,22 +294,19 @@ namespace Vallaza.ShopServer
             return PaymentReply(payment);
         }
 
-        /// <summary>The payer's page: a form that posts back to its own address; showing it changes nothing.</summary>
-        private Reply PaymentPage(Dictionary<string, string> fields)
+        /// <summary>
+        /// The payer's page: shown (GET) it is a form that posts back to its own address and changes
+        /// nothing; its post, the payer's "pay", marks the payment and its order paid, then goes back
+        /// to the app.
+        /// </summary>
+        private Reply ConfirmPayment(Dictionary<string, string> fields, bool pay)
         {
             var payment = shop.Payments.FirstOrDefault(p => p.Id == Field(fields, "pay_id"));
             if (payment == null || payment.Status == "canceled")
                 return Html(404, "Платеж не найден");
-            return Html(200, "Заказ №" + payment.OrderId + ": " + Waiting,
-                "<form method=\"post\" action=\"" + WebUtility.HtmlEncode(payment.ConfirmationUrl) + "\"><button name=\"pay\" value=\"1\">Оплатить</button></form>");
-        }
-
-        /// <summary>The payer's "pay" on that form: marks the payment and its order paid, then goes back to the app.</summary>
-        private Reply ConfirmPayment(Dictionary<string, string> fields)
-        {
-            var payment = shop.Payments.FirstOrDefault(p => p.Id == Field(fields, "pay_id"));
-            if (payment == null || payment.Status == "canceled")
-                return Html(404, "Платеж не найден");
+            if (!pay)
+                return Html(200, "Заказ №" + payment.OrderId + ": " + Waiting,
+                    "<form method=\"post\" action=\"" + WebUtility.HtmlEncode(payment.ConfirmationUrl) + "\"><button name=\"pay\" value=\"1\">Оплатить</button></form>");
             payment.Status = "succeeded";
             payment.StatusText = Paid;
             foreach (var other in shop.Payments.Where(p => p.OrderId == payment.OrderId && p.Status == "pending"))

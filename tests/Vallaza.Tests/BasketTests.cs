@@ -16,6 +16,10 @@ namespace Vallaza.Tests
         static bool HasNode(string host, string path) =>
             new FirebaseClient(host).Child(path).OnceSingleAsync<object>().Result != null;
 
+        // The basket table's lines as (variant, count).
+        static IEnumerable<(int, int)> Lines(AppRun run) =>
+            run.Db<Basket>("select * from basket").Select(b => (b.Variants, b.Count)).OrderBy(b => b);
+
         static List<string> Texts(Element row) => AppRun.All<Label>(row).Select(l => l.Text).ToList();
 
         [Fact]
@@ -175,7 +179,7 @@ namespace Vallaza.Tests
                 run.Settle();
                 // The first short line is cut and the basket opened; the next waits for the next pass.
                 Assert.Single(Platform.Alerts, a => a.Title == "Внимвние");
-                Assert.Equal(new[] { (1012, 2), (1041, 2) }, run.Db<Basket>("select * from basket").Select(b => (b.Variants, b.Count)).OrderBy(b => b));
+                Assert.Equal(new[] { (1012, 2), (1041, 2) }, Lines(run));
                 Assert.Equal("В корзине 4 товаров на сумму 1600 руб.", AppRun.Field<Label>(page, "Col_tovar").Text);
                 Assert.Equal(2, run.Db<Variants>("select * from Variants where id=1012").Single().Stock);
             }
@@ -199,7 +203,7 @@ namespace Vallaza.Tests
                 }
                 Repeat();
                 var page = run.WaitFor<AddOrders_restart>();
-                Assert.Equal(new[] { (1011, 2), (1041, 1) }, run.Db<Basket>("select * from basket").Select(b => (b.Variants, b.Count)).OrderBy(b => b));
+                Assert.Equal(new[] { (1011, 2), (1041, 1) }, Lines(run));
                 Assert.True(run.RunUntil(() => AppRun.Field<Picker>(page, "Delivery_type").ItemsSource != null && AppRun.Field<Label>(page, "next_delivery").IsVisible));
                 Assert.Equal(2, AppRun.Field<StackLayout>(page, "basket_list").Children.Count);
                 Assert.Equal("В корзине 3 товаров на сумму 950 руб.", AppRun.Field<Label>(page, "Col_tovar").Text);
@@ -234,7 +238,7 @@ namespace Vallaza.Tests
                 Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Внимвние")));
                 run.WaitFor<Basket_view>();
                 Assert.Single(Platform.Alerts, a => a.Title == "Внимвние");
-                Assert.Equal(new[] { (1011, 1), (1041, 1) }, run.Db<Basket>("select * from basket").Select(b => (b.Variants, b.Count)).OrderBy(b => b));
+                Assert.Equal(new[] { (1011, 1), (1041, 1) }, Lines(run));
             }
         }
     }
