@@ -132,6 +132,26 @@ namespace Vallaza.Tests
                 Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Single().Variant_id == 1011));
                 AppRun.Click(AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "Button_min"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket where variants=1011").Single().Count == 1));
+
+                // "−" takes both lines of the product away; a chip's list then shows the card addable.
+                AppRun.Click(AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "Button_min"));
+                Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket").Count == 1));
+                Assert.Equal("1", run.Db<Product_view_class>("select add_basket from product where id=101").Single().Add_basket);
+                card = AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single());
+                picker = AppRun.Named<Picker>(card, "ccc");
+                picker.SelectedItem = ((IEnumerable<Variants>)picker.ItemsSource).Single(v => v.Id == 1012);
+                AppRun.Click(AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "Button_min"));
+                Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket").Count == 0));
+                Preferences.Set("children_id", 1);
+                run.Drawer("Акции");
+                run.WaitFor<Ivent_page>();
+                run.Open<Product_view>((int)MenuItemType.menu_list);
+                var strip = AppRun.Field<CollectionView>(page, "children_view");
+                AppRun.Tap(AppRun.Item(strip, AppRun.Items<Categories_children>(strip).Single(c => c.Id == 11)));
+                Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Count == 1));
+                add = AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "but_add");
+                Assert.Equal("В КОРЗИНУ", add.Text);
+                Assert.True(add.IsEnabled);
             }
         }
 

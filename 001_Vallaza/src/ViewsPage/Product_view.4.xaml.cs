@@ -127,13 +127,15 @@ namespace Vallaza.ViewsPage
         }
 
         /// <summary>
-        /// Takes one of the card's variant from the basket; the line goes at a count of 1.
+        /// Takes one of the card's variant from the basket; the line goes at a count of 1, and
+        /// with the product's last line the product is no longer flagged as in the basket.
         /// </summary>
         async void Button_OnTapped_min(object sender, EventArgs args)
         {
             string var = ((Button)sender).CommandParameter.ToString();
             await _connection.ExecuteAsync("update basket set count=count-1 where variants=?", var);
             await _connection.ExecuteAsync("delete from basket where variants=? and count<1", var);
+            await _connection.ExecuteAsync("update product set add_basket=False where id in (select product_id from variants where id=?) and id not in (select id_product from basket)", var);
             await GetCategoriesList();
         }
 
