@@ -105,7 +105,9 @@ namespace Vallaza.Tests
                 Preferences.Set("children_id", 11);
                 var page = run.Open<Product_view>((int)MenuItemType.menu_list);
                 var list = AppRun.Field<CollectionView>(page, "Categories_List2");
-                var card = AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single());
+                // The card of the list's only product, as shown now.
+                View Card() => AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single());
+                var card = Card();
                 var add = AppRun.Named<Button>(card, "but_add");
                 Assert.Equal("В КОРЗИНУ", add.Text);
                 Assert.Equal("350.00 руб.", AppRun.Named<Label>(card, "Price").Text);
@@ -114,33 +116,33 @@ namespace Vallaza.Tests
 
                 AppRun.Click(add);
                 run.RunUntil(() => AppRun.Items<Product_view_class>(list).Single().Add_basket == "1");
-                AppRun.Click(AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "Button_pl"));
+                AppRun.Click(AppRun.Named<Button>(Card(), "Button_pl"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket").Sum(b => b.Count) == 2));
                 var line = run.Db<Basket>("select * from basket").Single();
                 Assert.Equal(1011, line.Variants);
-                card = AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single());
+                card = Card();
                 Assert.Equal("В КОРЗИНЕ", AppRun.Named<Button>(card, "but_add").Text);
                 Assert.False(AppRun.Named<Button>(card, "but_add").IsEnabled);
 
                 var picker = AppRun.Named<Picker>(card, "ccc");
                 picker.SelectedItem = ((IEnumerable<Variants>)picker.ItemsSource).Single(v => v.Id == 1012);
-                card = AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single());
+                card = Card();
                 Assert.Equal("550.00 руб.", AppRun.Named<Label>(card, "Price").Text);
                 AppRun.Click(AppRun.Named<Button>(card, "Button_pl"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket").Count == 2));
                 // The list is loaded again, showing the cheapest variant.
                 Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Single().Variant_id == 1011));
-                AppRun.Click(AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "Button_min"));
+                AppRun.Click(AppRun.Named<Button>(Card(), "Button_min"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket where variants=1011").Single().Count == 1));
 
                 // "−" takes both lines of the product away; a chip's list then shows the card addable.
-                AppRun.Click(AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "Button_min"));
+                AppRun.Click(AppRun.Named<Button>(Card(), "Button_min"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket").Count == 1));
                 Assert.Equal("1", run.Db<Product_view_class>("select add_basket from product where id=101").Single().Add_basket);
-                card = AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single());
+                card = Card();
                 picker = AppRun.Named<Picker>(card, "ccc");
                 picker.SelectedItem = ((IEnumerable<Variants>)picker.ItemsSource).Single(v => v.Id == 1012);
-                AppRun.Click(AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "Button_min"));
+                AppRun.Click(AppRun.Named<Button>(Card(), "Button_min"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket").Count == 0));
                 Preferences.Set("children_id", 1);
                 run.Drawer("Акции");
@@ -149,7 +151,7 @@ namespace Vallaza.Tests
                 var strip = AppRun.Field<CollectionView>(page, "children_view");
                 AppRun.Tap(AppRun.Item(strip, AppRun.Items<Categories_children>(strip).Single(c => c.Id == 11)));
                 Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Count == 1));
-                add = AppRun.Named<Button>(AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single()), "but_add");
+                add = AppRun.Named<Button>(Card(), "but_add");
                 Assert.Equal("В КОРЗИНУ", add.Text);
                 Assert.True(add.IsEnabled);
             }
