@@ -60,19 +60,23 @@ namespace Vallaza
         public string  Body { get; set; } 
 
         /// <summary>
-        /// SQLite-net cannot store list or object properties as columns, so these four are filled
-        /// in from server replies rather than the local table.
+        /// SQLite-net cannot store list or object properties as columns, so these four are ignored
+        /// by the table and filled in from server replies.
         /// </summary>
         [DataMember]
+        [Ignore]
         public List<Images> Images { get; set; }
 
         [DataMember]
+        [Ignore]
         public Images Images_one { get; set; }
 
         [DataMember]
+        [Ignore]
         public List<Variants> Variants { get; set; }
 
         [DataMember]
+        [Ignore]
         public Variants Variants_one { get; set; }
 
         [DataMember]

@@ -55,6 +55,9 @@ namespace Vallaza.Tests
                 AssertAccountShown(page, user.Name, "+7(999)123-45-67", user.Email, "120", user.Adres);
                 Assert.Equal("79991234567", Preferences.Get("login", ""));
                 Assert.Equal(2, Preferences.Get("user_id", 0));
+                // The password goes to secure storage, not to the plain preferences.
+                Assert.False(Preferences.ContainsKey("pass"));
+                Assert.Equal("12345", SecureStorage.GetAsync("pass").Result);
 
                 run.Relaunch();
                 run.Drawer("Личный кабинет");
@@ -138,6 +141,7 @@ namespace Vallaza.Tests
                 Assert.False(AppRun.Field<StackLayout>(page, "gldiv").IsVisible);
                 Assert.Empty(run.Db<Account>("select * from account"));
                 Assert.False(Preferences.ContainsKey("login") || Preferences.ContainsKey("pass"));
+                Assert.Null(SecureStorage.GetAsync("pass").Result);
             }
         }
 

@@ -22,6 +22,15 @@ namespace Vallaza.Tests
 
         static List<string> Texts(Element row) => AppRun.All<Label>(row).Select(l => l.Text).ToList();
 
+        // The viewed order's "Повторить заказ", from its card on the orders list.
+        static void Repeat(AppRun run, int order)
+        {
+            var card = OrdersTests.Card(run.Open<Orders_list>(9), order);
+            AppRun.Click(AppRun.All<Button>(card).Single(b => b.Text == "Просмотреть"));
+            var view = run.WaitFor<View_Orders>();
+            AppRun.Click((Button)((StackLayout)AppRun.Field<CollectionView>(view, "basket_list").Footer).Children[0]);
+        }
+
         [Fact]
         public void Basket_shows_its_lines_and_plus_minus_change_them_down_to_the_empty_view()
         {
@@ -138,6 +147,9 @@ namespace Vallaza.Tests
                 Assert.True(run.RunUntil(() => !HasNode("https://orders-db.example/", "Vallaza/basket/+7(999)123-45-67")));
 
                 run.AddToBasket(3, 104, 1041, 1);
+                // The cloud copy of the basket cannot be deleted now; the order still goes on.
+                var cloud = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), ".firebase", "orders-db.example.json");
+                System.IO.File.WriteAllText(cloud, "");
                 Platform.AlertAnswer = a => a.Title == "Оплата онлайн";
                 page = run.Checkout();
                 AppRun.Click(AppRun.Field<Button>(page, "sendOrders"));
@@ -194,14 +206,7 @@ namespace Vallaza.Tests
                 run.AddToBasket(3, 104, 1041, 1);
                 var first = run.PlaceOrder();
                 run.AddToBasket(12, 102, 1021, 1);
-                void Repeat()
-                {
-                    var card = OrdersTests.Card(run.Open<Orders_list>(9), first.Id);
-                    AppRun.Click(AppRun.All<Button>(card).Single(b => b.Text == "Просмотреть"));
-                    var view = run.WaitFor<View_Orders>();
-                    AppRun.Click((Button)((StackLayout)AppRun.Field<CollectionView>(view, "basket_list").Footer).Children[0]);
-                }
-                Repeat();
+                Repeat(run, first.Id);
                 var page = run.WaitFor<AddOrders_restart>();
                 Assert.Equal(new[] { (1011, 2), (1041, 1) }, Lines(run));
                 Assert.True(run.RunUntil(() => AppRun.Field<Picker>(page, "Delivery_type").ItemsSource != null && AppRun.Field<Label>(page, "next_delivery").IsVisible));
@@ -234,11 +239,39 @@ namespace Vallaza.Tests
                 // Short of stock: the first short line is cut and the basket opened.
                 run.Server.Shop.Products.Single(p => p.Id == 101).Variants.Single(v => v.Id == 1011).Stock = 1;
                 run.Server.Shop.Products.Single(p => p.Id == 104).Variants.Single().Stock = 0;
-                Repeat();
+                Repeat(run, first.Id);
                 Assert.True(run.RunUntil(() => Platform.Alerts.Any(a => a.Title == "Внимвние")));
                 run.WaitFor<Basket_view>();
                 Assert.Single(Platform.Alerts, a => a.Title == "Внимвние");
                 Assert.Equal(new[] { (1011, 1), (1041, 1) }, Lines(run));
+            }
+        }
+
+        [Fact]
+        public void Repeat_checkout_opens_without_images_or_delivery_types_and_offline()
+        {
+            using (var run = AppRun.Start())
+            {
+                run.AddToBasket(3, 104, 1041, 1);
+                var order = run.PlaceOrder();
+                run.Db<Images>("delete from Images");
+                run.Db<Type_Delivery>("delete from type_Delivery");
+                lock (run.Server.Shop)
+                    run.Server.Shop.Deliveries.Clear();
+                Repeat(run, order.Id);
+                var page = run.WaitFor<AddOrders_restart>();
+                Assert.True(run.RunUntil(() => AppRun.Field<StackLayout>(page, "basket_list").Children.Count == 1));
+                Assert.Equal("В корзине 1 товаров на сумму 250 руб.", AppRun.Field<Label>(page, "Col_tovar").Text);
+                Assert.False(AppRun.Field<Label>(page, "next_delivery").IsVisible);
+
+                // Offline no server answers; the page opens on what is stored and cannot send.
+                ((Plugin.Connectivity.ConnectivityImplementation)Plugin.Connectivity.CrossConnectivity.Current).IsConnected = false;
+                Preferences.Set("link_main", "http://127.0.0.1:9/");
+                Repeat(run, order.Id);
+                page = run.WaitFor<AddOrders_restart>();
+                Assert.Contains("Нет соединения с интернетом!", Plugin.Toast.CrossToastPopUp.Shown);
+                Assert.False(AppRun.Field<Button>(page, "sendOrders").IsEnabled);
+                Assert.Equal(new[] { (1041, 1) }, Lines(run));
             }
         }
     }

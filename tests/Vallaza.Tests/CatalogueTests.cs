@@ -99,8 +99,11 @@ namespace Vallaza.Tests
         [Fact]
         public void Product_card_adds_to_the_basket_once_per_variant_and_the_picker_switches_the_variant()
         {
-            using (var run = AppRun.Start())
+            using (var run = AppRun.Start(launch: false))
             {
+                // A whole-number price, as the shop may send one.
+                run.Server.Shop.Products.Single(p => p.Id == 104).Variants.Single().Price = "250";
+                run.Launch();
                 run.LogIn();
                 Preferences.Set("children_id", 11);
                 var page = run.Open<Product_view>((int)MenuItemType.menu_list);
@@ -154,6 +157,14 @@ namespace Vallaza.Tests
                 add = AppRun.Named<Button>(Card(), "but_add");
                 Assert.Equal("В КОРЗИНУ", add.Text);
                 Assert.True(add.IsEnabled);
+
+                // 5% of the whole-number price 250.
+                Preferences.Set("children_id", 3);
+                run.Drawer("Акции");
+                run.WaitFor<Ivent_page>();
+                run.Open<Product_view>((int)MenuItemType.menu_list);
+                Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Select(p => p.Id).SequenceEqual(new[] { 104 })));
+                Assert.Equal("12", AppRun.Named<StackLayout>(Card(), "stcach").Children.OfType<Label>().Single().Text);
             }
         }
 
@@ -292,6 +303,14 @@ namespace Vallaza.Tests
                     string.Join(",", run.Db<Baners>("select * from Baners").Select(b => b.Filename)),
                     string.Join(",", run.Db<Type_contact>("select * from type_contact").Select(p => p.Id)),
                 });
+
+                // The product download lowers its loader flag once every row of a large catalogue is stored.
+                lock (run.Server.Shop)
+                    for (int id = 1000; id < 1300; id++)
+                        run.Server.Shop.Products.Add(new Vallaza.ShopServer.Product { Id = id, MetaTitle = "Товар " + id, Cash = "5" });
+                InternetConnectGetPost.RefreshDataAsync_Product();
+                Assert.True(run.RunUntil(() => Preferences.Get("check_loader", 1) == 0));
+                Assert.Equal(304, run.Db<Product>("select id from product").Count);
 
                 RefreshAll();
                 var shop = run.Server.Shop;

@@ -36,6 +36,15 @@ namespace Vallaza.Tests
             using (var run = AppRun.Start())
             {
                 var page = run.Open<Orders_list>(9);
+                // A home tap's highlight is reset once, a second after that tap.
+                var home = AppRun.Field<StackLayout>(page, "stckHome");
+                AppRun.Tap(home);
+                run.Settle(2.5);
+                AppRun.Tap(home);
+                run.Settle(0.7);
+                Assert.Equal(1, home.Opacity);
+                run.Settle(0.6);
+                Assert.Equal(0.8, home.Opacity);
                 var empty = AppRun.Field<StackLayout>(page, "Col_order");
                 Assert.True(empty.IsVisible);
                 Assert.False(AppRun.Field<FlexLayout>(page, "order_list").IsVisible);

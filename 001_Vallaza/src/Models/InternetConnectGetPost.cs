@@ -415,7 +415,7 @@ namespace Vallaza.Models
                                     for (int i_1 = 0; i_1 < trends_new_images.Count; i_1++)
                                     {
                                         var ans_item_images = trends_new_images[i_1];
-                                        _connection.InsertAsync(ans_item_images);
+                                        await _connection.InsertAsync(ans_item_images);
                                     }
                             }
                             // Variants rows are inserted as received; product_add_basket later
@@ -428,10 +428,10 @@ namespace Vallaza.Models
                                     var ans_item_variants = trends_new_variants[i_1];
                                     var trends_new_variants1 = _connection.QueryAsync<Variants>("SELECT  * FROM Variants " +
                                     "").Result;
-                                    _connection.InsertAsync(ans_item_variants);
+                                    await _connection.InsertAsync(ans_item_variants);
                                 }
                             }
-                            _connection.InsertAsync(ans_item);
+                            await _connection.InsertAsync(ans_item);
                         }
                     }
                 }

@@ -64,7 +64,7 @@ namespace Vallaza.ViewsPage
         /// <summary>
         /// Статус устройства
         /// </summary>
-        readonly bool alive = true;
+        readonly bool alive = false;
          /// <summary>
          /// Количество товаров в корзине
          /// </summary>
@@ -148,8 +148,8 @@ namespace Vallaza.ViewsPage
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
-                // Restores the pressed look after one second. The timer repeats as long as alive
-                // is true, which never changes, so it keeps firing.
+                // Restores the pressed look after one second. The timer repeats only while alive
+                // is true, and it is false, so it fires once.
                 Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
@@ -226,7 +226,7 @@ namespace Vallaza.ViewsPage
             {
                 // Refreshes authorization with the stored login and password. This call is not
                 // awaited, so the queries below may run before it completes.
-                InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), Preferences.Get("pass", "11"));
+                InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), await SecureStorage.GetAsync("pass") ?? "11");
             }
             // .Result blocks the UI thread until SQLite answers. The account row count decides
             // both the cash column and whether the bonus widgets are shown.
@@ -238,7 +238,7 @@ namespace Vallaza.ViewsPage
                 // fraction cut at the first '.'. Example: price 1500 and cash 5 give 75.0, cut to
                 // "75". With no account the queries return no cash column, so Cash stays at its
                 // default and the bonus total is zero.
-                cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash";
+                cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash";
             }
             else
             {
@@ -694,7 +694,7 @@ namespace Vallaza.ViewsPage
                         {
                             AuthTokenAsyncFactory = () => Task.FromResult("YOUR_FIREBASE_AUTH_TOKEN")
                         }).Child("Vallaza").Child("basket").Child(Preferences.Get("Contact_info", Preferences.Get("FirebaseInstanceId", "0")));
-                    await Deletedata.DeleteAsync();
+                    try { await Deletedata.DeleteAsync(); } catch (Exception) { }
 
 
 

@@ -39,7 +39,7 @@ namespace Vallaza.ViewsPage
         ICommand shortPressCommandSelection;
         ICommand shortPressCommandSelectionCategories;
         string cash_price = "";
-        private readonly bool alive = true;
+        private readonly bool alive = false;
         //Отслеживание перемещения по категориям
         public ICommand ShortPressCommandSelection
         {
@@ -86,8 +86,8 @@ namespace Vallaza.ViewsPage
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
-                // The timer restores the footer tile to its resting look after one second; it
-                // keeps running because alive is always true.
+                // The timer restores the footer tile to its resting look after one second, once,
+                // as alive is false.
                 Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
@@ -154,7 +154,7 @@ namespace Vallaza.ViewsPage
             }
             else
             {
-                InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), Preferences.Get("pass", "11"));
+                InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), await SecureStorage.GetAsync("pass") ?? "11");
             }
             //Запрашиваем авторизованность аккаунта
             var trends = _connection.QueryAsync<Account>("select * from account").Result;
@@ -163,7 +163,7 @@ namespace Vallaza.ViewsPage
                 // For each product, takes the cheapest variant price, multiplies by
                 // product.cash/100, and keeps the text before the decimal point as whole bonus
                 // rubles; e.g. price 250 and cash 4 gives "10.0", kept as "10".
-                cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash";
+                cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash";
             }
             else
             {
@@ -232,7 +232,8 @@ namespace Vallaza.ViewsPage
             // exists for logged-in users.
             var settings = new JsonSerializerSettings { };
             //Сумма расчета доставки
-            float Check = await InternetConnectGetPost.Check_Cost_Delivery(JsonConvert.SerializeObject(total), trends[0].Id.ToString());
+            // With no delivery types stored, no cost is asked for and the cost is zero.
+            float Check = trends.Count > 0 ? await InternetConnectGetPost.Check_Cost_Delivery(JsonConvert.SerializeObject(total), trends[0].Id.ToString()) : 0;
             Check_Cost_Deliverys = Check;
             // A zero cost hides the cost line and shows plain names in the picker instead of names
             // with price.
@@ -327,9 +328,9 @@ namespace Vallaza.ViewsPage
                 Sum_total += trends[i].Price * trends[i].Count;
                 next_bals.Text = "Вам будет начисленно " + Cash_temp_total + " бонусных рублей";
                 var imagesadd = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=" + trends[i].Id_product).Result;
-                // Only the first image is used; a product with no image rows makes imagesadd empty
-                // and this indexing throws.
-                trends[i].Images_one = imagesadd[0];
+                // Only the first image is used; a product with no image rows keeps Images_one unset.
+                if (imagesadd.Count != 0)
+                    trends[i].Images_one = imagesadd[0];
             }
 
             Col_tovar.Text = "В корзине " + Col_total + " товаров на сумму " + Sum_total + " руб.";
@@ -351,8 +352,8 @@ namespace Vallaza.ViewsPage
             var trends1 = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body" + cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants").Result;
             // Stock is checked one variant at a time against the server; any shortfall lowers
             // local stock and basket count to what is available and sends the user back to the
-            // basket; later variants are not checked on this pass.
-            for (int i = 0; i < trends1.Count; i++)
+            // basket; later variants are not checked on this pass, and none offline.
+            for (int i = 0; CrossConnectivity.Current.IsConnected && i < trends1.Count; i++)
             {
 
                 Uri URL = new Uri(Preferences.Get("link_main", "") + "/application_v2/main.php");
@@ -420,7 +421,7 @@ namespace Vallaza.ViewsPage
             var trends2 = _connection.QueryAsync<Account>("select * from account").Result;
             if (trends2.Count > 0)
             {
-                cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash";
+                cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash";
                 bals_stack.IsVisible = true;
                 next_bals.IsVisible = true;
             }

@@ -65,7 +65,7 @@ namespace Vallaza.ViewsPage
         /// Never set to false here, so the timer started on each home tap keeps firing every half
         /// second for the page's lifetime.
         /// </summary>
-        private bool alive = true;
+        private bool alive = false;
 
         public async Task FilterOverlays_otklAsync()
         {
@@ -98,7 +98,7 @@ namespace Vallaza.ViewsPage
                 stckHome.BackgroundColor = Color.FromHex("11183c");
 
                 // The tap flashes the home tab brighter. After 0.5 s, Opacity_stck restores 0.8
-                // and the darker colour, and it repeats while alive is true.
+                // and the darker colour once, as alive is false.
                 Device.StartTimer(TimeSpan.FromSeconds(0.5), Opacity_stck);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;

@@ -25,7 +25,7 @@ namespace Vallaza.ViewsPage
         /// in the type_Delivery table read through it.
         /// </summary>
         SQLiteAsyncConnection _connection;
-        private readonly bool alive = true;
+        private readonly bool alive = false;
         private ICommand vw;
         /// <summary>
         /// Bound from the category menu template in the XAML via x:Reference nDelivery_page;
@@ -97,7 +97,7 @@ namespace Vallaza.ViewsPage
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
                 // The highlight is reset one second later; Opacity_stck returns alive, which is
-                // always true, so the timer keeps firing every second.
+                // false, so the timer fires once.
                 Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;

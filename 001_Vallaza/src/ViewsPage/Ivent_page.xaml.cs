@@ -21,7 +21,7 @@ namespace Vallaza.ViewsPage
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Ivent_page : ContentPage
     {
-        readonly bool alive = true;
+        readonly bool alive = false;
         SQLiteAsyncConnection _connection;
 
         ICommand xr;
@@ -57,8 +57,7 @@ namespace Vallaza.ViewsPage
                 stckHome.BackgroundColor = Color.FromHex("11183c");
 
                 // Restores the idle look of the menu button one second after a tap. The callback
-                // returns alive, which is always true, so this timer keeps firing every second and
-                // reapplies that look for as long as the app runs.
+                // returns alive, which is false, so this timer fires once.
                 Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
 
                 FilterOverlay.Opacity = 1;

@@ -56,7 +56,7 @@ namespace Vallaza.ViewsPage
           
             
         }
-        bool alive = true;
+        bool alive = false;
 
         public Ivent_prevew()
         {
@@ -149,15 +149,16 @@ namespace Vallaza.ViewsPage
         }
       
         /// <summary>
-        /// Timer callback. Returning alive keeps the timer repeating at its interval for as long as
-        /// alive is true. Only the Home button is restored here, whichever button started the
-        /// timer.
+        /// Timer callback. Returning alive, which is false, runs the timer once. Every button is
+        /// restored here, whichever button started the timer.
         /// </summary>
         bool Opacity_stck()
         {
 
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
+            stckOrders.Opacity = stckIvents.Opacity = stckBascket.Opacity = 0.8;
+            stckOrders.BackgroundColor = stckIvents.BackgroundColor = stckBascket.BackgroundColor = Color.FromHex("1a224d");
 
             return alive;
 

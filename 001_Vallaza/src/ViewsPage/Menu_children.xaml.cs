@@ -121,13 +121,15 @@ namespace Vallaza.ViewsPage
             };
             stckBascket.GestureRecognizers.Add(tapimages_bascket);
         }
-        private bool alive = true;
+        private bool alive = false;
         private bool Opacity_stck()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("1a224d");
-            // The timer repeats for as long as alive stays true. Only stckHome is reset here, even
-            // when another tab started the timer.
+            stckOrders.Opacity = stckIvents.Opacity = stckBascket.Opacity = 0.8;
+            stckOrders.BackgroundColor = stckIvents.BackgroundColor = stckBascket.BackgroundColor = Xamarin.Forms.Color.FromHex("1a224d");
+            // alive is false, so the timer runs once. Every tab is reset here, whichever tab
+            // started the timer.
             return alive;
         }
        private async Task Menu_item_command()

@@ -123,9 +123,9 @@ namespace Vallaza.ViewsPage
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
-            // Returning alive makes this timer repeat every second, so the home tab keeps being
-            // reset to its idle look, not just once after a tap.
-            return alive;
+            // Returning false stops this timer after its first run, so the home tab is reset to
+            // its idle look once after a tap; alive keeps the banner timer going.
+            return false;
         }
         void Menu_item_command()
         {
@@ -192,7 +192,7 @@ namespace Vallaza.ViewsPage
                 await RefreshDataAsync_Categories();
                 await InternetConnectGetPost.RefreshDataAsyncCategoriesProduct();
                 InternetConnectGetPost.Refresh_firebase_id();
-                InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), Preferences.Get("pass", "11"));
+                InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), await SecureStorage.GetAsync("pass") ?? "11");
                 InternetConnectGetPost.RefreshDataAsync_Product();
             }
             

@@ -67,11 +67,10 @@ namespace Vallaza.ViewsPage
             };
             stckBascket.GestureRecognizers.Add(tapGestureRecognizer_stckBascket);
         }
-        bool alive = true;
+        bool alive = false;
         /// <summary>
         /// Timer callback that restores the Home button's idle look one second after a tap. It
-        /// returns alive, which is always true, so the timer repeats every second and never stops.
-        /// Each new Home tap starts one more such timer.
+        /// returns alive, which is false, so the timer runs once.
         /// </summary>
         bool Opacity_stck()
         {

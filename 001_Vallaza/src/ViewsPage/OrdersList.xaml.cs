@@ -57,7 +57,7 @@ namespace Vallaza.ViewsPage
             await FilterOverlay.TranslateTo(-500, 0);
             FilterOverlay.Opacity = 0;
         }
-        private readonly bool alive = true;
+        private readonly bool alive = false;
         public Orders_list()
         {
             // The home indicator auto-hide is requested only on iOS versions above 11.
@@ -80,7 +80,7 @@ namespace Vallaza.ViewsPage
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
                 // Restores the dimmed home tab look after one second; the timer stops after its
-                // first run only if alive is false, otherwise it repeats every second.
+                // first run, as alive is false.
                 Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
@@ -115,7 +115,6 @@ namespace Vallaza.ViewsPage
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
-            // alive is always true, so this timer keeps firing for the life of the page.
             return alive;
         }
         async Task Menu_item_command()
@@ -142,7 +141,7 @@ namespace Vallaza.ViewsPage
             });
             // Re-authorization runs in the background with the stored credentials, so the order
             // checks below may run before it finishes.
-            InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), Preferences.Get("pass", "11"));
+            InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), await SecureStorage.GetAsync("pass") ?? "11");
             stckIvents.Opacity = 0.8;
             stckBascket.Opacity = 0.8;
             stckHome.Opacity = 0.8;

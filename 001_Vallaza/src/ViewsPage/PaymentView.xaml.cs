@@ -52,7 +52,7 @@ namespace Vallaza.ViewsPage
             Preferences.Set("children_id", Convert.ToInt32(((Label)Sender).Text));
             await RootPage.NavigateFromMenu(4);
         }
-        bool alive = true;
+        bool alive = false;
         string Return_url_NEW;
         readonly SQLiteAsyncConnection _connection;
         public PaymentView()
@@ -68,8 +68,8 @@ namespace Vallaza.ViewsPage
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
-                // The timer callback runs once per second and keeps repeating while alive is true;
-                // the one-second gap leaves the highlight visible before it resets.
+                // The timer callback runs once, as alive is false; the one-second gap leaves the
+                // highlight visible before it resets.
                 Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;

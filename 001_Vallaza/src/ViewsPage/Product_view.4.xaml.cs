@@ -76,7 +76,7 @@ namespace Vallaza.ViewsPage
             // Every return to the page reloads the list and the category panel from the local
             // tables.
             cash_price = _connection.QueryAsync<Account>("select * from account").Result.Count > 0
-                ? ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash"
+                ? ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash"
                 : "";
             var categories = _connection.QueryAsync<Categories>("SELECT * FROM categories").Result;
             foreach (var category in categories)

@@ -19,7 +19,7 @@ namespace Vallaza.ViewsPage
                 // Fire-and-forget call: it is not awaited, so the catch below only sees exceptions
                 // thrown before its first await, and any later failure goes unobserved. When no
                 // credentials are stored, "0" is sent for both login and password.
-                Async_delete_accounts(Preferences.Get("login", "0"), Preferences.Get("pass", "0"));
+                Async_delete_accounts(Preferences.Get("login", "0"), await SecureStorage.GetAsync("pass") ?? "0");
 
             }
             catch (Exception ex)

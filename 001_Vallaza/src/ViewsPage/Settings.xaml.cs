@@ -34,7 +34,7 @@ namespace Vallaza.ViewsPage
             await FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
         }
-        readonly bool alive = true;
+        readonly bool alive = false;
         public Settings()
         {
             if (Device.RuntimePlatform == "iOS")
@@ -113,7 +113,7 @@ namespace Vallaza.ViewsPage
             }
             else
             {
-                await InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), Preferences.Get("pass", "11"));
+                await InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), await SecureStorage.GetAsync("pass") ?? "11");
             }
             Menu_item_command();
             RefreshDataAsync_Categories_list();
@@ -277,7 +277,7 @@ namespace Vallaza.ViewsPage
             await Task.Delay(100);
             await _connection.QueryAsync<Account>("delete from account");
             Preferences.Remove("login");
-            Preferences.Remove("pass");
+            SecureStorage.Remove("pass");
             RefreshDataAccount();
 
         }
@@ -301,7 +301,7 @@ namespace Vallaza.ViewsPage
             }
             else
             {
-                Async_delete_accounts(Preferences.Get("login", "11"), Preferences.Get("pass", "11"));
+                Async_delete_accounts(Preferences.Get("login", "11"), await SecureStorage.GetAsync("pass") ?? "11");
             }
 
 
@@ -340,7 +340,7 @@ namespace Vallaza.ViewsPage
                         {
                             await DependencyService.Get<App.ISQLiteConnector>().GetConnection().QueryAsync<Account>("delete from account");
                             Preferences.Remove("login");
-                            Preferences.Remove("pass");
+                            SecureStorage.Remove("pass");
                             RefreshDataAccount();
                             await DisplayAlert("Удаление аккаунта", "Аккаунт успешно удален!", "Ок");
 
@@ -405,7 +405,7 @@ namespace Vallaza.ViewsPage
                         if (rees.Id > 1 & rees.Enabled == 1)
                         {
                             Preferences.Set("login", login);
-                            Preferences.Set("pass", pass);
+                            await SecureStorage.SetAsync("pass", pass);
                             await _connection.QueryAsync<Account>("delete from account");
                             if (_connection.QueryAsync<Account>("select * from account").Result.Count == 0)
                             {

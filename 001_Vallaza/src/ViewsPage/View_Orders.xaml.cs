@@ -78,7 +78,7 @@ namespace Vallaza.ViewsPage
 
 		private string cash_price = "";
 
-		private bool alive = true;
+		private bool alive = false;
 
 		public View_Orders()
 		{
@@ -97,7 +97,7 @@ namespace Vallaza.ViewsPage
 				// The cash column is added only when an account row exists. It takes the lowest
 				// variant price, divides by 100, multiplies by product.cash and cuts the text at
 				// the first '.'. A price of 250 with cash 10 gives 25.0, shown as 25.
-				cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash";
+				cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash";
 			}
 			else
 			{
@@ -108,8 +108,7 @@ namespace Vallaza.ViewsPage
 			{
 				stckHome.Opacity = 1.0;
 				stckHome.BackgroundColor = Color.FromHex("11183c");
-				// The timer returns alive, which is never set to false here, so it keeps restoring
-				// the Home tab style every second for as long as the page lives.
+				// The timer returns alive, which is false, so it restores the Home tab style once.
 				Device.StartTimer(TimeSpan.FromSeconds(1.0), Opacity_stck);
 				FilterOverlay.Opacity = 1.0;
 				FilterOverlay.IsVisible = true;
@@ -170,7 +169,7 @@ namespace Vallaza.ViewsPage
 			// or logout made on another page.
 			if (_connection.QueryAsync<Account>("select * from account", new object[0]).Result.Count > 0)
 			{
-				cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash";
+				cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash";
 			}
 			else
 			{

@@ -57,7 +57,7 @@ namespace Vallaza.ViewsPage
         /// <summary>
         /// Stays true, which is why the timer started from the home tab never stops.
         /// </summary>
-        readonly bool alive = true;//Задаем начальный параметр для обсервера профис,если false он выключается
+        readonly bool alive = false;//Задаем начальный параметр для обсервера профис,если false он выключается
 
         [Obsolete]
         private MainPage RootPage => Application.Current.MainPage as MainPage;
@@ -91,8 +91,7 @@ namespace Vallaza.ViewsPage
                     // again.
                     stckHome.Opacity = 1;
                     stckHome.BackgroundColor = Color.FromHex("#11183c");
-                    // Opacity_stck returns alive, which is always true, so this timer repeats
-                    // every second after the first tap.
+                    // Opacity_stck returns alive, which is false, so this timer fires once.
                     Device.StartTimer(TimeSpan.FromSeconds(1), () => Opacity_stck());
                     //Тэг мейн
                     FilterOverlay.Opacity = 1;
@@ -198,7 +197,7 @@ namespace Vallaza.ViewsPage
                 // leading comma, spliced into the select lists below. It takes the lowest variant
                 // price, divides by 100 and multiplies by product.cash, then cuts the text at the
                 // first '.'. For example, a computed value of 75.5 is shown as 75.
-                cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100*product.cash, '.')-1) as cash";
+                cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash";
             }
             else
             {
