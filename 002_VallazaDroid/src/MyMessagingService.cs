@@ -78,10 +78,11 @@ namespace Vallaza.Droid
             data.TryGetValue("body", out String? firebase_body);
 
 
-            this.SendNotification(firebase_title, firebase_body);
+            // A tap on the notification opens MainActivity with the data as extras.
+            this.SendNotification(firebase_title, firebase_body, PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable));
         }
 
-        private void SendNotification(string title, string body)
+        private void SendNotification(string title, string body, PendingIntent contentIntent = null)
         {
             Android.Util.Log.Debug(TAG, " пункт 3 F1irebase: ");
             var notificationManager = (NotificationManager)this.GetSystemService(Context.NotificationService);
@@ -105,7 +106,8 @@ namespace Vallaza.Droid
                 .SetContentTitle(title)
                 .SetContentText(body)
                 .SetSmallIcon(Resource.Drawable.logo_notification)
-                .SetPriority((int)NotificationPriority.Default);
+                .SetPriority((int)NotificationPriority.Default)
+                .SetContentIntent(contentIntent);
 
             // A random id keeps each notification separate instead of replacing the last; ids can
             // collide.

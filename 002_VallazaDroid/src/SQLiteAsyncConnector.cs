@@ -21,13 +21,14 @@ namespace Vallaza.Droid
                 string docfolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 string path = System.IO.Path.Combine(docfolder, "database_Vallaza_newbd.db");
 
-                // The packaged database is copied once, on first run; afterwards the local copy is
-                // kept and only its schema is checked.
+                // The packaged database is copied once, on first run, to a temporary file that takes
+                // the database's name only when complete; afterwards the local copy is kept and only
+                // its schema is checked.
                 if (!File.Exists(path))
                 {
                     var context = Android.App.Application.Context;
                     Stream ds_database = context.Assets.Open("database_Vallaza_newbd.db");
-                    FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate);
+                    FileStream fileStream = new FileStream(path + ".tmp", FileMode.Create);
                     // Copies in 1 KB chunks until Read returns 0 at end of asset.
                     var length = 1024;
                     byte[] buffer = new byte[length];
@@ -39,6 +40,7 @@ namespace Vallaza.Droid
                     fileStream.Flush();
                     fileStream.Close();
                     ds_database.Close();
+                    File.Move(path + ".tmp", path);
                 }
                 else
                 {
@@ -65,6 +67,7 @@ namespace Vallaza.Droid
                             System.Console.WriteLine("Нет поля NamePrice:" + ex.Message);
                         }
                     }
+                    db2.Close();
                 }
                 // Dates are stored as ticks; this must match how existing rows were written.
                 var db = new SQLiteAsyncConnection(path, storeDateTimeAsTicks: true);
@@ -72,6 +75,7 @@ namespace Vallaza.Droid
             }
             catch (Exception ex)
             {
+                Android.Util.Log.Error("SQLiteAsyncConnector", ex.ToString());
             }
             return null;
         }

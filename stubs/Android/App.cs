@@ -106,6 +106,24 @@ namespace Android.App
         public string Text { get; internal set; }
         public string ChannelId { get; internal set; }
         public int SmallIcon { get; internal set; }
+        // What a tap on the notification starts; none, and the tap does nothing.
+        public PendingIntent ContentIntent { get; internal set; }
+    }
+
+    [Flags]
+    public enum PendingIntentFlags
+    {
+        Immutable = 0x4000000,
+        OneShot = 0x40000000,
+    }
+
+    // An intent handed to the system to start later, as a notification's tap does.
+    public class PendingIntent
+    {
+        public Content.Intent Intent { get; private set; }
+
+        public static PendingIntent GetActivity(Content.Context context, int requestCode, Content.Intent intent, PendingIntentFlags flags) =>
+            new PendingIntent { Intent = intent };
     }
 
     public class NotificationChannel

@@ -129,5 +129,11 @@ namespace Android.Util
             Console.WriteLine($"D/{tag}: {msg}");
             return 0;
         }
+
+        public static int Error(string tag, string msg)
+        {
+            Console.WriteLine($"E/{tag}: {msg}");
+            return 0;
+        }
     }
 }

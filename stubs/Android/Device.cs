@@ -199,12 +199,19 @@ namespace AndroidX.Core.App
 
             public Builder SetPriority(int priority) => this;
 
+            public Builder SetContentIntent(Android.App.PendingIntent intent)
+            {
+                _notification.ContentIntent = intent;
+                return this;
+            }
+
             public Android.App.Notification Build() => new Android.App.Notification
             {
                 ChannelId = _notification.ChannelId,
                 Title = _notification.Title,
                 Text = _notification.Text,
                 SmallIcon = _notification.SmallIcon,
+                ContentIntent = _notification.ContentIntent,
             };
         }
     }

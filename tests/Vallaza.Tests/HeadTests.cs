@@ -35,6 +35,8 @@ namespace Vallaza.Tests
                     var notification = NotificationManager.Posted.Single(n => n.Title == "Заказ " + type);
                     Assert.Equal(("Текст " + type, "com.pridebex.Vallaza"), (notification.Text, notification.ChannelId));
                     Assert.Equal(type, Preferences.Get("type_notification", "0"));
+                    // A tap on it opens MainActivity with the push's data.
+                    Assert.Equal((typeof(MainActivity), type), (notification.ContentIntent.Intent.Component, notification.ContentIntent.Intent.Extras["type_notification"]));
 
                     run.Drawer("Меню");
                     Assert.True(run.RunUntil(() => Platform.ShownPages.Any(p => p.GetType() == page)));
