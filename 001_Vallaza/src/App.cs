@@ -64,7 +64,7 @@ namespace Vallaza
             MainPage = new MainPage();
 
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.NavigationPage.SetPrefersLargeTitles(
-                   new NavigationPage(new MainPage())
+                   ((NavigationPage)((MainPage)MainPage).Detail)
                    .On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
 
         }

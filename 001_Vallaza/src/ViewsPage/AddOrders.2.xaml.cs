@@ -98,7 +98,7 @@ namespace Vallaza.ViewsPage
 
                     if (content.ToString() != "Not orders")
                     {
-                        if (content.ToString() != null || content.ToString() == "")
+                        if (content.ToString() != null && content.ToString() != "")
                         {
                             IdOrd = content.ToString();
                             if (Bals != "0") { _connection.QueryAsync<Account>("update  account set  bals=0"); }
