@@ -95,7 +95,7 @@ namespace Vallaza.ViewsPage
                     // the new order id.
                     if (data.ToString() != "Not orders")
                     {
-                        if (data.ToString() != null || data.ToString() == "")
+                        if (data.ToString() != null && data.ToString() != "")
                         {
                             // IdOrd takes the raw response body. Convert.ToInt32 further down
                             // throws on any non-numeric body, such as the default "Не выдан", and
