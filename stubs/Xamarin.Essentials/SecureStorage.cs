@@ -34,6 +34,9 @@ namespace Xamarin.Essentials
             ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(StorePath))
             : new Dictionary<string, string>();
 
+        static void Save(Dictionary<string, string> values) =>
+            File.WriteAllText(StorePath, JsonConvert.SerializeObject(values, Formatting.Indented));
+
         public static Task<string> GetAsync(string key)
         {
             lock (Sync)
@@ -45,7 +48,7 @@ namespace Xamarin.Essentials
                 Array.Copy(data, iv, iv.Length);
                 using (var aes = Cipher())
                 using (var decryptor = aes.CreateDecryptor(aes.Key, iv))
-                    return Task.FromResult(Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 16, data.Length - 16)));
+                    return Task.FromResult(Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, iv.Length, data.Length - iv.Length)));
             }
         }
 
@@ -64,7 +67,7 @@ namespace Xamarin.Essentials
                     sealedValue.CopyTo(data, aes.IV.Length);
                     values[key] = Convert.ToBase64String(data);
                 }
-                File.WriteAllText(StorePath, JsonConvert.SerializeObject(values, Formatting.Indented));
+                Save(values);
                 return Task.CompletedTask;
             }
         }
@@ -75,7 +78,7 @@ namespace Xamarin.Essentials
             {
                 var values = Load();
                 var removed = values.Remove(key);
-                File.WriteAllText(StorePath, JsonConvert.SerializeObject(values, Formatting.Indented));
+                Save(values);
                 return removed;
             }
         }

@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Firebase.Database;
+using Plugin.Connectivity;
+using Plugin.Toast;
 using Vallaza.ViewsPage;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -148,8 +152,8 @@ namespace Vallaza.Tests
 
                 run.AddToBasket(3, 104, 1041, 1);
                 // The cloud copy of the basket cannot be deleted now; the order still goes on.
-                var cloud = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), ".firebase", "orders-db.example.json");
-                System.IO.File.WriteAllText(cloud, "");
+                var cloud = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".firebase", "orders-db.example.json");
+                File.WriteAllText(cloud, "");
                 Platform.AlertAnswer = a => a.Title == "Оплата онлайн";
                 page = run.Checkout();
                 AppRun.Click(AppRun.Field<Button>(page, "sendOrders"));
@@ -265,11 +269,11 @@ namespace Vallaza.Tests
                 Assert.False(AppRun.Field<Label>(page, "next_delivery").IsVisible);
 
                 // Offline no server answers; the page opens on what is stored and cannot send.
-                ((Plugin.Connectivity.ConnectivityImplementation)Plugin.Connectivity.CrossConnectivity.Current).IsConnected = false;
+                ((ConnectivityImplementation)CrossConnectivity.Current).IsConnected = false;
                 Preferences.Set("link_main", "http://127.0.0.1:9/");
                 Repeat(run, order.Id);
                 page = run.WaitFor<AddOrders_restart>();
-                Assert.Contains("Нет соединения с интернетом!", Plugin.Toast.CrossToastPopUp.Shown);
+                Assert.Contains("Нет соединения с интернетом!", CrossToastPopUp.Shown);
                 Assert.False(AppRun.Field<Button>(page, "sendOrders").IsEnabled);
                 Assert.Equal(new[] { (1041, 1) }, Lines(run));
             }

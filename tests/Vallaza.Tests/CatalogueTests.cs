@@ -110,6 +110,14 @@ namespace Vallaza.Tests
                 var list = AppRun.Field<CollectionView>(page, "Categories_List2");
                 // The card of the list's only product, as shown now.
                 View Card() => AppRun.Item(list, AppRun.Items<Product_view_class>(list).Single());
+                // The product list of a category, opened again from another section.
+                void Reopen(int category)
+                {
+                    Preferences.Set("children_id", category);
+                    run.Drawer("Акции");
+                    run.WaitFor<Ivent_page>();
+                    run.Open<Product_view>((int)MenuItemType.menu_list);
+                }
                 var card = Card();
                 var add = AppRun.Named<Button>(card, "but_add");
                 Assert.Equal("В КОРЗИНУ", add.Text);
@@ -147,10 +155,7 @@ namespace Vallaza.Tests
                 picker.SelectedItem = ((IEnumerable<Variants>)picker.ItemsSource).Single(v => v.Id == 1012);
                 AppRun.Click(AppRun.Named<Button>(Card(), "Button_min"));
                 Assert.True(run.RunUntil(() => run.Db<Basket>("select * from basket").Count == 0));
-                Preferences.Set("children_id", 1);
-                run.Drawer("Акции");
-                run.WaitFor<Ivent_page>();
-                run.Open<Product_view>((int)MenuItemType.menu_list);
+                Reopen(1);
                 var strip = AppRun.Field<CollectionView>(page, "children_view");
                 AppRun.Tap(AppRun.Item(strip, AppRun.Items<Categories_children>(strip).Single(c => c.Id == 11)));
                 Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Count == 1));
@@ -159,10 +164,7 @@ namespace Vallaza.Tests
                 Assert.True(add.IsEnabled);
 
                 // 5% of the whole-number price 250.
-                Preferences.Set("children_id", 3);
-                run.Drawer("Акции");
-                run.WaitFor<Ivent_page>();
-                run.Open<Product_view>((int)MenuItemType.menu_list);
+                Reopen(3);
                 Assert.True(run.RunUntil(() => AppRun.Items<Product_view_class>(list).Select(p => p.Id).SequenceEqual(new[] { 104 })));
                 Assert.Equal("12", AppRun.Named<StackLayout>(Card(), "stcach").Children.OfType<Label>().Single().Text);
             }
