@@ -15,7 +15,7 @@ namespace Vallaza.ViewsPage
 {
     public partial class AddOrders : ContentPage
     {
-        private sealed partial class w
+        private sealed partial class ProductTemplate
         {
             internal AddOrders root;
 

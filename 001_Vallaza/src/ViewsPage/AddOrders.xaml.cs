@@ -134,7 +134,7 @@ namespace Vallaza.ViewsPage
             }
 
             InitializeComponent();
-            BindableLayout.SetItemTemplate(basket_list, new DataTemplate(() => new w { root = this }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(basket_list, new DataTemplate(() => new ProductTemplate { root = this }.LoadDataTemplate()));
             // Starts the overlay off-screen to the left and transparent. The move is not awaited.
             // The Home tap slides it back to 0.
             FilterOverlay.TranslateTo(-500, 0);

@@ -5,7 +5,7 @@ namespace Vallaza.ViewsPage
 {
 	public partial class AddOrders_restart : ContentPage
 	{
-		private DataTemplate CreateOrderItemTemplate()
+		private DataTemplate CreateCategoryTemplate()
 		{
 			return new DataTemplate(() =>
 			{

@@ -77,7 +77,7 @@ namespace Vallaza.ViewsPage
                 On<iOS>().SetPrefersHomeIndicatorAutoHidden(true);
             InitializeComponent(); FilterOverlay.TranslateTo(-500, 0, 200); FilterOverlay.Opacity = 0;
             BindableLayout.SetItemTemplate(basket_list, new DataTemplate(LoadDataTemplate));
-            Categories_List_left.ItemTemplate = CreateOrderItemTemplate();
+            Categories_List_left.ItemTemplate = CreateCategoryTemplate();
             _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
 
             //Установка программы външнего вида ПОДВАЛ

@@ -9,10 +9,10 @@ namespace Vallaza.ViewsPage
     public partial class Basket_view : ContentPage
     {
         /// <summary>
-        /// Builds one basket tile, a rounded frame holding the item's name and its hidden Id, for
-        /// use as an item template bound to a basket entry.
+        /// Builds one category tile of the side panel, a rounded frame holding the category's name
+        /// and its hidden Id.
         /// </summary>
-        private View CreateItemView()
+        private View CreateCategoryItemView()
         {
             // Clipping keeps the touch highlight inside the rounded corners.
             var frame = new Frame

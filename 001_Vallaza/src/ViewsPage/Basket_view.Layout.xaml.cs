@@ -289,7 +289,7 @@ namespace Vallaza.ViewsPage
 					SnapPointsType = SnapPointsType.Mandatory,
 					ItemSpacing = 5
 				},
-				ItemTemplate = new DataTemplate(CreateItemView)
+				ItemTemplate = new DataTemplate(CreateCategoryItemView)
 			};
 			AbsoluteLayout.SetLayoutBounds(Categories_List_left, new Rectangle(0, 0, 1, 1));
 			AbsoluteLayout.SetLayoutFlags(Categories_List_left, AbsoluteLayoutFlags.All);

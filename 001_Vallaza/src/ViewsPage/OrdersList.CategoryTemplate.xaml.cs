@@ -4,7 +4,7 @@ namespace Vallaza.ViewsPage
 {
     public partial class Orders_list : ContentPage
     {
-        private DataTemplate CreateOrderItemTemplate()
+        private DataTemplate CreateCategoryTemplate()
         {
             // The factory runs once per displayed item, so each card gets its own controls and its
             // own label to pass on tap.

@@ -68,7 +68,7 @@ namespace Vallaza.ViewsPage
            
             InitializeComponent();
             BindableLayout.SetItemTemplate(order_list, Order_template());
-            Categories_List_left.ItemTemplate = CreateOrderItemTemplate();
+            Categories_List_left.ItemTemplate = CreateCategoryTemplate();
             // Starts the overlay off screen and invisible; the animation is not awaited, so the
             // constructor continues while it slides.
             FilterOverlay.TranslateTo(-500, 0);

@@ -94,7 +94,7 @@ namespace Vallaza.ViewsPage
             {
                 ItemSpacing = 2
             };
-            Categories_List2.ItemTemplate = new DataTemplate(LoadCategoryTemplate);
+            Categories_List2.ItemTemplate = new DataTemplate(LoadProductTemplate);
             mainStack.Children.Add(Categories_List2);
 
             /************ нижнее меню *************/

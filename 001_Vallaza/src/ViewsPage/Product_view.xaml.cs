@@ -172,7 +172,7 @@ namespace Vallaza.ViewsPage
         /// Builds the product card of the list in code. The rows are image 250, title 45, border
         /// 1, description auto, and price 50.
         /// </summary>
-        object LoadCategoryTemplate()
+        object LoadProductTemplate()
         {
             RowDefinitionCollection rowDefinitionsE = new RowDefinitionCollection()
             {

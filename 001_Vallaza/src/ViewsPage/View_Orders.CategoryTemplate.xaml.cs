@@ -5,15 +5,14 @@ namespace Vallaza.ViewsPage
     using Xamarin.Forms.Xaml;
 
 
-    //************************************** XAML Class *************************************************************
 
     public partial class View_Orders : ContentPage
     {
         /// <summary>
-        /// Builds the view for one order in the list; each call returns a new card whose bindings
-        /// resolve against that order's item.
+        /// Builds the view for one category of the side panel; each call returns a new card whose
+        /// bindings resolve against that category.
         /// </summary>
-        private sealed class OrderItemTemplate
+        private sealed class CategoryItemTemplate
         {
             internal object[] parentValues;
             internal View_Orders root;

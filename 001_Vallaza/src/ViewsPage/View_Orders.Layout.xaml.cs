@@ -166,7 +166,7 @@ namespace Vallaza.ViewsPage
         /// <summary>
         /// The item of the category panel.
         /// </summary>
-        private object CreateCategoryItemView() => new OrderItemTemplate { root = this }.LoadDataTemplate();
+        private object CreateCategoryItemView() => new CategoryItemTemplate { root = this }.LoadDataTemplate();
 
         /// <summary>
         /// The page is built in code. Both lists bind ItemsSource to ".", so each uses its
