@@ -1,8 +1,8 @@
 namespace Vallaza.Models
 {
     /// <summary>
-    /// The pages MainPage.NavigateFromMenu opens. Pages pass the numbers directly, so each value
-    /// is fixed; the last five name the cases Menu_main opens.
+    /// The pages MainPage.NavigateFromMenu opens. Each value is fixed; the last five name the
+    /// cases the pages open from their tabs and category lists.
     /// </summary>
     public enum MenuItemType
     {

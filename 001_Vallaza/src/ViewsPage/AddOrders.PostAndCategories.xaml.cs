@@ -14,6 +14,7 @@ namespace Vallaza.ViewsPage
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using static Vallaza.App;
+    using Vallaza.Models;
 
     public partial class AddOrders : ContentPage
     {
@@ -347,14 +348,14 @@ namespace Vallaza.ViewsPage
             var ids_Catalogs = Convert.ToInt32(label.Text);
             Preferences.Set("children_id", ids_Catalogs);
             // Menu index 4 opens the page that reads "children_id".
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         [Obsolete]
         private async void Click_categories_list(object Sender)
         {
             var ids_Catalogs = Convert.ToInt32(((Label)Sender).Text);
             Preferences.Set("children_id", ids_Catalogs);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         #endregion
     }

@@ -158,20 +158,20 @@ namespace Vallaza.ViewsPage
             stckHome.GestureRecognizers.Add(stckHome_tap);
 
             var stckOrders_tap = new TapGestureRecognizer();
-            stckOrders_tap.Tapped += (sender, e) => { RootPage.NavigateFromMenu(9); };
+            stckOrders_tap.Tapped += (sender, e) => { RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en); };
             stckOrders.GestureRecognizers.Add(stckOrders_tap);
 
             var stckIvents_tap = new TapGestureRecognizer();
             stckIvents_tap.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
             stckIvents.GestureRecognizers.Add(stckIvents_tap);
 
             var stckBascket_tap = new TapGestureRecognizer();
             stckBascket_tap.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
             stckBascket.GestureRecognizers.Add(stckBascket_tap);
 
@@ -567,7 +567,7 @@ namespace Vallaza.ViewsPage
                         // are not checked on this pass. The whole method sits in one try/catch
                         // that swallows everything, so a network or JSON failure leaves the totals
                         // already computed.
-                        await RootPage.NavigateFromMenu(7);
+                        await RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                         break;
 
 
@@ -593,7 +593,7 @@ namespace Vallaza.ViewsPage
         protected override bool OnBackButtonPressed()
         {
 
-            RootPage.NavigateFromMenu(7);
+            RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
 
             // Returning true stops the default back navigation. Back always opens menu entry 7
             // instead.
@@ -709,19 +709,19 @@ namespace Vallaza.ViewsPage
                         if (Preferences.Get("Return_post_Payment", "Платеж") == "Платеж создан")
                         {
 
-                            RootPage.NavigateFromMenu(15);
+                            RootPage.NavigateFromMenu((int)MenuItemType.PaymentYC);
                         }
                         else
                         {
                             
                             await DisplayAlert("Ошибка при создании платежа", "", "OK");
-                            await RootPage.NavigateFromMenu(9);
+                            await RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                         }
                     }
                     else
                     {
                         DisplayAlert("Заказ оформлен", "Отслеживайте статус заказа в личном кабинете!", "Ок");
-                        await RootPage.NavigateFromMenu(9);
+                        await RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                     }
 
 

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Vallaza.Models;
 
 namespace Vallaza.ViewsPage
 {
@@ -357,7 +358,7 @@ namespace Vallaza.ViewsPage
             Preferences.Set("children_id", goToPageId);
 
             // Menu entry 4 is the page that reads "children_id" to open the chosen category.
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
         /// <summary>
@@ -367,7 +368,7 @@ namespace Vallaza.ViewsPage
         {
             int goToPageId = Convert.ToInt32(((Label)Sender).Text);
             Preferences.Set("children_id", goToPageId);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
 

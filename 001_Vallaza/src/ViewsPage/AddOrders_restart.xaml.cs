@@ -97,19 +97,19 @@ namespace Vallaza.ViewsPage
             TapGestureRecognizer tapstckOrders = new TapGestureRecognizer();
             tapstckOrders.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(9);
+                RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tapstckOrders);
             TapGestureRecognizer tapstckIvents = new TapGestureRecognizer();
             tapstckIvents.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
             stckIvents.GestureRecognizers.Add(tapstckIvents);
             TapGestureRecognizer tapstckBascket = new TapGestureRecognizer();
             tapstckBascket.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
             stckBascket.GestureRecognizers.Add(tapstckBascket);
         }
@@ -373,7 +373,7 @@ namespace Vallaza.ViewsPage
                     var update_basket = _connection.QueryAsync<Basket>("update basket set count=" + Variant_Stock.Stock + "  where variants=" + trends1[i].Variants).Result;
 
                     await DisplayAlert("Внимвние", "Нет нужного количества " + trends1[i].Meta_title + " на складе!", "OK");
-                    await RootPage.NavigateFromMenu(7);
+                    await RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                     break;
                 }
 
@@ -386,7 +386,7 @@ namespace Vallaza.ViewsPage
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            RootPage.NavigateFromMenu(7);
+            RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             return true;
         }
         async void Called(object sender, EventArgs args)
@@ -475,18 +475,18 @@ namespace Vallaza.ViewsPage
                         await InternetConnectGetPost.step_payment(result_orders);
                         if (Preferences.Get("Return_post_Payment", "Платеж") == "Платеж создан")
                         {
-                            RootPage.NavigateFromMenu(15);
+                            RootPage.NavigateFromMenu((int)MenuItemType.PaymentYC);
                         }
                         else
                         {
                             await DisplayAlert("Ошибка при создании платежа", "", "OK");
 
-                            await RootPage.NavigateFromMenu(9);
+                            await RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                         }
                     }
                     else
                     {
-                        DisplayAlert("Заказ оформлен", "Отслеживайте статус заказа в личном кабинете!", "Ок"); await RootPage.NavigateFromMenu(9);
+                        DisplayAlert("Заказ оформлен", "Отслеживайте статус заказа в личном кабинете!", "Ок"); await RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                     }
 
                     // The copy of the basket kept in Firebase for this device's instance id is

@@ -12,6 +12,7 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Vallaza.Models;
 using ISQLiteConnector = Vallaza.App.ISQLiteConnector;
 
 namespace Vallaza.ViewsPage
@@ -105,21 +106,21 @@ namespace Vallaza.ViewsPage
                 var tapGestureRecognizer_Orders = new TapGestureRecognizer();
                 tapGestureRecognizer_Orders.Tapped += (sender, e) =>
                 {
-                    RootPage.NavigateFromMenu(9);
+                    RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                 };
                 stckOrders.GestureRecognizers.Add(tapGestureRecognizer_Orders);
 
                 var tapGestureRecognizer_Ivents = new TapGestureRecognizer();
                 tapGestureRecognizer_Ivents.Tapped += (sender, e) =>
                 {
-                    RootPage.NavigateFromMenu(1);
+                    RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
                 };
                 stckIvents.GestureRecognizers.Add(tapGestureRecognizer_Ivents);
 
                 var tapGestureRecognizer_Bascket = new TapGestureRecognizer();
                 tapGestureRecognizer_Bascket.Tapped += (sender, e) =>
                 {
-                    RootPage.NavigateFromMenu(7);
+                    RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                 };
                 stckBascket.GestureRecognizers.Add(tapGestureRecognizer_Bascket);
              
@@ -447,7 +448,7 @@ namespace Vallaza.ViewsPage
         //Кнопка возвращения назад для Android
         protected override bool OnBackButtonPressed()
         {
-            RootPage.NavigateFromMenu(0);
+            RootPage.NavigateFromMenu((int)MenuItemType.Home);
             // Returning true stops the default back navigation and goes to menu entry 0 instead.
             return true;
         }
@@ -461,11 +462,11 @@ namespace Vallaza.ViewsPage
         }
         async void SendOrders_ivent(System.Object sender, EventArgs args)
         {
-            RootPage.NavigateFromMenu(8);
+            RootPage.NavigateFromMenu((int)MenuItemType.Popup_window);
         }
         async void GoMenu(System.Object sender, EventArgs args)
         {
-            RootPage.NavigateFromMenu(0);
+            RootPage.NavigateFromMenu((int)MenuItemType.Home);
         }
         private void ImageWave_Finish(object sender, FFImageLoading.Forms.CachedImageEvents.FinishEventArgs e)
         {
@@ -519,14 +520,14 @@ namespace Vallaza.ViewsPage
             int argument = Convert.ToInt32(label.Text);
             // The selected id is stored in Preferences before navigating to menu entry 4.
             Preferences.Set("children_id", argument);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         async void Click_categories_list(Object Sender)
         {
             var label = (Label)Sender;
             int argument = Convert.ToInt32(label.Text);
             Preferences.Set("children_id", argument);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
     }
 }

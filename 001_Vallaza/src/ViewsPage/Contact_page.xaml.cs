@@ -112,21 +112,21 @@ namespace Vallaza.ViewsPage
             var tapGestureRecognizer1 = new TapGestureRecognizer();
             tapGestureRecognizer1.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(9);
+                RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tapGestureRecognizer1);
 
             var tapGestureRecognizer2 = new TapGestureRecognizer();
             tapGestureRecognizer2.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
             stckIvents.GestureRecognizers.Add(tapGestureRecognizer2);
 
             var tapGestureRecognizer3 = new TapGestureRecognizer();
             tapGestureRecognizer3.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
             stckBascket.GestureRecognizers.Add(tapGestureRecognizer3);
         }
@@ -217,14 +217,14 @@ namespace Vallaza.ViewsPage
             // Page 4 reads the selected category from the "children_id" preference, so this key
             // must be written before navigating.
             Preferences.Set("children_id", qwer);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         private async void Click_categories_list(object Sender)
         {
             int qwer = Convert.ToInt32(((Label)Sender).Text);
 
             Preferences.Set("children_id", qwer);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
         private async Task RefreshDataAsync_Contact()

@@ -109,22 +109,20 @@ namespace Vallaza.ViewsPage
             var tgrOrders = new TapGestureRecognizer();
             tgrOrders.Tapped += (sender, e) =>
             {
-                // Menu indices passed to MainPage.NavigateFromMenu select the target page: 9 for
-                // orders, 1 for promotions, 7 for the basket.
-                RootPage.NavigateFromMenu(9);
+                RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tgrOrders);
 
             var tgrIvents = new TapGestureRecognizer();
             tgrIvents.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
             stckIvents.GestureRecognizers.Add(tgrIvents);
             var tgrBasket = new TapGestureRecognizer();
             tgrBasket.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
             stckBascket.GestureRecognizers.Add(tgrBasket);
         }
@@ -210,7 +208,7 @@ namespace Vallaza.ViewsPage
             // The chosen category id is handed to the page opened by menu index 4 through
             // preferences.
             Preferences.Set("children_id", children_id);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         /// <summary>
         /// Builds the menu from the local categories tables, attaching each category's children

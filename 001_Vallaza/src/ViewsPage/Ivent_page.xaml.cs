@@ -15,6 +15,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
+using Vallaza.Models;
 
 namespace Vallaza.ViewsPage
 {
@@ -73,21 +74,21 @@ namespace Vallaza.ViewsPage
             {
                 // The menu indexes follow the bar labels: 9 opens orders, 1 opens promotions and 7
                 // opens the basket.
-                RootPage.NavigateFromMenu(9);
+                RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tapz);
 
             var taph = new TapGestureRecognizer();
             taph.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
             stckIvents.GestureRecognizers.Add(taph);
 
             var tapv = new TapGestureRecognizer();
             tapv.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
             stckBascket.GestureRecognizers.Add(tapv);
         }
@@ -282,7 +283,7 @@ namespace Vallaza.ViewsPage
              // The details page opened by menu index 11 reads the chosen offer from the
              // "ivent_view" preference.
              Xamarin.Essentials.Preferences.Set("ivent_view", todo.Id);
-             await RootPage.NavigateFromMenu(11);
+             await RootPage.NavigateFromMenu((int)MenuItemType.Ivent_Prew);
         }
 
         //Скрытие меню при проведении пальцем
@@ -307,7 +308,7 @@ namespace Vallaza.ViewsPage
             int zalupa = Convert.ToInt32(s.Text);
             // Menu index 4 reads the chosen category from the "children_id" preference.
             Xamarin.Essentials.Preferences.Set("children_id", zalupa );
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
         private async void Click_categories_list(Object Sender)
@@ -316,7 +317,7 @@ namespace Vallaza.ViewsPage
 
             int zalupa = Convert.ToInt32(s.Text);
             Xamarin.Essentials.Preferences.Set("children_id", zalupa);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
         /// <summary>

@@ -105,7 +105,7 @@ namespace Vallaza.ViewsPage
                     stckOrders.Opacity = 1;
                     stckOrders.BackgroundColor = Color.FromHex("11183c");
                     Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
-                    RootPage.NavigateFromMenu(9);
+                    RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                 };
             }
             stckOrders.GestureRecognizers.Add(tap_orders);
@@ -117,7 +117,7 @@ namespace Vallaza.ViewsPage
                     stckIvents.Opacity = 1;
                     stckIvents.BackgroundColor = Color.FromHex("11183c");
                     Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
-                    RootPage.NavigateFromMenu(1);
+                    RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
                 };
             }
             stckIvents.GestureRecognizers.Add(tap_acsessory);
@@ -133,7 +133,7 @@ namespace Vallaza.ViewsPage
                     stckBascket.Opacity = 1;
                     stckBascket.BackgroundColor = Color.FromHex("11183c");
                     Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
-                    RootPage.NavigateFromMenu(7);
+                    RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                 };
             }
             stckBascket.GestureRecognizers.Add(tap_korz);
@@ -306,7 +306,7 @@ namespace Vallaza.ViewsPage
             // The id is stored before navigation, so it is already in place when section 4 opens.
             Preferences.Set("children_id", parent_id_categories);
 
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
 
         }
 
@@ -321,7 +321,7 @@ namespace Vallaza.ViewsPage
 
             Preferences.Set("children_id", parent_id_categories);
 
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
 
         }
       

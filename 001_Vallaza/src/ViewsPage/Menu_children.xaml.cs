@@ -95,9 +95,7 @@ namespace Vallaza.ViewsPage
                 stckOrders.Opacity = 1;
                 stckOrders.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
                 Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
-                // Numbers passed to NavigateFromMenu pick the target page in MainPage: 9 orders, 1
-                // promotions, 7 cart, 4 products, 0 from back.
-                RootPage.NavigateFromMenu (9);
+                RootPage.NavigateFromMenu ((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tapimages_order);
 
@@ -106,7 +104,7 @@ namespace Vallaza.ViewsPage
                 stckIvents.Opacity = 1;
                 stckIvents.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
                 Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
 
             };
             stckIvents.GestureRecognizers.Add(tapimages_ivents);
@@ -116,7 +114,7 @@ namespace Vallaza.ViewsPage
                 stckBascket.Opacity = 1;
                 stckBascket.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
                 Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
               
             };
             stckBascket.GestureRecognizers.Add(tapimages_bascket);
@@ -139,9 +137,9 @@ namespace Vallaza.ViewsPage
         }
         protected override bool OnBackButtonPressed()
         {
-            RootPage.NavigateFromMenu(0);
+            RootPage.NavigateFromMenu((int)MenuItemType.Home);
             // Returning true consumes the back press, so the page is not popped and MainPage
-            // switches to page 0 instead.
+            // switches to the home page instead.
             return true;
         }
         protected override async void OnDisappearing()
@@ -206,7 +204,7 @@ namespace Vallaza.ViewsPage
                 Preferences.Set("children_id", _story.Id);
 
                
-                await RootPage.NavigateFromMenu(4);
+                await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
             }
         }
 
@@ -384,7 +382,7 @@ namespace Vallaza.ViewsPage
             // category Id.
             int parentid = Convert.ToInt32(label_item.Text);
             Preferences.Set("children_id", parentid);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
 
         }
         private async void Click_categories_list(Object Sender)
@@ -392,9 +390,9 @@ namespace Vallaza.ViewsPage
             //читаем id элемента
             int parentid = Convert.ToInt32(((Label)Sender).Text);
             // Same hand-off as the other handlers: the id goes through the children_id preference,
-            // then page 4 opens.
+            // then the product list opens.
             Preferences.Set("children_id", parentid);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
     }
   

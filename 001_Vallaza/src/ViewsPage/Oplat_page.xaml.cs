@@ -14,6 +14,7 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Vallaza.Models;
 
 namespace Vallaza.ViewsPage
 {
@@ -52,18 +53,18 @@ namespace Vallaza.ViewsPage
             stckHome.GestureRecognizers.Add(tapGestureRecognizer_stckHome);
             var tapGestureRecognizer_stckOrders = new TapGestureRecognizer();
             tapGestureRecognizer_stckOrders.Tapped += (s, e) => {
-                RootPage.NavigateFromMenu(9);
+                RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tapGestureRecognizer_stckOrders);
             var tapGestureRecognizer_stckIvents = new TapGestureRecognizer();
             tapGestureRecognizer_stckIvents.Tapped += (s, e) => {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
             stckIvents.GestureRecognizers.Add(tapGestureRecognizer_stckIvents);
             var tapGestureRecognizer_stckBascket = new TapGestureRecognizer();
             tapGestureRecognizer_stckBascket.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
             stckBascket.GestureRecognizers.Add(tapGestureRecognizer_stckBascket);
         }
@@ -270,10 +271,9 @@ namespace Vallaza.ViewsPage
             // command parameter, so a missing label or a non-numeric id throws here.
             int children_id = Convert.ToInt32(frame.Text);
             FilterOverlays_otkl();
-            // The selected child id goes into Preferences, where the page opened by
-            // NavigateFromMenu(4) can read it.
+            // The selected child id goes into Preferences, where the product list reads it.
             Preferences.Set("children_id", children_id);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
     }
 }

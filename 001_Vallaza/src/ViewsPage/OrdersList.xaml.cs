@@ -91,21 +91,21 @@ namespace Vallaza.ViewsPage
             var gesture_orders = new TapGestureRecognizer();
             gesture_orders.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(9);
+                RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                 return;
             };
             stckOrders.GestureRecognizers.Add(gesture_orders);
             var gesture_bottom_ivents = new TapGestureRecognizer();
             gesture_bottom_ivents.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
                 return;
             };
             stckIvents.GestureRecognizers.Add(gesture_bottom_ivents);
             var gesture_bottom_bascket = new TapGestureRecognizer();
             gesture_bottom_bascket.Tapped += (sender, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                 return;
             };
             stckBascket.GestureRecognizers.Add(gesture_bottom_bascket);
@@ -168,7 +168,7 @@ namespace Vallaza.ViewsPage
         private async void Next_map(System.Object sender, EventArgs args)
         {
             await Task.Delay(100);
-            await RootPage.NavigateFromMenu(14);
+            await RootPage.NavigateFromMenu((int)MenuItemType.Map);
         }
         private void Click_orders(System.Object Sender, EventArgs e)
         {
@@ -176,18 +176,18 @@ namespace Vallaza.ViewsPage
             // page opened next.
             string s = ((Label)Sender).Text;
             Preferences.Set("Order_view", s.ToString());
-            RootPage.NavigateFromMenu(10);
+            RootPage.NavigateFromMenu((int)MenuItemType.View_perem);
         }
         private void Click_orders_buttom(System.Object Sender, EventArgs e)
         {
             // CommandParameter must be non-null, or ToString throws before navigation.
             string s = ((Button)Sender).CommandParameter.ToString();
             Preferences.Set("Order_view", s.ToString());
-            RootPage.NavigateFromMenu(10);
+            RootPage.NavigateFromMenu((int)MenuItemType.View_perem);
         }
         private async void GoMenu(System.Object sender, EventArgs args)
         {
-            RootPage.NavigateFromMenu(0);
+            RootPage.NavigateFromMenu((int)MenuItemType.Home);
         }
         async Task GetOrders_list()
         {
@@ -238,7 +238,7 @@ namespace Vallaza.ViewsPage
             // treated as a failed payment creation.
             if(Preferences.Get("Return_post_Payment", "Платеж")== "Платеж создан")
             {
-                RootPage.NavigateFromMenu(15);
+                RootPage.NavigateFromMenu((int)MenuItemType.PaymentYC);
             }
             else
             {
@@ -299,14 +299,14 @@ namespace Vallaza.ViewsPage
             // be shown as plain digits.
             int prod = Convert.ToInt32(n.Text);
             Preferences.Set("children_id", prod);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         async void Click_categories_list(object Sender)
         {
             // Unlike OnItemSelected_list, this leaves the category overlay open when navigating.
             int prod = Convert.ToInt32(((Label)Sender).Text);
             Preferences.Set("children_id", prod);
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Vallaza.ViewsPage
         {
             FilterOverlays_otkl();
             Preferences.Set("children_id", Convert.ToInt32(((Label)Sender).Text));
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         bool alive = false;
         string Return_url_NEW;
@@ -82,21 +82,21 @@ namespace Vallaza.ViewsPage
             var tapOrders = new TapGestureRecognizer();
             tapOrders.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(9);
+                RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tapOrders);
 
             var tapIvents = new TapGestureRecognizer();
             tapIvents.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
             stckIvents.GestureRecognizers.Add(tapIvents);
 
             var tapBascket = new TapGestureRecognizer();
             tapBascket.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
             stckBascket.GestureRecognizers.Add(tapBascket);
         }
@@ -131,7 +131,7 @@ namespace Vallaza.ViewsPage
             // leave the page.
             if (url == Return_url_NEW)
             {
-                await RootPage.NavigateFromMenu(9);
+                await RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             }
             // Any URL without "http" anywhere in it, such as a scheme for another app, is handed
             // to the system to open outside the WebView.

@@ -351,7 +351,7 @@ namespace Vallaza.ViewsPage
             Preferences.Set("children_id", item);
 
             // Menu index 4 is the page that shows the category stored in children_id.
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
         /// <summary>
@@ -366,7 +366,7 @@ namespace Vallaza.ViewsPage
 
             Preferences.Set("children_id", item);
 
-            await RootPage.NavigateFromMenu(4);
+            await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
     }
 

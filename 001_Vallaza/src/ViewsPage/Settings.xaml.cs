@@ -65,21 +65,21 @@ namespace Vallaza.ViewsPage
             var tesd = new TapGestureRecognizer();
             tesd.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(9);
+                RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tesd);
 
             var tesd2 = new TapGestureRecognizer();
             tesd2.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(1);
+                RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
             stckIvents.GestureRecognizers.Add(tesd2);
 
             var tesd4 = new TapGestureRecognizer();
             tesd4.Tapped += (s, e) =>
             {
-                RootPage.NavigateFromMenu(7);
+                RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
             stckBascket.GestureRecognizers.Add(tesd4);
         }

@@ -120,19 +120,19 @@ namespace Vallaza.ViewsPage
 			TapGestureRecognizer tapGestureRecognizer2 = new TapGestureRecognizer();
 			tapGestureRecognizer2.Tapped += delegate
 			{
-				RootPage.NavigateFromMenu(9);
+				RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
 			};
 			stckOrders.GestureRecognizers.Add(tapGestureRecognizer2);
 			TapGestureRecognizer tapGestureRecognizer3 = new TapGestureRecognizer();
 			tapGestureRecognizer3.Tapped += delegate
 			{
-				RootPage.NavigateFromMenu(1);
+				RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
 			};
 			stckIvents.GestureRecognizers.Add(tapGestureRecognizer3);
 			TapGestureRecognizer tapGestureRecognizer4 = new TapGestureRecognizer();
 			tapGestureRecognizer4.Tapped += delegate
 			{
-				RootPage.NavigateFromMenu(7);
+				RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
 			};
 			stckBascket.GestureRecognizers.Add(tapGestureRecognizer4);
 		}
@@ -232,7 +232,7 @@ namespace Vallaza.ViewsPage
 		[Obsolete]
 		protected override bool OnBackButtonPressed()
 		{
-			RootPage.NavigateFromMenu(9);
+			RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
 			// Returning true consumes the back press and sends the user to menu entry 9 instead of
 			// popping the page.
 			return true;
@@ -392,7 +392,7 @@ namespace Vallaza.ViewsPage
 			// here, after the panel has already started closing.
 			int num = Convert.ToInt32(label.Text);
 			Preferences.Set("children_id", num);
-			await RootPage.NavigateFromMenu(4);
+			await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
 		}
 
 		[Obsolete]
@@ -400,7 +400,7 @@ namespace Vallaza.ViewsPage
 		{
 			int num = Convert.ToInt32(((Label)Sender).Text);
 			Preferences.Set("children_id", num);
-			await RootPage.NavigateFromMenu(4);
+			await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
 		}
 	}
 }
