@@ -913,11 +913,11 @@ namespace Vallaza.Models
                        });
             try
             {
-                var headphones = await firebase
+                var app_enabled = await firebase
                                 .Child("Vallaza")
                                 .Child("enabled")
                                 .OnceSingleAsync<App_enabled>();
-                Preferences.Set("app_enabled", headphones.values);
+                Preferences.Set("app_enabled", app_enabled.values);
                 // The stored value "2" closes the app at once. The ?. makes this a no-op on a
                 // platform with no ICloseApplication registered.
                 if (Preferences.Get("app_enabled", "0") == "2")
@@ -926,32 +926,32 @@ namespace Vallaza.Models
                 }
                 // The version read is independent of the switch above, but it is skipped if the
                 // switch read threw.
-                var headphonesnew = await firebase
+                var version = await firebase
                                 .Child("Vallaza")
                                 .Child("version")
                                 .OnceSingleAsync<Version>();
-                if (headphonesnew != null)
+                if (version != null)
                     if (Device.OS.ToString() == "Android")
                     {
-                        Preferences.Set("app_version", headphonesnew.Android);
+                        Preferences.Set("app_version", version.Android);
                     }
                     else
                     {
-                        Preferences.Set("app_version", headphonesnew.iOS);
+                        Preferences.Set("app_version", version.iOS);
                     }
-                var headphonesnew1 = await firebase
+                var version_code = await firebase
                                 .Child("Vallaza")
                                 .Child("versioncode")
                                 .OnceSingleAsync<Version_code>();
                 // Version codes are ints in the database and are stored as strings in Preferences.
-                if (headphonesnew1 != null)
+                if (version_code != null)
                     if (Device.OS.ToString() == "Android")
                     {
-                        Preferences.Set("app_version_code", headphonesnew1.Android.ToString());
+                        Preferences.Set("app_version_code", version_code.Android.ToString());
                     }
                     else
                     {
-                        Preferences.Set("app_version_code", headphonesnew1.iOS.ToString());
+                        Preferences.Set("app_version_code", version_code.iOS.ToString());
                     }
             }
             catch (Exception)

@@ -111,7 +111,7 @@ namespace Vallaza.Models
 			if (isConnection == 1)
 			{
 				//Передача через обратный запрос
-				var isFavorite = Xamarin.Forms.DependencyService.Get<App.ISQLiteConnector>().GetConnection();
+				var connection = Xamarin.Forms.DependencyService.Get<App.ISQLiteConnector>().GetConnection();
 
 				try
 				{

@@ -215,13 +215,13 @@ namespace Vallaza.ViewsPage
                 {
                     // The authorization key is appended to the query string. Network or HTTP
                     // errors are not caught here, so they propagate to the caller.
-                    var business = await webClient.DownloadStringTaskAsync(new Uri(link + "&key_m=" + Key_M));
+                    var categories_json = await webClient.DownloadStringTaskAsync(new Uri(link + "&key_m=" + Key_M));
 
                     // A body equal to this fixed marker string means the server sent no category
                     // data, and the menu is left as it is.
-                    if (business.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    if (categories_json.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var trends_a = JsonConvert.DeserializeObject<List<Categories>>(business.ToString()).ToList();
+                        var trends_a = JsonConvert.DeserializeObject<List<Categories>>(categories_json.ToString()).ToList();
 
                         // On the first run, when there is no stored count, the tables are filled
                         // without being cleared. On later runs they are rebuilt only when the

@@ -125,7 +125,7 @@ namespace Vallaza.ViewsPage
             // Create Bottom Cell
             var BottomCell = new StackLayout { StyleId = "stcach", Orientation = StackOrientation.Horizontal, Padding = new Thickness(0, 0, 5, 0)};
             // Create Label 
-            var USDLabel = new Label
+            var cashLabel = new Label
             {
                 FontFamily = "Lobster",
                 TextColor = Color.Black,
@@ -139,8 +139,8 @@ namespace Vallaza.ViewsPage
             };
             // A "{0}" format turns Cash into a string, which the bonus icon's trigger below
             // compares against an empty string.
-            USDLabel.SetBinding(Label.TextProperty, new Binding("Cash", stringFormat: "{0}"));
-            BottomCell.Children.Add(USDLabel);
+            cashLabel.SetBinding(Label.TextProperty, new Binding("Cash", stringFormat: "{0}"));
+            BottomCell.Children.Add(cashLabel);
             // Create nesw Image
             var bonus2 = new Image
             {

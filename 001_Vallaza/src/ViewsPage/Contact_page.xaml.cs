@@ -213,33 +213,33 @@ namespace Vallaza.ViewsPage
             // id, so a non-numeric value makes Convert throw here.
             Label itemtappedid = (Label)Sender;
             FilterOverlays_otklAsync();
-            int qwer = Convert.ToInt32(itemtappedid.Text);
+            int children_id = Convert.ToInt32(itemtappedid.Text);
             // Page 4 reads the selected category from the "children_id" preference, so this key
             // must be written before navigating.
-            Preferences.Set("children_id", qwer);
+            Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         private async void Click_categories_list(object Sender)
         {
-            int qwer = Convert.ToInt32(((Label)Sender).Text);
+            int children_id = Convert.ToInt32(((Label)Sender).Text);
 
-            Preferences.Set("children_id", qwer);
+            Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
         private async Task RefreshDataAsync_Contact()
         {
-            int NetworkChoiseMD = 0;
+            int connected = 0;
             if (CrossConnectivity.Current.IsConnected == false)
             {
-                NetworkChoiseMD = 0;
+                connected = 0;
             }
             else
             {
-                NetworkChoiseMD = 1;
+                connected = 1;
             }
 
-            if (NetworkChoiseMD == 1)
+            if (connected == 1)
             {
 
                 SQLiteAsyncConnection _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();

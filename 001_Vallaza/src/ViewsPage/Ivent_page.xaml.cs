@@ -305,9 +305,9 @@ namespace Vallaza.ViewsPage
             var s = (Label)Sender;
 
             FilterOverlays_otkl();
-            int zalupa = Convert.ToInt32(s.Text);
+            int children_id = Convert.ToInt32(s.Text);
             // Menu index 4 reads the chosen category from the "children_id" preference.
-            Xamarin.Essentials.Preferences.Set("children_id", zalupa );
+            Xamarin.Essentials.Preferences.Set("children_id", children_id );
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
@@ -315,8 +315,8 @@ namespace Vallaza.ViewsPage
         {
             var s = (Label)Sender;
 
-            int zalupa = Convert.ToInt32(s.Text);
-            Xamarin.Essentials.Preferences.Set("children_id", zalupa);
+            int children_id = Convert.ToInt32(s.Text);
+            Xamarin.Essentials.Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 

@@ -183,8 +183,8 @@ namespace Vallaza.ViewsPage
             {
                         // Reads the subcategories of parents_id_chil from the local database, so
                         // this works offline from whatever the last successful load stored.
-                        List<Categories_children> cars_categories = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children  where parent_id=?", parents_id_chil).Result;
-                        Categories_List2.ItemsSource = cars_categories;
+                        List<Categories_children> children_categories = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children  where parent_id=?", parents_id_chil).Result;
+                        Categories_List2.ItemsSource = children_categories;
             }
                         catch (Exception)
                         {
@@ -194,14 +194,14 @@ namespace Vallaza.ViewsPage
         
         private async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var _story = (Categories_children)e.SelectedItem;
+            var selected = (Categories_children)e.SelectedItem;
 
             // Rows with Id 0 do not navigate.
-            if (_story.Id != 0)
+            if (selected.Id != 0)
             {
                 // The product page reads the chosen subcategory from the children_id preference,
                 // so it must be set before navigating.
-                Preferences.Set("children_id", _story.Id);
+                Preferences.Set("children_id", selected.Id);
 
                
                 await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
@@ -250,15 +250,15 @@ namespace Vallaza.ViewsPage
                             new KeyValuePair<string, string>("object", "stock"),
                         });
                         HttpResponseMessage response = await client.PostAsync(uri, content).ConfigureAwait(continueOnCapturedContext: true);
-                        var student = await response.Content.ReadAsStringAsync();
+                        var categories_json = await response.Content.ReadAsStringAsync();
                         // The reply is parsed only when it differs from this fixed marker string.
                         // When it matches, nothing is stored and the slide-out list keeps its
                         // current items.
-                        if (student.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                        if (categories_json.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                         {
                             
-                            List<Categories> cars_categories_new = JsonConvert.DeserializeObject<List<Categories>>(student.ToString()).ToList<Categories>();
-                            ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(cars_categories_new);
+                            List<Categories> categories_list = JsonConvert.DeserializeObject<List<Categories>>(categories_json.ToString()).ToList<Categories>();
+                            ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(categories_list);
                             // With no stored count (the first load), rows are inserted without
                             // clearing. A second load with the same data then goes through the
                             // count comparison above.
@@ -340,21 +340,21 @@ namespace Vallaza.ViewsPage
                                 }
                             }
 
-                        List<Categories> carsCategories;
+                        List<Categories> main_categories;
                         // The slide-out list is built from the database, not the reply, so each
                         // category gets its Children from the categories_children table.
-                        carsCategories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
-                        for (int i = 0; i < carsCategories.Count; i++)
+                        main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                        for (int i = 0; i < main_categories.Count; i++)
                         {
-                            List<Categories_children> carsCategorieschl = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", carsCategories[i].Id).Result;
-                            for (int i2 = 0; i2 < carsCategorieschl.Count; i2++)
+                            List<Categories_children> children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[i].Id).Result;
+                            for (int i2 = 0; i2 < children_list.Count; i2++)
                             {
                                 // Every child returned already has this parent_id, so the same
                                 // list is assigned once per child. For 3 children it is set 3
                                 // times, and it is never set when there are none.
-                                if (Convert.ToInt32(carsCategories[i].Id) == Convert.ToInt32(carsCategorieschl[i2].Parent_id))
+                                if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(children_list[i2].Parent_id))
                                 {
-                                    carsCategories[i].Children = carsCategorieschl.ToList<Categories_children>();
+                                    main_categories[i].Children = children_list.ToList<Categories_children>();
 
                                 }
                                 //Если id совподают, то выводим данные
@@ -364,7 +364,7 @@ namespace Vallaza.ViewsPage
 
                           // This fills only the slide-out list. The picture cards come from
                           // RefreshDataAsync_Categories.
-                          Categories_List_left.ItemsSource = carsCategories;
+                          Categories_List_left.ItemsSource = main_categories;
                             
                     }
 

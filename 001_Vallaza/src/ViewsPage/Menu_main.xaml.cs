@@ -223,9 +223,9 @@ namespace Vallaza.ViewsPage
             {
                 // Failures here leave the current list sources as they were. The categories and
                 // banners blocks fail independently.
-                List<Categories> items_Mounth_rent_ad = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
-                Categories_List2.ItemsSource = items_Mounth_rent_ad;
-                Categories_List_left.ItemsSource = items_Mounth_rent_ad;
+                List<Categories> categories_list = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                Categories_List2.ItemsSource = categories_list;
+                Categories_List_left.ItemsSource = categories_list;
             }
             catch (Exception)
             {
@@ -244,22 +244,22 @@ namespace Vallaza.ViewsPage
         async Task RefreshDataAsync_banners_categories()
         {
             #region Категории
-            List<Categories> items_Mounth_rent_ad_main = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
-            for (int i = 0; i < items_Mounth_rent_ad_main.Count; i++)
+            List<Categories> main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+            for (int i = 0; i < main_categories.Count; i++)
             {
-                List<Categories_children> items_Mounth_rent_ad = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", items_Mounth_rent_ad_main[i].Id).Result;
-                for (int j = 0; j < items_Mounth_rent_ad.Count; j++)
+                List<Categories_children> children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[i].Id).Result;
+                for (int j = 0; j < children_list.Count; j++)
                 {
                     // The query already filters on parent_id, so this match holds for every row.
                     // Each assignment stores the same list.
-                    if (Convert.ToInt32(items_Mounth_rent_ad_main[i].Id) == Convert.ToInt32(items_Mounth_rent_ad[j].Parent_id))
+                    if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(children_list[j].Parent_id))
                     {
-                        items_Mounth_rent_ad_main[i].Children = items_Mounth_rent_ad.ToList();
+                        main_categories[i].Children = children_list.ToList();
                     }
                 }
             }
-            Categories_List2.ItemsSource = items_Mounth_rent_ad_main;
-            Categories_List_left.ItemsSource = items_Mounth_rent_ad_main;
+            Categories_List2.ItemsSource = main_categories;
+            Categories_List_left.ItemsSource = main_categories;
             #endregion
         }
         bool OnTimerTick()
@@ -324,8 +324,8 @@ namespace Vallaza.ViewsPage
                     // untouched.
                     if (responseString_list5.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var SomeVariable_list = JsonConvert.DeserializeObject<List<Categories>>(responseString_list5.ToString()).ToList();
-                        ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(SomeVariable_list);
+                        var categories_list = JsonConvert.DeserializeObject<List<Categories>>(responseString_list5.ToString()).ToList();
+                        ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(categories_list);
                         
                        
                             // Both tables are cleared before reinserting, so the cache holds only
@@ -365,15 +365,15 @@ namespace Vallaza.ViewsPage
                         // Reread from the cache so each category gets its children attached. A
                         // category with no stored children keeps Children null, which
                         // OnItemSelected treats as a leaf.
-                        List<Categories> items_Mounth_rent_ad_main = await _connection.QueryAsync<Categories>("SELECT * FROM categories ");
-                        for (int i = 0; i < items_Mounth_rent_ad_main.Count; i++)
+                        List<Categories> main_categories = await _connection.QueryAsync<Categories>("SELECT * FROM categories ");
+                        for (int i = 0; i < main_categories.Count; i++)
                         {
-                            List<Categories_children> items_Mounth_rent_ad = await _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", items_Mounth_rent_ad_main[i].Id);
-                            for(int j=0;j< items_Mounth_rent_ad.Count; j++)
+                            List<Categories_children> children_list = await _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[i].Id);
+                            for(int j=0;j< children_list.Count; j++)
                             {
-                                if (Convert.ToInt32(items_Mounth_rent_ad_main[i].Id) == Convert.ToInt32(items_Mounth_rent_ad[j].Parent_id))
+                                if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(children_list[j].Parent_id))
                                 {
-                                    items_Mounth_rent_ad_main[i].Children = items_Mounth_rent_ad.ToList();
+                                    main_categories[i].Children = children_list.ToList();
                                 }
                             }
                             
@@ -397,23 +397,23 @@ namespace Vallaza.ViewsPage
                         // marker response here keeps the old banners.
                         if (responseString_list5_baner.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                         {
-                            var SomeVariable_list_baner = JsonConvert.DeserializeObject<List<Baners>>(responseString_list5_baner.ToString()).ToList();
-                            ObservableCollection<Baners> trends_new_baner = new ObservableCollection<Baners>(SomeVariable_list_baner);
+                            var baners_list = JsonConvert.DeserializeObject<List<Baners>>(responseString_list5_baner.ToString()).ToList();
+                            ObservableCollection<Baners> trends_new_baner = new ObservableCollection<Baners>(baners_list);
                             // Banners are replaced as a whole set: delete, then a transactional
                             // insert, then reread for display.
                             Preferences.Set("Count_Baners", trends_new_baner.Count.ToString());
                             await _connection.DeleteAllAsync<Baners>();
                             await _connection.InsertAllAsync(trends_new_baner, true);
-                            List<Baners> items_Mounth_baner = _connection.QueryAsync<Baners>("SELECT * FROM Baners ").Result;
-                            banner_view.ItemsSource = items_Mounth_baner;
+                            List<Baners> baners = _connection.QueryAsync<Baners>("SELECT * FROM Baners ").Result;
+                            banner_view.ItemsSource = baners;
                         }
                         #endregion
 
                         #region заполнение категории по добавлении
                         // Both the grid and the side panel share one list instance, so they always
                         // show the same categories.
-                        Categories_List2.ItemsSource = items_Mounth_rent_ad_main;
-                        Categories_List_left.ItemsSource = items_Mounth_rent_ad_main;
+                        Categories_List2.ItemsSource = main_categories;
+                        Categories_List_left.ItemsSource = main_categories;
                         #endregion
                     }
                 }

@@ -254,8 +254,8 @@ namespace Vallaza.ViewsPage
                             await _connection.InsertAllAsync(trends_new, true);
                         }
                         //загружаем
-                        List<Type_payment> rt = _connection.QueryAsync<Type_payment>("SELECT * FROM type_payment ").Result;
-                        Payment_list.ItemsSource = rt;
+                        List<Type_payment> payments = _connection.QueryAsync<Type_payment>("SELECT * FROM type_payment ").Result;
+                        Payment_list.ItemsSource = payments;
                     }
                 }
                 catch (Exception)

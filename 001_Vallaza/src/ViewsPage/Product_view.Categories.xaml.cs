@@ -20,16 +20,16 @@ namespace Vallaza.ViewsPage
                 parents_id_chil = Preferences.Get("children_id", 0);
 
 
-                List<Categories_children> Modelhist = _connection.QueryAsync<Categories_children>
+                List<Categories_children> children_list = _connection.QueryAsync<Categories_children>
                            ("SELECT * FROM categories_children  where parent_id=?", parents_id_chil).Result;
                 List<Product_view_class> Mdl;
-                if (Modelhist.Count > 0)
+                if (children_list.Count > 0)
                 {
                     children_view.IsVisible = true;
                     // A height of 30 shows the subcategory strip; the branch below sets 0 to
                     // collapse it when there are no children.
                     children_view.HeightRequest = 30;
-                    children_view.ItemsSource = Modelhist;
+                    children_view.ItemsSource = children_list;
                     if (parents_id_chil == 0)
                     {
                         // With no saved category, the join through categories_children keeps only
@@ -105,7 +105,7 @@ namespace Vallaza.ViewsPage
             {
                 // The selected id is passed as a string parameter. The query also requires the
                 // parent to match, so only subcategories of the saved category can match.
-                var f2 = (e.CurrentSelection.FirstOrDefault() as Categories_children)?.Id.ToString();
+                var child_id = (e.CurrentSelection.FirstOrDefault() as Categories_children)?.Id.ToString();
 
                 Categories_children preont = (Categories_children)e.PreviousSelection.FirstOrDefault();
                 if (preont != null)
@@ -121,7 +121,7 @@ namespace Vallaza.ViewsPage
                 // Unlike GetCategoriesList, add_basket is read from the product table here, not
                 // worked out from the basket table.
                 var res = _connection.QueryAsync<Product_view_class>
-                 ("SELECT product.id,product.meta_title,product.meta_keywords,product.body" + cash_price + ",product.meta_description,(select filename from Images where product_id = product.id order by id) as Images,  (select price from Variants where product_id = product.id order by price) as price, (select stock from Variants where product_id = product.id order by price) as stock,(select weight from Variants where product_id = product.id order by price) as weight,(select id from Variants where   product_id = product.id order by price) as variant_id ,(select case when count(product_id)>1 then 'True' else 'False' end from variants where product_id=product.id group by product_id) as Enable_price,product.add_basket,product.variants FROM product ,product_categories,categories_children  where categories_children.id=product_categories.category_id and categories_children.id=?  and  product.id = product_categories.product_id and  categories_children.parent_id= ?", f2, parents_id_chil).Result;
+                 ("SELECT product.id,product.meta_title,product.meta_keywords,product.body" + cash_price + ",product.meta_description,(select filename from Images where product_id = product.id order by id) as Images,  (select price from Variants where product_id = product.id order by price) as price, (select stock from Variants where product_id = product.id order by price) as stock,(select weight from Variants where product_id = product.id order by price) as weight,(select id from Variants where   product_id = product.id order by price) as variant_id ,(select case when count(product_id)>1 then 'True' else 'False' end from variants where product_id=product.id group by product_id) as Enable_price,product.add_basket,product.variants FROM product ,product_categories,categories_children  where categories_children.id=product_categories.category_id and categories_children.id=?  and  product.id = product_categories.product_id and  categories_children.parent_id= ?", child_id, parents_id_chil).Result;
 
                 for (int i = 0; i < res.Count; i++)
                 {

@@ -303,13 +303,13 @@ namespace Vallaza.ViewsPage
                         }
 
                         //вывод каталога
-                        var News = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                        var main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
 
-                        for (int i = 0; i < News.Count; i++)
+                        for (int i = 0; i < main_categories.Count; i++)
                         {
                             // Children are matched by parent_id, built by string concatenation
                             // from the parent's Id.
-                            var chil = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=" + News[i].Id).Result;
+                            var chil = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=" + main_categories[i].Id).Result;
 
                             for (int ii = 0; ii < chil.Count; ii++)
                             {
@@ -318,15 +318,15 @@ namespace Vallaza.ViewsPage
                                 // The query already filters by parent, so this comparison always
                                 // holds. Children is assigned the whole list once per child,
                                 // giving the same result each time.
-                                if (Convert.ToInt32(News[i].Id) == Convert.ToInt32(chil[ii].Parent_id))
+                                if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(chil[ii].Parent_id))
                                 {
-                                    News[i].Children = chil.ToList();
+                                    main_categories[i].Children = chil.ToList();
                                 }
                             }
                         }
 
                         
-                        Categories_List_left.ItemsSource = News;
+                        Categories_List_left.ItemsSource = main_categories;
                       
                     }
                 }

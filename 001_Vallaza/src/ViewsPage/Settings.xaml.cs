@@ -50,8 +50,8 @@ namespace Vallaza.ViewsPage
             FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
             _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
-            var qh = new TapGestureRecognizer();
-            qh.Tapped += async (s, e) =>
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (s, e) =>
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -60,28 +60,28 @@ namespace Vallaza.ViewsPage
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
             };
-            stckHome.GestureRecognizers.Add(qh);
+            stckHome.GestureRecognizers.Add(tapHome);
 
-            var tesd = new TapGestureRecognizer();
-            tesd.Tapped += (s, e) =>
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (s, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
-            stckOrders.GestureRecognizers.Add(tesd);
+            stckOrders.GestureRecognizers.Add(tapOrders);
 
-            var tesd2 = new TapGestureRecognizer();
-            tesd2.Tapped += (s, e) =>
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (s, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
-            stckIvents.GestureRecognizers.Add(tesd2);
+            stckIvents.GestureRecognizers.Add(tapIvents);
 
-            var tesd4 = new TapGestureRecognizer();
-            tesd4.Tapped += (s, e) =>
+            var tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (s, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
-            stckBascket.GestureRecognizers.Add(tesd4);
+            stckBascket.GestureRecognizers.Add(tapBascket);
         }
         private bool Opacity_stck()
         {

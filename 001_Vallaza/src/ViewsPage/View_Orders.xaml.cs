@@ -192,8 +192,8 @@ namespace Vallaza.ViewsPage
 
 		private async Task RefreshDataAsync_ViewOrders()
 		{
-			int num = 0;
-			int num2 = 0;
+			int count = 0;
+			int sum = 0;
 			try
 			{
 				// Only the order whose id is stored under "Order_view" is read; with no stored id
@@ -202,10 +202,10 @@ namespace Vallaza.ViewsPage
 				List<Basket_views> result = _connection.QueryAsync<Basket_views>("select order_products.id_product,product.body" + cash_price + ",order_products.count,order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
 				for (int i = 0; i < result.Count; i++)
 				{
-					num += result[i].Count;
+					count += result[i].Count;
 					// The total is unit price times count, summed in whole units. Two items at 150
 					// and one at 300 give a count of 3 and a total of 600.
-					num2 += result[i].Price * result[i].Count;
+					sum += result[i].Price * result[i].Count;
 					List<Images> result2 = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=?", result[i].Id_product).Result;
 					if (result2.Count != 0)
 					{
@@ -214,7 +214,7 @@ namespace Vallaza.ViewsPage
 						result[i].Images_one = result2[0];
 					}
 				}
-				Col_tovar.Text = "В корзине " + num + " товаров на сумму " + num2 + "р";
+				Col_tovar.Text = "В корзине " + count + " товаров на сумму " + sum + "р";
 				List<Orders> result3 = _connection.QueryAsync<Orders>("select * from orders where  Order_id=?", Preferences.Get("Order_view", "0")).Result;
 				// This throws when no orders row matches, and the catch below then leaves the
 				// totals label set but the list unfilled.
@@ -360,22 +360,22 @@ namespace Vallaza.ViewsPage
 						}
 						// The panel is always filled from the local cache, not from the response,
 						// so the cached copy is shown even when nothing was rewritten.
-						List<Categories> obj = _connection.QueryAsync<Categories>("SELECT * FROM categories ", new object[0]).Result;
-						for (int k = 0; k < obj.Count; k++)
+						List<Categories> main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ", new object[0]).Result;
+						for (int k = 0; k < main_categories.Count; k++)
 						{
 							// Because the query already filters on parent_id, the comparison below
 							// always holds for every returned row. It only reassigns the same list
 							// once per child.
-							List<Categories_children> result = await _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", obj[k].Id);
+							List<Categories_children> result = await _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[k].Id);
 							for (int l = 0; l < result.Count; l++)
 							{
-								if (Convert.ToInt32(obj[k].Id) == Convert.ToInt32(result[l].Parent_id))
+								if (Convert.ToInt32(main_categories[k].Id) == Convert.ToInt32(result[l].Parent_id))
 								{
-									obj[k].Children = result.ToList();
+									main_categories[k].Children = result.ToList();
 								}
 							}
 						}
-						Categories_List_left.ItemsSource = obj;
+						Categories_List_left.ItemsSource = main_categories;
 					}
 				}
 				catch (Exception)
@@ -390,16 +390,16 @@ namespace Vallaza.ViewsPage
 			FilterOverlays_otkl();
 			// The parameter is the hidden label bound to the category Id. A non-numeric Id throws
 			// here, after the panel has already started closing.
-			int num = Convert.ToInt32(label.Text);
-			Preferences.Set("children_id", num);
+			int children_id = Convert.ToInt32(label.Text);
+			Preferences.Set("children_id", children_id);
 			await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
 		}
 
 		[Obsolete]
 		private async void Click_categories_list(object Sender)
 		{
-			int num = Convert.ToInt32(((Label)Sender).Text);
-			Preferences.Set("children_id", num);
+			int children_id = Convert.ToInt32(((Label)Sender).Text);
+			Preferences.Set("children_id", children_id);
 			await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
 		}
 	}
