@@ -347,7 +347,7 @@ namespace Vallaza.ViewsPage
             // void handler.
             var ids_Catalogs = Convert.ToInt32(label.Text);
             Preferences.Set("children_id", ids_Catalogs);
-            // Menu index 4 opens the page that reads "children_id".
+            // The product list reads "children_id".
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         [Obsolete]

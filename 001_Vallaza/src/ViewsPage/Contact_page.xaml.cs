@@ -214,7 +214,7 @@ namespace Vallaza.ViewsPage
             Label itemtappedid = (Label)Sender;
             FilterOverlays_otklAsync();
             int children_id = Convert.ToInt32(itemtappedid.Text);
-            // Page 4 reads the selected category from the "children_id" preference, so this key
+            // The product list reads the selected category from the "children_id" preference, so this key
             // must be written before navigating.
             Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);

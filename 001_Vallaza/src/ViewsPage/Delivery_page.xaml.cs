@@ -205,8 +205,7 @@ namespace Vallaza.ViewsPage
             Label lbl = (Label)Sender;
             FilterOverlays_otkl();
             int children_id = Convert.ToInt32(lbl.Text);
-            // The chosen category id is handed to the page opened by menu index 4 through
-            // preferences.
+            // The chosen category id is handed to the product list through preferences.
             Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }

@@ -244,14 +244,14 @@ namespace Vallaza.ViewsPage
                         await _connection.DeleteAllAsync<Ivent>();
                         for (int i = 0; i < trends2.Count; i++)
                         {
-                            Ivent todoItem = new Ivent()
+                            Ivent ivent = new Ivent()
                             {
                                 Id = trends2[i].Id,
                                 Name = trends2[i].Name,
                                 Url = trends2[i].Url,
                                 Image = trends2[i].Image
                             };
-                            await _connection.InsertAsync(todoItem);
+                            await _connection.InsertAsync(ivent);
                         }
 
                        
@@ -279,10 +279,10 @@ namespace Vallaza.ViewsPage
 
         async void OnItemSelected(object sender, SelectionChangedEventArgs e)
         {
-             Ivent todo = (Ivent)e.CurrentSelection.FirstOrDefault();
-             // The details page opened by menu index 11 reads the chosen offer from the
+             Ivent ivent = (Ivent)e.CurrentSelection.FirstOrDefault();
+             // The details page (Ivent_Prew) reads the chosen offer from the
              // "ivent_view" preference.
-             Xamarin.Essentials.Preferences.Set("ivent_view", todo.Id);
+             Xamarin.Essentials.Preferences.Set("ivent_view", ivent.Id);
              await RootPage.NavigateFromMenu((int)MenuItemType.Ivent_Prew);
         }
 
@@ -302,20 +302,20 @@ namespace Vallaza.ViewsPage
         {
             // The command parameter is the hidden Id label in the item template. Its text is the
             // category id, and Convert.ToInt32 throws if that text is not a number.
-            var s = (Label)Sender;
+            var label = (Label)Sender;
 
             FilterOverlays_otkl();
-            int children_id = Convert.ToInt32(s.Text);
-            // Menu index 4 reads the chosen category from the "children_id" preference.
+            int children_id = Convert.ToInt32(label.Text);
+            // The product list reads the chosen category from the "children_id" preference.
             Xamarin.Essentials.Preferences.Set("children_id", children_id );
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
         private async void Click_categories_list(Object Sender)
         {
-            var s = (Label)Sender;
+            var label = (Label)Sender;
 
-            int children_id = Convert.ToInt32(s.Text);
+            int children_id = Convert.ToInt32(label.Text);
             Xamarin.Essentials.Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }

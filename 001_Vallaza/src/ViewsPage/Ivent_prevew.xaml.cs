@@ -303,7 +303,7 @@ namespace Vallaza.ViewsPage
             int parent_id_categories = Convert.ToInt32(order_pick_from_list.Text);
 
           
-            // The id is stored before navigation, so it is already in place when section 4 opens.
+            // The id is stored before navigation, so it is already in place when the product list opens.
             Preferences.Set("children_id", parent_id_categories);
 
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);

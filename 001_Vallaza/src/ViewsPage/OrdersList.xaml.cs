@@ -172,17 +172,17 @@ namespace Vallaza.ViewsPage
         }
         private void Click_orders(System.Object Sender, EventArgs e)
         {
-            // The tapped label's text is taken as the order id and stored for the order detail
+            // The tapped label'order_id text is taken as the order id and stored for the order detail
             // page opened next.
-            string s = ((Label)Sender).Text;
-            Preferences.Set("Order_view", s.ToString());
+            string order_id = ((Label)Sender).Text;
+            Preferences.Set("Order_view", order_id);
             RootPage.NavigateFromMenu((int)MenuItemType.View_perem);
         }
         private void Click_orders_buttom(System.Object Sender, EventArgs e)
         {
             // CommandParameter must be non-null, or ToString throws before navigation.
-            string s = ((Button)Sender).CommandParameter.ToString();
-            Preferences.Set("Order_view", s.ToString());
+            string order_id = ((Button)Sender).CommandParameter.ToString();
+            Preferences.Set("Order_view", order_id);
             RootPage.NavigateFromMenu((int)MenuItemType.View_perem);
         }
         private async void GoMenu(System.Object sender, EventArgs args)
@@ -293,19 +293,19 @@ namespace Vallaza.ViewsPage
         }
         public async void OnItemSelected_list(object Sender)
         {
-            var n = (Label)Sender;
+            var label = (Label)Sender;
             FilterOverlays_otkl();
             // Convert.ToInt32 throws on label text that is not an integer, so the category id must
             // be shown as plain digits.
-            int prod = Convert.ToInt32(n.Text);
-            Preferences.Set("children_id", prod);
+            int children_id = Convert.ToInt32(label.Text);
+            Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
         async void Click_categories_list(object Sender)
         {
             // Unlike OnItemSelected_list, this leaves the category overlay open when navigating.
-            int prod = Convert.ToInt32(((Label)Sender).Text);
-            Preferences.Set("children_id", prod);
+            int children_id = Convert.ToInt32(((Label)Sender).Text);
+            Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
     }

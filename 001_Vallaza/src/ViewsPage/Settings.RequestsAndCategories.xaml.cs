@@ -31,7 +31,7 @@ namespace Vallaza.ViewsPage
                 {
                     // The phone is kept here before the four characters are stripped; the server
                     // receives this unstripped value as "phone".
-                    string a = login.ToString();
+                    string phone = login.ToString();
                     // Remove at 13, then 10, 6, 2 goes from right to left, so each earlier index
                     // still points into the string as it was typed. The login needs at least 14
                     // characters, or Remove throws and the empty catch ends the registration with
@@ -50,7 +50,7 @@ namespace Vallaza.ViewsPage
 
                             new KeyValuePair<string,string>("K_E_Y","YOUR_API_KEY"),
                             new KeyValuePair<string,string>("base_id",Preferences.Get("FirebaseInstanceId","0")),
-                            new KeyValuePair<string,string>("phone",a),
+                            new KeyValuePair<string,string>("phone",phone),
                             new KeyValuePair<string,string>("password",pass),
                             new KeyValuePair<string,string>("name",Name_reg),
                             new KeyValuePair<string,string>("email",email),
@@ -350,7 +350,7 @@ namespace Vallaza.ViewsPage
             // navigation argument.
             Preferences.Set("children_id", item);
 
-            // Menu index 4 is the page that shows the category stored in children_id.
+            // The product list shows the category stored in children_id.
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
 
