@@ -39,7 +39,7 @@ namespace Vallaza.Droid
             // platform reported no policy errors.
             HttpClientHandler clientHandler = new HttpClientHandler();
             clientHandler.ClientCertificateOptions = ClientCertificateOption.Manual;
-            clientHandler.ServerCertificateCustomValidationCallback = (HttpRequestMessage httpRequestMessage, System.Security.Cryptography.X509Certificates.X509Certificate2 cert, System.Security.Cryptography.X509Certificates.X509Chain cetChain, SslPolicyErrors policyErrors) =>
+            clientHandler.ServerCertificateCustomValidationCallback = (HttpRequestMessage httpRequestMessage, System.Security.Cryptography.X509Certificates.X509Certificate2 cert, System.Security.Cryptography.X509Certificates.X509Chain certChain, SslPolicyErrors policyErrors) =>
             {
                 return policyErrors == SslPolicyErrors.None;
             };

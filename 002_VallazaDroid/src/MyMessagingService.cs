@@ -88,7 +88,7 @@ namespace Vallaza.Droid
             var notificationManager = (NotificationManager)this.GetSystemService(Context.NotificationService);
 
             // Channels exist from API 26; re-creating one with the same id is harmless.
-            if ((int)Build.VERSION.SdkInt >= 26)//это начиная с Oreo 
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)//это начиная с Oreo 
             {
                 var notificationChannel = new NotificationChannel(NOTIFICATION_CHANEL_ID, "Уведомления Vallaza", NotificationImportance.Default);
                 notificationChannel.Description = "EDMTDev Channel";

@@ -44,7 +44,7 @@ namespace Vallaza.Droid
                 }
                 else
                 {
-                    var db2 = new SQLiteConnection((string)System.IO.Path.Combine(docfolder, "database_Vallaza_newbd.db"), true);
+                    var db2 = new SQLiteConnection(path, true);
                     try
                     {
                         // Used as a probe: if the NamePrice column is missing the query throws.
@@ -70,8 +70,7 @@ namespace Vallaza.Droid
                     db2.Close();
                 }
                 // Dates are stored as ticks; this must match how existing rows were written.
-                var db = new SQLiteAsyncConnection(path, storeDateTimeAsTicks: true);
-                return db;
+                return new SQLiteAsyncConnection(path, storeDateTimeAsTicks: true);
             }
             catch (Exception ex)
             {
