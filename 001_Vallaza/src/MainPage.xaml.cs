@@ -55,7 +55,7 @@ namespace Vallaza
 
             // The startup Detail is a separate Menu_main instance that is not stored in MenuPages,
             // so the first choice of Home builds another one and swaps to it.
-            Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(Menu_main)));
+            Detail = new NavigationPage(new Menu_main());
         }
 
         /// <summary>

@@ -262,7 +262,7 @@ namespace Vallaza.ViewsPage
         {
             try
             {
-                if ((Delivery_type).SelectedIndex > -1)
+                if (Delivery_type.SelectedIndex > -1)
                 {
                     int strlen = 0;
                     string text_edit = Delivery_type.Items[Delivery_type.SelectedIndex];

@@ -28,8 +28,8 @@ namespace Vallaza.ViewsPage
         /// </summary>
         protected override async void OnAppearing()
         {
-            webs.Source = (string)Preferences.Get("Confirmation_url_Payment", "");
-            Return_url_NEW = (string)Preferences.Get("Return_url_Payment", "");
+            webs.Source = Preferences.Get("Confirmation_url_Payment", "");
+            Return_url_NEW = Preferences.Get("Return_url_Payment", "");
             ShortPressCommandSelection = new Command(OnItemSelected_list);
             await RefreshDataAsync_Categories_list();
         }

@@ -176,11 +176,11 @@ namespace Vallaza.ViewsPage
         {
             RowDefinitionCollection rowDefinitionsE = new RowDefinitionCollection()
             {
-                new RowDefinition(){Height=(GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("250")},
-                new RowDefinition(){Height=(GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("45")},
-                new RowDefinition(){Height=(GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("1")},
-                new RowDefinition(){Height=(GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("auto")},
-                new RowDefinition(){Height=(GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("50")},
+                new RowDefinition(){Height=new GridLength(250)},
+                new RowDefinition(){Height=new GridLength(45)},
+                new RowDefinition(){Height=new GridLength(1)},
+                new RowDefinition(){Height=GridLength.Auto},
+                new RowDefinition(){Height=new GridLength(50)},
             };
 
             FFImageLoading.Forms.CachedImage ImageWave = new CachedImage

@@ -14,7 +14,6 @@ namespace Vallaza.ViewsPage
         /// </summary>
         private sealed class CategoryItemTemplate
         {
-            internal object[] parentValues;
             internal View_Orders root;
 
             //****************** DATA TEMPLATE ************************
@@ -32,11 +31,11 @@ namespace Vallaza.ViewsPage
 
                 // Each card gets its own name scope, so every card can register "Id" without
                 // clashing with the other cards.
-                INameScope x = new NameScope();
-                NameScope.SetNameScope(frame, x);
+                INameScope nameScope = new NameScope();
+                NameScope.SetNameScope(frame, nameScope);
 
                 Label label_id = new Label();
-                x.RegisterName("Id", label_id);
+                nameScope.RegisterName("Id", label_id);
                 if (label_id.StyleId == null)
                 {
                     label_id.StyleId = "Id";
@@ -47,12 +46,12 @@ namespace Vallaza.ViewsPage
                     Padding = new Thickness(0),
                 };
                 stackLayout.SetValue(XamEffects.TouchEffect.ColorProperty, Color.LightGray);
-                // The command comes from root.nView_orders rather than from the order item, so
+                // The command comes from root.nView_orders rather than from the category, so
                 // every card shares one selection command.
-                var shortPressCommand12 = new Binding { Source = root.nView_orders, Path = "ShortPressCommandSelection" };
-                stackLayout.SetBinding(TouchEffect.TouchEff.CommandProperty, shortPressCommand12);
+                var commandBinding = new Binding { Source = root.nView_orders, Path = "ShortPressCommandSelection" };
+                stackLayout.SetBinding(TouchEffect.TouchEff.CommandProperty, commandBinding);
                 // The hidden label itself is passed as the parameter, so the command reads the
-                // tapped order's identifier from its bound Text.
+                // tapped category's identifier from its bound Text.
                 stackLayout.SetValue(TouchEffect.TouchEff.CommandParameterProperty, label_id);
 
                 Button label_button = new Button

@@ -92,7 +92,7 @@ namespace Vallaza.ViewsPage
 			FilterOverlay.TranslateTo(-500.0, 0.0, 200u);
 			FilterOverlay.Opacity = 0.0;
 			_connection = DependencyService.Get<ISQLiteConnector>().GetConnection();
-			if (_connection.QueryAsync<Account>("select * from account", new object[0]).Result.Count > 0)
+			if (_connection.QueryAsync<Account>("select * from account").Result.Count > 0)
 			{
 				// The cash column is added only when an account row exists. It takes the lowest
 				// variant price, divides by 100, multiplies by product.cash and cuts the text at
@@ -167,7 +167,7 @@ namespace Vallaza.ViewsPage
 			}
 			// The account check runs again on every appearance, so the cash column follows a login
 			// or logout made on another page.
-			if (_connection.QueryAsync<Account>("select * from account", new object[0]).Result.Count > 0)
+			if (_connection.QueryAsync<Account>("select * from account").Result.Count > 0)
 			{
 				cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash";
 			}
@@ -251,7 +251,7 @@ namespace Vallaza.ViewsPage
 			Preferences.Get("Order_view", "0");
 			// The basket is emptied before the reorder. The old contents are discarded, not
 			// merged, even if re-adding items later fails.
-			_ = _connection.QueryAsync<Basket>("delete FROM basket  ", new object[0]).Result;
+			_ = _connection.QueryAsync<Basket>("delete FROM basket  ").Result;
 			List<Basket_views> trends = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
 			for (int i = 0; i < trends.Count; i++)
 			{
@@ -360,7 +360,7 @@ namespace Vallaza.ViewsPage
 						}
 						// The panel is always filled from the local cache, not from the response,
 						// so the cached copy is shown even when nothing was rewritten.
-						List<Categories> main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ", new object[0]).Result;
+						List<Categories> main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
 						for (int k = 0; k < main_categories.Count; k++)
 						{
 							// Because the query already filters on parent_id, the comparison below
