@@ -50,39 +50,39 @@ namespace Vallaza.Models
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         var ServicesList = JsonConvert.DeserializeObject<List<Categories>>(c.ToString()).ToList();
-                        var trends_new = new ObservableCollection<Categories>(ServicesList);
+                        var received = new ObservableCollection<Categories>(ServicesList);
                         // Both branches delete and refill the same two tables; the only difference
                         // is when Count_Categories is written. That key therefore ends up holding
                         // the number of top-level categories from the last successful download,
                         // e.g. 12 for a 12-element array.
                         if (Preferences.ContainsKey("Count_Categories"))
                         {
-                            Preferences.Set("Count_Categories", trends_new.Count.ToString());
+                            Preferences.Set("Count_Categories", received.Count.ToString());
                             // Children are cleared together with the parents, so a category
                             // removed on the server leaves no orphaned child rows locally.
                             await _connection.DeleteAllAsync<Categories>();
                             await _connection.DeleteAllAsync<Categories_children>();
-                            for (int i = 0; i < trends_new.Count; i++)
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 var ans_item = new Categories
                                 {
-                                    Id = trends_new[i].Id,
-                                    Parent_id = trends_new[i].Parent_id,
-                                    Name = trends_new[i].Name,
-                                    Url = trends_new[i].Url,
-                                    Image = trends_new[i].Image,
+                                    Id = received[i].Id,
+                                    Parent_id = received[i].Parent_id,
+                                    Name = received[i].Name,
+                                    Url = received[i].Url,
+                                    Image = received[i].Image,
                                 };
 
                                 // Children are stored exactly as received and inserted before
                                 // their parent row. If an insert throws partway through, the catch
                                 // leaves the tables partly filled.
-                                if (trends_new[i].Children != null)
+                                if (received[i].Children != null)
                                 {
-                                    var trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
-                                    if (trends_new_chil.Count > 0)
-                                        for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                    var received_children = new ObservableCollection<Categories_children>(received[i].Children);
+                                    if (received_children.Count > 0)
+                                        for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                         {
-                                            var ans_item_chil = trends_new_chil[i_chil];
+                                            var ans_item_chil = received_children[i_chil];
                                             await _connection.InsertAsync(ans_item_chil);
                                         }
                                 }
@@ -95,25 +95,25 @@ namespace Vallaza.Models
                         {
                             await _connection.DeleteAllAsync<Categories>();
                             await _connection.DeleteAllAsync<Categories_children>();
-                            Preferences.Set("Count_Categories", trends_new.Count.ToString());
-                            for (int i = 0; i < trends_new.Count; i++)
+                            Preferences.Set("Count_Categories", received.Count.ToString());
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 var ans_item = new Categories
                                 {
-                                    Id = trends_new[i].Id,
-                                    Parent_id = trends_new[i].Parent_id,
-                                    Name = trends_new[i].Name,
-                                    Url = trends_new[i].Url,
-                                    Image = trends_new[i].Image,
+                                    Id = received[i].Id,
+                                    Parent_id = received[i].Parent_id,
+                                    Name = received[i].Name,
+                                    Url = received[i].Url,
+                                    Image = received[i].Image,
                                 };
 
-                                if (trends_new[i].Children != null)
+                                if (received[i].Children != null)
                                 {
-                                    var trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
-                                    if (trends_new_chil.Count > 0)
-                                        for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                    var received_children = new ObservableCollection<Categories_children>(received[i].Children);
+                                    if (received_children.Count > 0)
+                                        for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                         {
-                                            var ans_item_chil = trends_new_chil[i_chil];
+                                            var ans_item_chil = received_children[i_chil];
                                             await _connection.InsertAsync(ans_item_chil);
                                         }
                                 }
@@ -155,37 +155,37 @@ namespace Vallaza.Models
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         var ServicesList = JsonConvert.DeserializeObject<List<Ivent>>(c.ToString()).ToList();
-                        var trends_new = new ObservableCollection<Ivent>(ServicesList);
+                        var received = new ObservableCollection<Ivent>(ServicesList);
                         // Old rows are deleted only when Count_Ivent already exists. On the first
                         // run, when the key is absent, rows are inserted into the table as it
                         // stands.
                         if (Preferences.ContainsKey("Count_Ivent"))
                         {
-                            Preferences.Set("Count_Ivent", trends_new.Count.ToString());
+                            Preferences.Set("Count_Ivent", received.Count.ToString());
                             await _connection.DeleteAllAsync<Ivent>();
-                            for (int i = 0; i < trends_new.Count; i++)
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 var ans_item = new Ivent
                                 {
-                                    Id = trends_new[i].Id,
-                                    Name = trends_new[i].Name,
-                                    Url = trends_new[i].Url,
-                                    Image = trends_new[i].Image,
+                                    Id = received[i].Id,
+                                    Name = received[i].Name,
+                                    Url = received[i].Url,
+                                    Image = received[i].Image,
                                 };
                                 await _connection.InsertAsync(ans_item);
                             }
                         }
                         else
                         {
-                            Preferences.Set("Count_Ivent", trends_new.Count.ToString());
-                            for (int i = 0; i < trends_new.Count; i++)
+                            Preferences.Set("Count_Ivent", received.Count.ToString());
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 var ans_item = new Ivent
                                 {
-                                    Id = trends_new[i].Id,
-                                    Name = trends_new[i].Name,
-                                    Url = trends_new[i].Url,
-                                    Image = trends_new[i].Image,
+                                    Id = received[i].Id,
+                                    Name = received[i].Name,
+                                    Url = received[i].Url,
+                                    Image = received[i].Image,
                                 };
                                 await _connection.InsertAsync(ans_item);
                             }
@@ -242,15 +242,15 @@ namespace Vallaza.Models
                             if ((ServicesList.Id > 1 & ServicesList.Enabled == 1))
                             {
 
-                                var trends_new_c = await _connection.QueryAsync<Account>("select * from account");
+                                var accounts = await _connection.QueryAsync<Account>("select * from account");
                                 // The account row is only updated, never created. With no local
                                 // row, nothing is stored and Refresh_firebase_id is not called.
-                                if (trends_new_c.Count > 0)
+                                if (accounts.Count > 0)
                                 {
                                     // The update has no where clause, so every row in account gets
                                     // the same Bals, Streets and Name. .Result blocks until the
                                     // update completes.
-                                    var trends_new_c1 = _connection.ExecuteAsync("update  account " +
+                                    var updated_account = _connection.ExecuteAsync("update  account " +
                                     "set Bals=?," +
                                     "Streets=?," +
                                     "Name=?", ServicesList.Cash, ServicesList.Adres, ServicesList.Name).Result;
@@ -301,40 +301,40 @@ namespace Vallaza.Models
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         var ServicesList = JsonConvert.DeserializeObject<List<Baners>>(c.ToString()).ToList();
-                        var trends_new = new ObservableCollection<Baners>(ServicesList);
+                        var received = new ObservableCollection<Baners>(ServicesList);
                         // Banners are cleared only when Count_Baners already exists. The first
                         // download inserts without clearing.
                         if (Preferences.ContainsKey("Count_Baners"))
                         {
-                            Preferences.Set("Count_Baners", trends_new.Count.ToString());
+                            Preferences.Set("Count_Baners", received.Count.ToString());
                             await _connection.DeleteAllAsync<Baners>();
-                            for (int i = 0; i < trends_new.Count; i++)
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 var ans_item = new Baners
                                 {
-                                    Id = trends_new[i].Id,
-                                    Filename = trends_new[i].Filename,
-                                    Position = trends_new[i].Position,
-                                    Url = trends_new[i].Url,
-                                    Text = trends_new[i].Text,
-                                    Header = trends_new[i].Header,
+                                    Id = received[i].Id,
+                                    Filename = received[i].Filename,
+                                    Position = received[i].Position,
+                                    Url = received[i].Url,
+                                    Text = received[i].Text,
+                                    Header = received[i].Header,
                                 };
                                 await _connection.InsertAsync(ans_item);
                             }
                         }
                         else
                         {
-                            Preferences.Set("Count_Baners", trends_new.Count.ToString());
-                            for (int i = 0; i < trends_new.Count; i++)
+                            Preferences.Set("Count_Baners", received.Count.ToString());
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 var ans_item = new Baners
                                 {
-                                    Id = trends_new[i].Id,
-                                    Filename = trends_new[i].Filename,
-                                    Position = trends_new[i].Position,
-                                    Url = trends_new[i].Url,
-                                    Text = trends_new[i].Text,
-                                    Header = trends_new[i].Header,
+                                    Id = received[i].Id,
+                                    Filename = received[i].Filename,
+                                    Position = received[i].Position,
+                                    Url = received[i].Url,
+                                    Text = received[i].Text,
+                                    Header = received[i].Header,
                                 };
                                 await _connection.InsertAsync(ans_item);
                             }
@@ -379,54 +379,54 @@ namespace Vallaza.Models
                         // Variants lists. These are stored in their own tables, not on the product
                         // row.
                         var ServicesList = JsonConvert.DeserializeObject<List<Product>>(c.ToString());
-                        var trends_new = new ObservableCollection<Product>(ServicesList);
+                        var received = new ObservableCollection<Product>(ServicesList);
                         // Count_product is written before the tables are refilled, so it can
                         // report a count whose rows have not been stored yet.
-                        Preferences.Set("Count_product", trends_new.Count.ToString());
+                        Preferences.Set("Count_product", received.Count.ToString());
                         await _connection.DeleteAllAsync<Product>();
                         await _connection.DeleteAllAsync<Images>();
                         await _connection.DeleteAllAsync<Variants>();
-                        for (int i = 0; i < trends_new.Count; i++)
+                        for (int i = 0; i < received.Count; i++)
                         {
                             var ans_item = new Product
                             {
-                                Id = trends_new[i].Id,
-                                Url = trends_new[i].Url,
-                                Annotation = trends_new[i].Annotation,
-                                Position = trends_new[i].Position,
-                                Created_new = trends_new[i].Created_new,
-                                Var_width = trends_new[i].Var_width,
-                                Product_day = trends_new[i].Product_day,
-                                Visible = trends_new[i].Visible,
-                                Featured = trends_new[i].Featured,
-                                Meta_title = trends_new[i].Meta_title,
-                                Cash = trends_new[i].Cash,
-                                Body = trends_new[i].Body,
-                                Meta_keywords = trends_new[i].Meta_keywords,
-                                Meta_description = trends_new[i].Meta_description,
-                                Konstruct_max = trends_new[i].Konstruct_max,
+                                Id = received[i].Id,
+                                Url = received[i].Url,
+                                Annotation = received[i].Annotation,
+                                Position = received[i].Position,
+                                Created_new = received[i].Created_new,
+                                Var_width = received[i].Var_width,
+                                Product_day = received[i].Product_day,
+                                Visible = received[i].Visible,
+                                Featured = received[i].Featured,
+                                Meta_title = received[i].Meta_title,
+                                Cash = received[i].Cash,
+                                Body = received[i].Body,
+                                Meta_keywords = received[i].Meta_keywords,
+                                Meta_description = received[i].Meta_description,
+                                Konstruct_max = received[i].Konstruct_max,
                             };
                             // A product with a null or empty Images list simply adds no image
                             // rows.
-                            if (trends_new[i].Images != null)
+                            if (received[i].Images != null)
                             {
-                                var trends_new_images = new ObservableCollection<Images>(trends_new[i].Images);
-                                if (trends_new_images.Count > 0)
-                                    for (int i_1 = 0; i_1 < trends_new_images.Count; i_1++)
+                                var received_images = new ObservableCollection<Images>(received[i].Images);
+                                if (received_images.Count > 0)
+                                    for (int i_1 = 0; i_1 < received_images.Count; i_1++)
                                     {
-                                        var ans_item_images = trends_new_images[i_1];
+                                        var ans_item_images = received_images[i_1];
                                         await _connection.InsertAsync(ans_item_images);
                                     }
                             }
                             // Variants rows are inserted as received; product_add_basket later
                             // finds a product through variants.product_id.
-                            if (trends_new[i].Variants != null)
+                            if (received[i].Variants != null)
                             {
-                                var trends_new_variants = new ObservableCollection<Variants>(trends_new[i].Variants);
-                                for (int i_1 = 0; i_1 < trends_new_variants.Count; i_1++)
+                                var received_variants = new ObservableCollection<Variants>(received[i].Variants);
+                                for (int i_1 = 0; i_1 < received_variants.Count; i_1++)
                                 {
-                                    var ans_item_variants = trends_new_variants[i_1];
-                                    var trends_new_variants1 = _connection.QueryAsync<Variants>("SELECT  * FROM Variants " +
+                                    var ans_item_variants = received_variants[i_1];
+                                    var received_variants1 = _connection.QueryAsync<Variants>("SELECT  * FROM Variants " +
                                     "").Result;
                                     await _connection.InsertAsync(ans_item_variants);
                                 }
@@ -469,19 +469,19 @@ namespace Vallaza.Models
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         var ServicesList = JsonConvert.DeserializeObject<List<CategoriesProduct>>(c.ToString()).ToList();
-                        var trends_new = new ObservableCollection<CategoriesProduct>(ServicesList);
+                        var received = new ObservableCollection<CategoriesProduct>(ServicesList);
                         // The table is cleared only when Count_CategoriesProduct already exists.
                         // InsertAllAsync then writes the whole list in one call.
                         if (Preferences.ContainsKey("Count_CategoriesProduct"))
                         {
-                            Preferences.Set("Count_CategoriesProduct", trends_new.Count.ToString());
+                            Preferences.Set("Count_CategoriesProduct", received.Count.ToString());
                             await _connection.DeleteAllAsync<CategoriesProduct>();
-                            await _connection.InsertAllAsync(trends_new);
+                            await _connection.InsertAllAsync(received);
                         }
                         else
                         {
-                            Preferences.Set("Count_CategoriesProduct", trends_new.Count.ToString());
-                            await _connection.InsertAllAsync(trends_new);
+                            Preferences.Set("Count_CategoriesProduct", received.Count.ToString());
+                            await _connection.InsertAllAsync(received);
                         }
                     }
                 }
@@ -541,7 +541,7 @@ namespace Vallaza.Models
                         Preferences.Set("Return_post_Payment", "Платеж создан");
                         // QueryAsync runs the update statement; the returned list is empty and
                         // unused. .Result blocks until the update completes.
-                        var trends_new1 = _connection.QueryAsync<Orders>("update  orders " +
+                        var updated = _connection.QueryAsync<Orders>("update  orders " +
                         "set  Status_payment='В обработке' " +
                         "where order_id=?", Preferences.Get("Return_order_no_Payment", "1")).Result;
                     }
@@ -586,25 +586,25 @@ namespace Vallaza.Models
                         // The server returns a list, but only its first element is read. An empty
                         // list throws at index 0, and the catch leaves both tables unchanged.
                         var ServicesList = JsonConvert.DeserializeObject<List<Vallaza.Models.CheckOrders>>(c.ToString()).ToList();
-                        var trends_new = new ObservableCollection<CheckOrders>(ServicesList);
+                        var received = new ObservableCollection<CheckOrders>(ServicesList);
                         // Default payment text; it is replaced only when paid is exactly the
                         // string "1".
                         var paymentop = "Ждет оплаты";
-                        if (trends_new[0].paid=="1")
+                        if (received[0].paid=="1")
                         {
                             paymentop = "Оплачен";
                             // Once the order is paid, every still-pending payment row for it is
                             // marked canceled. Rows already paid or canceled are left alone.
-                            var trends_new_ccc = _connection.QueryAsync<Payment>("update payment set status='canceled' where Status='pending'  and  order_id = ?", trends_new[0].Id.ToString()).Result;
+                            var canceled_payments = _connection.QueryAsync<Payment>("update payment set status='canceled' where Status='pending'  and  order_id = ?", received[0].Id.ToString()).Result;
 
                         }
                         // The order is matched by the Id returned by the server, not by the
                         // order_no passed in. Status and payment text are both overwritten on
                         // every check.
-                        var trends_new2 = _connection.QueryAsync<Orders>("update  orders " +
+                        var updated_orders = _connection.QueryAsync<Orders>("update  orders " +
                         "set Status=?," +
                         "Status_payment=? "+
-                        "where order_id=?", trends_new[0].Status_name, paymentop, trends_new[0].Id.ToString()).Result;
+                        "where order_id=?", received[0].Status_name, paymentop, received[0].Id.ToString()).Result;
                     }
                 }
                 catch (Exception)
@@ -642,14 +642,14 @@ namespace Vallaza.Models
                         // other states never overwrite an order already marked paid.
                         if (ServicesList.Status_text=="Оплачен")
                         {
-                            var trends_new2 = _connection.QueryAsync<Orders>("update  orders " +
+                            var updated_orders = _connection.QueryAsync<Orders>("update  orders " +
                             "set  Status_payment=? " +
                             "where order_id=?", ServicesList.Status_text, order_no).Result;
                         }
                         // The payment row is updated for any result without an error, so it always
                         // mirrors the latest server status, e.g. pending, then succeeded or
                         // canceled.
-                        var trends_new1 = _connection.QueryAsync<Payment>("update  payment " +
+                        var updated = _connection.QueryAsync<Payment>("update  payment " +
                         "set  Status=?," +
                         "Status_text=? " +
                         "where id=?", ServicesList.Status, ServicesList.Status_text, pay_id).Result;
@@ -693,19 +693,19 @@ namespace Vallaza.Models
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         var ServicesList = JsonConvert.DeserializeObject<List<Type_payment>>(c.ToString()).ToList();
-                        var trends_new = new ObservableCollection<Type_payment>(ServicesList);
+                        var received = new ObservableCollection<Type_payment>(ServicesList);
                         // The same first-run rule applies as for the other lists: without the key,
                         // rows are appended to whatever the table holds.
                         if (Preferences.ContainsKey("Count_Type_payment"))
                         {
-                            Preferences.Set("Count_Type_payment", trends_new.Count.ToString());
+                            Preferences.Set("Count_Type_payment", received.Count.ToString());
                             await _connection.DeleteAllAsync<Type_payment>();
-                            await _connection.InsertAllAsync(trends_new);
+                            await _connection.InsertAllAsync(received);
                         }
                         else
                         {
-                            Preferences.Set("Count_Type_payment", trends_new.Count.ToString());
-                            await _connection.InsertAllAsync(trends_new);
+                            Preferences.Set("Count_Type_payment", received.Count.ToString());
+                            await _connection.InsertAllAsync(received);
                         }
                     }
                 }
@@ -740,25 +740,25 @@ namespace Vallaza.Models
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         var ServicesList = JsonConvert.DeserializeObject<List<Type_Delivery>>(c.ToString()).ToList();
-                        var trends_new = new ObservableCollection<Type_Delivery>(ServicesList);
+                        var received = new ObservableCollection<Type_Delivery>(ServicesList);
                         // NamePrice is built here for both branches: it has no DataMember, so the
                         // reply never fills it.
-                        for (int ii = 0; ii < trends_new.Count; ii++)
+                        for (int ii = 0; ii < received.Count; ii++)
                         {
                             // For example, Name "Courier" and Price 200 give "Courier(200
                             // руб.)", with no space before the bracket.
-                            trends_new[ii].NamePrice = trends_new[ii].Name + "(" + trends_new[ii].Price.ToString() + " руб.)";
+                            received[ii].NamePrice = received[ii].Name + "(" + received[ii].Price.ToString() + " руб.)";
                         }
                         if (Preferences.ContainsKey("Count_Type_Delivery"))
                         {
-                            Preferences.Set("Count_Type_Delivery", trends_new.Count.ToString());
+                            Preferences.Set("Count_Type_Delivery", received.Count.ToString());
                             await _connection.DeleteAllAsync<Type_Delivery>();
-                            await _connection.InsertAllAsync(trends_new);
+                            await _connection.InsertAllAsync(received);
                         }
                         else
                         {
-                            Preferences.Set("Count_Type_Delivery", trends_new.Count.ToString());
-                            await _connection.InsertAllAsync(trends_new);
+                            Preferences.Set("Count_Type_Delivery", received.Count.ToString());
+                            await _connection.InsertAllAsync(received);
                         }
                     }
                 }
@@ -793,18 +793,18 @@ namespace Vallaza.Models
                     if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         var ServicesList = JsonConvert.DeserializeObject<List<Type_contact>>(c.ToString()).ToList();
-                        var trends_new = new ObservableCollection<Type_contact>(ServicesList);
+                        var received = new ObservableCollection<Type_contact>(ServicesList);
                         // The table is cleared only when Count_Type_Contact already exists.
                         if (Preferences.ContainsKey("Count_Type_Contact"))
                         {
-                            Preferences.Set("Count_Type_Contact", trends_new.Count.ToString());
+                            Preferences.Set("Count_Type_Contact", received.Count.ToString());
                             await _connection.DeleteAllAsync<Type_contact>();
-                            await _connection.InsertAllAsync(trends_new);
+                            await _connection.InsertAllAsync(received);
                         }
                         else
                         {
-                            Preferences.Set("Count_Type_Contact", trends_new.Count.ToString());
-                            await _connection.InsertAllAsync(trends_new);
+                            Preferences.Set("Count_Type_Contact", received.Count.ToString());
+                            await _connection.InsertAllAsync(received);
                         }
                     }
                 }
@@ -869,11 +869,11 @@ namespace Vallaza.Models
         public static async Task<int> product_add_basket(string ID)
         {
             var _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
-            var trends_new = await _connection.QueryAsync<Basket>("SELECT * FROM basket  where  variants=?", ID);
+            var received = await _connection.QueryAsync<Basket>("SELECT * FROM basket  where  variants=?", ID);
 
             // An existing line is incremented and re-dated, so adding the same variant twice gives
             // one row with count 2, not two rows.
-            if (trends_new.Count > 0)
+            if (received.Count > 0)
             {
                 await _connection.QueryAsync<Basket>("update  basket  " +
                 "set count=count+1," +
@@ -881,7 +881,7 @@ namespace Vallaza.Models
                 "where variants= ?", DateTime.Now.ToString(), ID);
                 // The product that owns the variant is flagged add_basket='1', found through
                 // variants.product_id.
-                var trends_new1 = await _connection.QueryAsync<Product>("update  product  set add_basket='1' where id in (select product_id from variants where id=?)", ID);
+                var updated = await _connection.QueryAsync<Product>("update  product  set add_basket='1' where id in (select product_id from variants where id=?)", ID);
                 return 1;
             }
             else
@@ -892,7 +892,7 @@ namespace Vallaza.Models
                 await _connection.QueryAsync<Basket>("insert into  basket " +
                   "select product_id,1,?,'',id from variants " +
                   " where id=?", DateTime.Now.ToString(), ID);
-                var trends_new1 = await _connection.QueryAsync<Product>("update  product  set add_basket='1' where id in (select product_id from variants where id=?)", ID);
+                var updated = await _connection.QueryAsync<Product>("update  product  set add_basket='1' where id in (select product_id from variants where id=?)", ID);
                 // 1 is returned on every path that completes; failures surface only as exceptions,
                 // since this method has no catch.
                 return 1;

@@ -134,17 +134,17 @@ namespace Vallaza.ViewsPage
                         // The inner join drops basket lines whose product or variant row is
                         // missing. cash_price is appended to "product.body" to form the price
                         // column name, so it must complete a valid column.
-                        List<Basket_views> trends = (_connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body"+ cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants")).Result;
-                        for (int i = 0; i < trends.Count; i++)
+                        List<Basket_views> rows = (_connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body"+ cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants")).Result;
+                        for (int i = 0; i < rows.Count; i++)
                         {
                             var ans_item = new Order_products();
 
-                            ans_item.Variant_Id = trends[i].Variants;
-                            ans_item.Id_product = trends[i].Id_product;
+                            ans_item.Variant_Id = rows[i].Variants;
+                            ans_item.Id_product = rows[i].Id_product;
                             // The order id is stored as the text returned by the server.
                             ans_item.Id_order = IdOrd;
-                            ans_item.Comments = trends[i].Comment;
-                            ans_item.Count = trends[i].Count;
+                            ans_item.Comments = rows[i].Comment;
+                            ans_item.Count = rows[i].Count;
                             ans_item.Date_add = DateTime.Now.ToString();
                             
                             await _connection.InsertAsync(ans_item);
@@ -224,41 +224,41 @@ namespace Vallaza.ViewsPage
                     {
                         var v_news = JsonConvert.DeserializeObject<List<Categories>>(content.ToString()).ToList();
 
-                        var trends_new = new ObservableCollection<Categories>(v_news);
+                        var received = new ObservableCollection<Categories>(v_news);
                         if (Preferences.ContainsKey("Count_Categories"))
                         {
 
                             // The local tables are rebuilt only when the stored row count differs
                             // from the server's. A list with the same count but changed contents
                             // is not reloaded.
-                            if (((await _connection.QueryAsync<Categories>("SELECT * FROM Categories"))).Count != trends_new.Count)
+                            if (((await _connection.QueryAsync<Categories>("SELECT * FROM Categories"))).Count != received.Count)
                             {
-                                Preferences.Set("Count_Categories", trends_new.Count.ToString());
+                                Preferences.Set("Count_Categories", received.Count.ToString());
                                 // Both tables are cleared before reinserting, so children are not
                                 // duplicated.
                                 await _connection.DeleteAllAsync<Categories>();
                                 await _connection.DeleteAllAsync<Categories_children>();
-                                for (int i = 0; i < trends_new.Count; i++)
+                                for (int i = 0; i < received.Count; i++)
                                 {
                                     var ans_item = new Categories
                                     {
-                                        Id = trends_new[i].Id,
-                                        Parent_id = trends_new[i].Parent_id,
-                                        Name = trends_new[i].Name,
-                                        Url = trends_new[i].Url,
-                                        Image = trends_new[i].Image,
+                                        Id = received[i].Id,
+                                        Parent_id = received[i].Parent_id,
+                                        Name = received[i].Name,
+                                        Url = received[i].Url,
+                                        Image = received[i].Image,
                                     };
-                                    if (trends_new[i].Children != null)
+                                    if (received[i].Children != null)
                                     {
-                                        var trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
-                                        if (trends_new_chil.Count > 0)
+                                        var received_children = new ObservableCollection<Categories_children>(received[i].Children);
+                                        if (received_children.Count > 0)
                                         {
-                                            for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                            for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                             {
                                                 var ans_item_chil = new Categories_children();
                                                 // The server child object itself is inserted, and
                                                 // the new instance from the line above is discarded.
-                                                ans_item_chil = trends_new_chil[i_chil];
+                                                ans_item_chil = received_children[i_chil];
                                                 await _connection.InsertAsync(ans_item_chil);
                                             }
                                         }
@@ -272,26 +272,26 @@ namespace Vallaza.ViewsPage
                         else {
                             // First run: with no stored count, rows are inserted without clearing
                             // the tables.
-                            Preferences.Set("Count_Categories", trends_new.Count.ToString());
-                            for (int i = 0; i < trends_new.Count; i++)
+                            Preferences.Set("Count_Categories", received.Count.ToString());
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 var ans_item = new Categories
                                 {
-                                    Id = trends_new[i].Id,
-                                    Parent_id = trends_new[i].Parent_id,
-                                    Name = trends_new[i].Name,
-                                    Url = trends_new[i].Url,
-                                    Image = trends_new[i].Image,
+                                    Id = received[i].Id,
+                                    Parent_id = received[i].Parent_id,
+                                    Name = received[i].Name,
+                                    Url = received[i].Url,
+                                    Image = received[i].Image,
                                 };
-                                if (trends_new[i].Children != null)
+                                if (received[i].Children != null)
                                 {
-                                    var trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
-                                    if (trends_new_chil.Count > 0)
+                                    var received_children = new ObservableCollection<Categories_children>(received[i].Children);
+                                    if (received_children.Count > 0)
                                     {
-                                        for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                        for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                         {
                                             var ans_item_chil = new Categories_children();
-                                            ans_item_chil = trends_new_chil[i_chil];
+                                            ans_item_chil = received_children[i_chil];
                                             await _connection.InsertAsync(ans_item_chil);
                                         }
                                     }
@@ -306,26 +306,26 @@ namespace Vallaza.ViewsPage
 
                         // The menu is built from the local tables, not from the downloaded list.
                         // If the download is skipped, it shows what was stored earlier.
-                        List<Categories> trends = (_connection.QueryAsync<Categories>("SELECT * FROM categories ")).Result;
+                        List<Categories> main_categories = (_connection.QueryAsync<Categories>("SELECT * FROM categories ")).Result;
 
-                        for (int i = 0; i < trends.Count; i++)
+                        for (int i = 0; i < main_categories.Count; i++)
                         {
 
-                            List<Categories_children> trends_chil = (_connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=" + trends[i].Id.ToString())).Result;
-                            for (int ia = 0; ia < trends_chil.Count; ia++)
+                            List<Categories_children> children_list = (_connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=" + main_categories[i].Id.ToString())).Result;
+                            for (int ia = 0; ia < children_list.Count; ia++)
                             {
-                                if (Convert.ToInt32(trends[i].Id) == Convert.ToInt32(trends_chil[ia].Parent_id))
+                                if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(children_list[ia].Parent_id))
                                 {
                                     // Each matching child assigns the full child list of that
                                     // parent.
-                                    trends[i].Children = trends_chil.ToList<Categories_children>();
+                                    main_categories[i].Children = children_list.ToList<Categories_children>();
                                 }
 
 
                             }
                         }
 
-                        Categories_List_left.ItemsSource = trends;
+                        Categories_List_left.ItemsSource = main_categories;
                     }                    
                 }
                 catch (Exception)

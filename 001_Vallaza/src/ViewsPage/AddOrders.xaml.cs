@@ -230,8 +230,8 @@ namespace Vallaza.ViewsPage
             }
             // .Result blocks the UI thread until SQLite answers. The account row count decides
             // both the cash column and whether the bonus widgets are shown.
-            List<Account> trends = _connection.QueryAsync<Account>("select * from account").Result;
-            if (trends.Count > 0)
+            List<Account> rows = _connection.QueryAsync<Account>("select * from account").Result;
+            if (rows.Count > 0)
             {
                 // Appended to every basket query to add a cash column, only when an account row
                 // exists: the lowest variant price divided by 100, times product.cash, with the
@@ -256,7 +256,7 @@ namespace Vallaza.ViewsPage
             await RefreshData_oplat();
             await RefreshDataAsync_Categories_list();
 
-            if (trends.Count > 0)
+            if (rows.Count > 0)
             {
                 bals_stack.IsVisible = true;
                 next_bals.IsVisible = true;
@@ -300,24 +300,24 @@ namespace Vallaza.ViewsPage
         /// </summary>
 		private void RefreshDataAccount()
         {
-            var Tren_Account = _connection.QueryAsync<Account>("select * from account");
+            var query_account = _connection.QueryAsync<Account>("select * from account");
 
-            List<Account> trends = Tren_Account.Result;
-            if ((System.Convert.ToInt32(trends.Count) > 0))
+            List<Account> rows = query_account.Result;
+            if ((System.Convert.ToInt32(rows.Count) > 0))
             {
 
                 check_bals.IsEnabled = true;
-                bals = trends[0].Bals;
+                bals = rows[0].Bals;
 
                 RefreshDataAccountRefresh_bals();
 
-                Cash = trends[0].Bals;
+                Cash = rows[0].Bals;
 
 
-                CName.Text = trends[0].Name;
+                CName.Text = rows[0].Name;
 
-                CContact.Text = trends[0].Contact;
-                CStreet.Text = trends[0].Streets;
+                CContact.Text = rows[0].Contact;
+                CStreet.Text = rows[0].Streets;
 
             }
 
@@ -341,15 +341,15 @@ namespace Vallaza.ViewsPage
 
   
 
-                var Tren = _connection.QueryAsync<Type_payment>("select * from type_payment");
+                var query = _connection.QueryAsync<Type_payment>("select * from type_payment");
 
-                List<Type_payment> trends = Tren.Result;
+                List<Type_payment> rows = query.Result;
 
-                if (System.Convert.ToInt32(trends.Count) > 0)
+                if (System.Convert.ToInt32(rows.Count) > 0)
                 {
                    
-                    oplat_type.ItemsSource = trends;
-                    oplat_type.SelectedItem = trends[0];
+                    oplat_type.ItemsSource = rows;
+                    oplat_type.SelectedItem = rows[0];
                 }
 
       
@@ -376,22 +376,22 @@ namespace Vallaza.ViewsPage
 
                 
 
-                var Trens = _connection.QueryAsync<Type_Delivery>("select * from type_Delivery");
+                var query = _connection.QueryAsync<Type_Delivery>("select * from type_Delivery");
 
 
 
-                var Tren_Basket_view = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body"+ cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price,variants.name from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants");
+                var query_basket = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body"+ cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price,variants.name from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants");
 
 
-				List<Type_Delivery> trends = Trens.Result;
-				List<Basket_views> trends_Basket = Tren_Basket_view.Result;
+				List<Type_Delivery> rows = query.Result;
+				List<Basket_views> basket_rows = query_basket.Result;
 
 				JsonSerializerSettings _jsonSetting = new JsonSerializerSettings();
-				string JsonString = JsonConvert.SerializeObject(trends_Basket);
-				// trends[0] throws when no delivery types are cached. The catch swallows it, so
+				string JsonString = JsonConvert.SerializeObject(basket_rows);
+				// rows[0] throws when no delivery types are cached. The catch swallows it, so
 				// the picker keeps its old source and the cost is not updated. The first cached
 				// type's cost is requested before the picker is filled.
-				Check_Cost_Deliverys = await InternetConnectGetPost.Check_Cost_Delivery(JsonString, trends[0].Id.ToString());
+				Check_Cost_Deliverys = await InternetConnectGetPost.Check_Cost_Delivery(JsonString, rows[0].Id.ToString());
 
                 // A zero cost is treated as free delivery. The picker then shows the plain name
                 // instead of NamePrice.
@@ -413,12 +413,12 @@ namespace Vallaza.ViewsPage
 
 
 
-                if (System.Convert.ToInt32(trends.Count) > 0)
+                if (System.Convert.ToInt32(rows.Count) > 0)
                 {
 
                   
-                    Delivery_type.ItemsSource = trends;
-                    Delivery_type.SelectedItem = trends[0];
+                    Delivery_type.ItemsSource = rows;
+                    Delivery_type.SelectedItem = rows[0];
                     Delivery_type.SelectedIndex = 0;
 
                 }
@@ -452,15 +452,15 @@ namespace Vallaza.ViewsPage
 
                     var Tre = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery where name=?", split_tex);
 
-                    var Tren_Basket_view = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body" + cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price,variants.name from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants");
+                    var query_basket = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body" + cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price,variants.name from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants");
 
-                    List<Basket_views> trends_Basket = Tren_Basket_view.Result;
+                    List<Basket_views> basket_rows = query_basket.Result;
 
-                    List<Type_Delivery> trends = Tre.Result;
+                    List<Type_Delivery> rows = Tre.Result;
 
                     JsonSerializerSettings _jsonSetting = new JsonSerializerSettings();
-                    string JsonString = JsonConvert.SerializeObject(trends_Basket);
-                    Check_Cost_Deliverys = await InternetConnectGetPost.Check_Cost_Delivery(JsonString, trends[0].Id.ToString());
+                    string JsonString = JsonConvert.SerializeObject(basket_rows);
+                    Check_Cost_Deliverys = await InternetConnectGetPost.Check_Cost_Delivery(JsonString, rows[0].Id.ToString());
 
                     if (Check_Cost_Deliverys != 0)
                     {
@@ -496,10 +496,10 @@ namespace Vallaza.ViewsPage
 
 
 
-                var Tren = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body"+ cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product,variants where basket.id_product = product.id and variants.id = basket.variants");
-                List<Basket_views> trends = await Tren;
+                var query = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body"+ cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product,variants where basket.id_product = product.id and variants.id = basket.variants");
+                List<Basket_views> rows = await query;
 
-                int korz = trends.Count;
+                int korz = rows.Count;
                 int i = 0;
                 while (i < korz)
                 {
@@ -507,22 +507,22 @@ namespace Vallaza.ViewsPage
                     // The totals add to the fields and are not reset here. OnAppearing zeroes only
                     // Sum_total before calling this, and OnDisappearing zeroes all three, so they
                     // stay correct only while each appearance follows a disappearance.
-                    Col_total = Col_total + trends[i].Count;
+                    Col_total = Col_total + rows[i].Count;
 
                     // Bonus total is the per-item cash times quantity. Example: cash 75 with count
                     // 2 adds 150. It is cut to an int before multiplying.
-                    Cash_temp_total = (Cash_temp_total + Convert.ToInt32(trends[i].Cash) * trends[i].Count);
+                    Cash_temp_total = (Cash_temp_total + Convert.ToInt32(rows[i].Cash) * rows[i].Count);
 
-                    Sum_total = (Sum_total + (trends[i].Price * trends[i].Count));
+                    Sum_total = (Sum_total + (rows[i].Price * rows[i].Count));
                     next_bals.Text = "Вам будет начисленно " + Cash_temp_total.ToString() + " бонусных рублей";
 
-                    var Tren_Images = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=?", trends[i].Id_product);
+                    var query_images = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=?", rows[i].Id_product);
 
-                    List<Images> trends_Images = await Tren_Images;
-                    if (System.Convert.ToInt32(trends_Images.Count) != 0)
+                    List<Images> product_images = await query_images;
+                    if (System.Convert.ToInt32(product_images.Count) != 0)
                     {
 
-                        trends[i].Images_one = trends_Images[0];
+                        rows[i].Images_one = product_images[0];
 
                     }
 
@@ -533,13 +533,13 @@ namespace Vallaza.ViewsPage
                 // appearance that check has not run yet, so the value may be zero or stale.
                 sendOrders.Text = "ОФОРМИТЬ ЗА " + ((Sum_total + Convert.ToDouble(Check_Cost_Deliverys))).ToString() + " руб.";
 				RefreshDataAccountRefresh_bals();
-                BindableLayout.SetItemsSource(basket_list, trends);
+                BindableLayout.SetItemsSource(basket_list, rows);
 
                 //Проверяем наличие товара на складе 
-                var Tren_refresh = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body"+ cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product,variants where basket.id_product = product.id and variants.id = basket.variants");
-                List<Basket_views> trends_repl = await Tren_refresh;
+                var query_refresh = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body"+ cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product,variants where basket.id_product = product.id and variants.id = basket.variants");
+                List<Basket_views> rows_repl = await query_refresh;
 
-                korz = trends_repl.Count;
+                korz = rows_repl.Count;
                 i = 0;
 
                 while (i < korz)
@@ -547,7 +547,7 @@ namespace Vallaza.ViewsPage
                     //Проверяем есть ли товар на складе
                     Uri _Url = new Uri(Preferences.Get("link_main", "") + "/application_v2/main.php");
                     HttpClient httpClient = new HttpClient();
-                    var httpContent = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("id", trends_repl[i].Variants.ToString()), new KeyValuePair<string, string>("object", "stock_variant") });
+                    var httpContent = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("id", rows_repl[i].Variants.ToString()), new KeyValuePair<string, string>("object", "stock_variant") });
 
                     var postResult = await httpClient.PostAsync(_Url, httpContent).ConfigureAwait(true);
                     string parsed_content = await postResult.Content.ReadAsStringAsync();
@@ -556,13 +556,13 @@ namespace Vallaza.ViewsPage
                     // may briefly see counts that this loop then lowers. Each variant gets its own
                     // POST. When the server stock is below the basket count, the local variant and
                     // basket rows are both set to the server stock.
-                    if (variants_stock.Stock < trends_repl[i].Count)
+                    if (variants_stock.Stock < rows_repl[i].Count)
                     {
 
                         // обнлвляем корзину и переходим в него
-                        var trend_variants = _connection.QueryAsync<Variants>("update variants set stock=?  where id=?", variants_stock.Stock, trends_repl[i].Variants).Result;
-                        var trend_basket = _connection.QueryAsync<Basket>("update basket set count=?  where variants=?", variants_stock.Stock, trends_repl[i].Variants).Result;
-                        await DisplayAlert("Внимвние", "Нет нужного количества " + trends_repl[i].Meta_title + " на складе!", "OK");
+                        var updated_variants = _connection.QueryAsync<Variants>("update variants set stock=?  where id=?", variants_stock.Stock, rows_repl[i].Variants).Result;
+                        var updated_basket = _connection.QueryAsync<Basket>("update basket set count=?  where variants=?", variants_stock.Stock, rows_repl[i].Variants).Result;
+                        await DisplayAlert("Внимвние", "Нет нужного количества " + rows_repl[i].Meta_title + " на складе!", "OK");
                         // Leaves for menu entry 7 as soon as one item is short, and later items
                         // are not checked on this pass. The whole method sits in one try/catch
                         // that swallows everything, so a network or JSON failure leaves the totals
@@ -632,10 +632,10 @@ namespace Vallaza.ViewsPage
 
             string bals_otnimat = "0";
 
-            var Tren_Basket_view_off = await _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body"+ cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price,variants.name from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants");
+            var basket_lines = await _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body"+ cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price,variants.name from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants");
 
             JsonSerializerSettings _jsonSetting = new JsonSerializerSettings();
-            string JsonString = JsonConvert.SerializeObject(Tren_Basket_view_off);
+            string JsonString = JsonConvert.SerializeObject(basket_lines);
 
 
 
@@ -669,13 +669,13 @@ namespace Vallaza.ViewsPage
                 payment_active = 0;
                 string result_orders = await Post_ordersAsync(CName.Text, CContact.Text, CStreet.Text, CComents.Text, Col_total.ToString(), Sum_total.ToString(), JsonString, bals_otnimat, System.Convert.ToString(Cash_temp_total), payment_active);
 
-                var Tren_Account = _connection.QueryAsync<Orders>("select * from orders");
-                List<Orders> trends = Tren_Account.Result;
+                var query_account = _connection.QueryAsync<Orders>("select * from orders");
+                List<Orders> rows = query_account.Result;
 
                 // Success needs at least one row in the local orders table, and a server reply
                 // that is not one of the two known failure strings. Any other error text counts as
                 // success.
-                if (((Convert.ToInt32(trends.Count) > 0) & result_orders != "Not orders") & result_orders != "The remote server returned an error: (500) Internal Server Error.")
+                if (((Convert.ToInt32(rows.Count) > 0) & result_orders != "Not orders") & result_orders != "The remote server returned an error: (500) Internal Server Error.")
        
                 {
 

@@ -136,17 +136,17 @@ namespace Vallaza.ViewsPage
                         // Reads the basket rows stored under the "Order_view" preference, not
                         // under IdOrd, and copies each into Order_products keyed by the server's
                         // order id. This local copy only happens when the server returned an id.
-                        List<Basket_views> trends = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
+                        List<Basket_views> rows = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
 
-                        for (int i = 0; i < trends.Count; i++)
+                        for (int i = 0; i < rows.Count; i++)
                         {
                             Order_products models_order_products_item = new Order_products()
                             {
-                                Variant_Id = trends[i].Variants,
-                                Id_product = trends[i].Id_product,
+                                Variant_Id = rows[i].Variants,
+                                Id_product = rows[i].Id_product,
                                 Id_order = IdOrd,
-                                Comments = trends[i].Comments,
-                                Count = trends[i].Count,
+                                Comments = rows[i].Comments,
+                                Count = rows[i].Count,
                                 Date_add = DateTime.Now.ToString()
                             };
                             await _connection.InsertAsync(models_order_products_item);
@@ -221,7 +221,7 @@ namespace Vallaza.ViewsPage
                     // data, and the menu is left as it is.
                     if (categories_json.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var trends_a = JsonConvert.DeserializeObject<List<Categories>>(categories_json.ToString()).ToList();
+                        var received_list = JsonConvert.DeserializeObject<List<Categories>>(categories_json.ToString()).ToList();
 
                         // On the first run, when there is no stored count, the tables are filled
                         // without being cleared. On later runs they are rebuilt only when the
@@ -229,40 +229,40 @@ namespace Vallaza.ViewsPage
                         // the same number of categories is therefore never picked up.
                         if (Preferences.ContainsKey("Count_Categories") == true)
                         {
-                            var TrendsCount = await _connection.QueryAsync<Categories>("SELECT * FROM Categories");
+                            var stored_categories = await _connection.QueryAsync<Categories>("SELECT * FROM Categories");
 
-                            if (TrendsCount.Count != trends_a.Count)
+                            if (stored_categories.Count != received_list.Count)
                             {
-                                Preferences.Set("Count_Categories", trends_a.Count.ToString());
+                                Preferences.Set("Count_Categories", received_list.Count.ToString());
 
                                 // Both tables are wiped before reinserting, so children of removed
                                 // parents do not linger.
                                 await _connection.DeleteAllAsync<Categories>();
                                 await _connection.DeleteAllAsync<Categories_children>();
 
-                                for (int i = 0; i < trends_a.Count; i++)
+                                for (int i = 0; i < received_list.Count; i++)
 
                                 {
                                     Categories s = new Categories()
                                     {
-                                        Id = trends_a[i].Id,
-                                        Parent_id = trends_a[i].Parent_id,
-                                        Name = trends_a[i].Name,
-                                        Url = trends_a[i].Url,
-                                        Image = trends_a[i].Image
+                                        Id = received_list[i].Id,
+                                        Parent_id = received_list[i].Parent_id,
+                                        Name = received_list[i].Name,
+                                        Url = received_list[i].Url,
+                                        Image = received_list[i].Image
                                     };
 
-                                    if (trends_a[i].Children != null)
+                                    if (received_list[i].Children != null)
                                     {
                                         // Child rows are inserted as the deserialized objects
                                         // themselves, so their ids and parent_id come straight
                                         // from the server.
-                                        ObservableCollection<Categories_children> trends_new_chil = new ObservableCollection<Categories_children>(trends_a[i].Children);
-                                        if (trends_new_chil.Count > 0)
+                                        ObservableCollection<Categories_children> received_children = new ObservableCollection<Categories_children>(received_list[i].Children);
+                                        if (received_children.Count > 0)
                                         {
-                                            for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                            for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                             {
-                                                Categories_children models_chi = trends_new_chil[i_chil];
+                                                Categories_children models_chi = received_children[i_chil];
 
                                                 await _connection.InsertAsync(models_chi);
                                             }
@@ -277,28 +277,28 @@ namespace Vallaza.ViewsPage
                         }
                         else
                         {
-                            Preferences.Set("Count_Categories", trends_a.Count.ToString());
+                            Preferences.Set("Count_Categories", received_list.Count.ToString());
 
-                            for (int i = 0; i < trends_a.Count; i++)
+                            for (int i = 0; i < received_list.Count; i++)
 
                             {
                                 Categories s = new Categories()
                                 {
-                                    Id = trends_a[i].Id,
-                                    Parent_id = trends_a[i].Parent_id,
-                                    Name = trends_a[i].Name,
-                                    Url = trends_a[i].Url,
-                                    Image = trends_a[i].Image
+                                    Id = received_list[i].Id,
+                                    Parent_id = received_list[i].Parent_id,
+                                    Name = received_list[i].Name,
+                                    Url = received_list[i].Url,
+                                    Image = received_list[i].Image
                                 };
 
-                                if (trends_a[i].Children != null)
+                                if (received_list[i].Children != null)
                                 {
-                                    ObservableCollection<Categories_children> trends_new_chil = new ObservableCollection<Categories_children>(trends_a[i].Children);
-                                    if (trends_new_chil.Count > 0)
+                                    ObservableCollection<Categories_children> received_children = new ObservableCollection<Categories_children>(received_list[i].Children);
+                                    if (received_children.Count > 0)
                                     {
-                                        for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                        for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                         {
-                                            Categories_children models_chi = trends_new_chil[i_chil];
+                                            Categories_children models_chi = received_children[i_chil];
 
                                             await _connection.InsertAsync(models_chi);
                                         }
@@ -310,21 +310,21 @@ namespace Vallaza.ViewsPage
 
                         }
 
-                        var trend = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                        var main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
 
-                        for (int i = 0; i < trend.Count; i++)
+                        for (int i = 0; i < main_categories.Count; i++)
                         {
                             // Children are matched to each parent by parent_id. Inside the loop
                             // the whole list is assigned, so any match attaches all of that
                             // parent's children.
-                            List<Categories_children> trend_two = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=" + trend[i].Id).Result;
+                            List<Categories_children> children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=" + main_categories[i].Id).Result;
 
 
-                            for (int j = 0; j < trend_two.Count; j++)
+                            for (int j = 0; j < children_list.Count; j++)
                             {
-                                if ((Convert.ToInt32(trend[i].Id)) == (Convert.ToInt32(trend_two[j].Parent_id)))
+                                if ((Convert.ToInt32(main_categories[i].Id)) == (Convert.ToInt32(children_list[j].Parent_id)))
                                 {
-                                    trend[i].Children = trend_two.ToList();
+                                    main_categories[i].Children = children_list.ToList();
 
 
                                 }
@@ -334,7 +334,7 @@ namespace Vallaza.ViewsPage
 
 
                         // The menu shows whatever the tables hold, even when no refresh happened.
-                        Categories_List_left.ItemsSource = trend;
+                        Categories_List_left.ItemsSource = main_categories;
 
 
                     }

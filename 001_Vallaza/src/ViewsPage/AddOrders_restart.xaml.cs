@@ -157,8 +157,8 @@ namespace Vallaza.ViewsPage
                 InternetConnectGetPost.Async_Auorization_refresh(Preferences.Get("login", "11"), await SecureStorage.GetAsync("pass") ?? "11");
             }
             //Запрашиваем авторизованность аккаунта
-            var trends = _connection.QueryAsync<Account>("select * from account").Result;
-            if (trends.Count > 0)
+            var rows = _connection.QueryAsync<Account>("select * from account").Result;
+            if (rows.Count > 0)
             {
                 // For each product, takes the cheapest variant price, multiplies by
                 // product.cash/100, and keeps the text before the decimal point as whole bonus
@@ -179,7 +179,7 @@ namespace Vallaza.ViewsPage
             await RefreshDataAsync_Categories_list();
             // Guests see no bonus UI and earn no points, so the accrued total is forced to zero
             // for them.
-            if (trends.Count > 0)
+            if (rows.Count > 0)
             {
                 bals_stack.IsVisible = true;
                 next_bals.IsVisible = true;
@@ -193,15 +193,15 @@ namespace Vallaza.ViewsPage
         }
         async Task RefreshDataAccount()
         {
-            var trends = _connection.QueryAsync<Account>("select * from account").Result;
-            if (trends.Count > 0)
+            var rows = _connection.QueryAsync<Account>("select * from account").Result;
+            if (rows.Count > 0)
             {
                 check_bals.IsEnabled = true;
-                bals_text.Text = Convert.ToString(trends[0].Bals);
-                Cash = trends[0].Bals;
-                CName.Text = trends[0].Name;
-                CContact.Text = trends[0].Contact;
-                CStreet.Text = trends[0].Streets;
+                bals_text.Text = Convert.ToString(rows[0].Bals);
+                Cash = rows[0].Bals;
+                CName.Text = rows[0].Name;
+                CContact.Text = rows[0].Contact;
+                CStreet.Text = rows[0].Streets;
 
 
                 // The bonus amount shown is capped at the basket total, so the customer can never
@@ -214,10 +214,10 @@ namespace Vallaza.ViewsPage
 
         async Task RefreshData_oplat()
         {
-            var trends = _connection.QueryAsync<Type_payment>("select * from type_payment").Result;
-            if (trends.Count > 0)
+            var rows = _connection.QueryAsync<Type_payment>("select * from type_payment").Result;
+            if (rows.Count > 0)
             {
-                oplat_type.ItemsSource = trends; oplat_type.SelectedItem = trends[0];
+                oplat_type.ItemsSource = rows; oplat_type.SelectedItem = rows[0];
             }
         }
 
@@ -225,7 +225,7 @@ namespace Vallaza.ViewsPage
         {
             await InternetConnectGetPost.RefreshDataAsyncDelivery();
             //Расчитать цену доставки
-            var trends = _connection.QueryAsync<Type_Delivery>("select * from type_Delivery").Result;
+            var rows = _connection.QueryAsync<Type_Delivery>("select * from type_Delivery").Result;
             var total = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
             // The same basket query is issued from four places; the cash_price fragment must be
             // set before any of them, so OnAppearing fixes it first and the column "cash" only
@@ -233,7 +233,7 @@ namespace Vallaza.ViewsPage
             var settings = new JsonSerializerSettings { };
             //Сумма расчета доставки
             // With no delivery types stored, no cost is asked for and the cost is zero.
-            float Check = trends.Count > 0 ? await InternetConnectGetPost.Check_Cost_Delivery(JsonConvert.SerializeObject(total), trends[0].Id.ToString()) : 0;
+            float Check = rows.Count > 0 ? await InternetConnectGetPost.Check_Cost_Delivery(JsonConvert.SerializeObject(total), rows[0].Id.ToString()) : 0;
             Check_Cost_Deliverys = Check;
             // A zero cost hides the cost line and shows plain names in the picker instead of names
             // with price.
@@ -249,10 +249,10 @@ namespace Vallaza.ViewsPage
                 next_delivery.IsVisible = false;
             }
 
-            if (trends.Count > 0)
+            if (rows.Count > 0)
             {
-                Delivery_type.ItemsSource = trends;
-                Delivery_type.SelectedItem = trends[0];
+                Delivery_type.ItemsSource = rows;
+                Delivery_type.SelectedItem = rows[0];
             }
 
 
@@ -275,9 +275,9 @@ namespace Vallaza.ViewsPage
                         SelectText = text_edit.Substring(0, strlen);
                     }
 
-                    var trends = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery where name=?", SelectText).Result;
+                    var rows = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery where name=?", SelectText).Result;
                     var total = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
-                    float Check = await InternetConnectGetPost.Check_Cost_Delivery(JsonConvert.SerializeObject(total), trends[0].Id.ToString());
+                    float Check = await InternetConnectGetPost.Check_Cost_Delivery(JsonConvert.SerializeObject(total), rows[0].Id.ToString());
                     Check_Cost_Deliverys = Check;
                     if (Check_Cost_Deliverys != 0)
                     {
@@ -317,20 +317,20 @@ namespace Vallaza.ViewsPage
             Col = 0;
             Cash_temp = 0;
             Sum = 0;
-            var trends = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
-            for (int i = 0; i < trends.Count; i++)
+            var rows = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
+            for (int i = 0; i < rows.Count; i++)
             {
-                Col_total += trends[i].Count;
+                Col_total += rows[i].Count;
                 // Cash is empty when cash_price is not added to the query, so guests add nothing
                 // here; for users the row bonus is per-unit bonus times quantity, e.g. 10 × 3 =
                 // 30.
-                Cash_temp_total += Convert.ToInt32(trends[i].Cash) * trends[i].Count;
-                Sum_total += trends[i].Price * trends[i].Count;
+                Cash_temp_total += Convert.ToInt32(rows[i].Cash) * rows[i].Count;
+                Sum_total += rows[i].Price * rows[i].Count;
                 next_bals.Text = "Вам будет начисленно " + Cash_temp_total + " бонусных рублей";
-                var imagesadd = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=" + trends[i].Id_product).Result;
+                var imagesadd = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=" + rows[i].Id_product).Result;
                 // Only the first image is used; a product with no image rows keeps Images_one unset.
                 if (imagesadd.Count != 0)
-                    trends[i].Images_one = imagesadd[0];
+                    rows[i].Images_one = imagesadd[0];
             }
 
             Col_tovar.Text = "В корзине " + Col_total + " товаров на сумму " + Sum_total + " руб.";
@@ -346,33 +346,33 @@ namespace Vallaza.ViewsPage
             {
                 bals_text.Text = Sum_total.ToString();
             }
-            BindableLayout.SetItemsSource(basket_list, trends);
+            BindableLayout.SetItemsSource(basket_list, rows);
 
             //Проверка на наличие на складе
-            var trends1 = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body" + cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants").Result;
+            var rows1 = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body" + cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants").Result;
             // Stock is checked one variant at a time against the server; any shortfall lowers
             // local stock and basket count to what is available and sends the user back to the
             // basket; later variants are not checked on this pass, and none offline.
-            for (int i = 0; CrossConnectivity.Current.IsConnected && i < trends1.Count; i++)
+            for (int i = 0; CrossConnectivity.Current.IsConnected && i < rows1.Count; i++)
             {
 
                 Uri URL = new Uri(Preferences.Get("link_main", "") + "/application_v2/main.php");
                 var client = new System.Net.Http.HttpClient();
                 var pairs = new List<KeyValuePair<string, string>>
                             {
-                                new KeyValuePair<string, string> ("id", trends1[i].Variants.ToString()),
+                                new KeyValuePair<string, string> ("id", rows1[i].Variants.ToString()),
                                 new KeyValuePair<string, string> ("object", "stock_variant")
                             };
                 var content = new FormUrlEncodedContent(pairs);
                 HttpResponseMessage response = await client.PostAsync(URL, content).ConfigureAwait(true);
                 string json = await response.Content.ReadAsStringAsync();
                 Variants Variant_Stock = JsonConvert.DeserializeObject<Variants>(json.ToString());
-                if (Variant_Stock.Stock < trends1[i].Count)
+                if (Variant_Stock.Stock < rows1[i].Count)
                 {
-                    var update = _connection.QueryAsync<Variants>("update variants set stock=" + Variant_Stock.Stock + "  where id=" + trends1[i].Variants).Result;
-                    var update_basket = _connection.QueryAsync<Basket>("update basket set count=" + Variant_Stock.Stock + "  where variants=" + trends1[i].Variants).Result;
+                    var update = _connection.QueryAsync<Variants>("update variants set stock=" + Variant_Stock.Stock + "  where id=" + rows1[i].Variants).Result;
+                    var update_basket = _connection.QueryAsync<Basket>("update basket set count=" + Variant_Stock.Stock + "  where variants=" + rows1[i].Variants).Result;
 
-                    await DisplayAlert("Внимвние", "Нет нужного количества " + trends1[i].Meta_title + " на складе!", "OK");
+                    await DisplayAlert("Внимвние", "Нет нужного количества " + rows1[i].Meta_title + " на складе!", "OK");
                     await RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                     break;
                 }
@@ -405,21 +405,21 @@ namespace Vallaza.ViewsPage
             Cash_temp = 0;
             // Col, Sum and Cash_temp are recomputed fresh here from the order rows; the submitted
             // totals still come from the *_total fields filled when the page appeared.
-            var trends = await _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0"));
+            var rows = await _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0"));
             var settings = new JsonSerializerSettings { };
-            var ClientCatJson = JsonConvert.SerializeObject(trends);
-            for (int i = 0; i < trends.Count; i++)
+            var ClientCatJson = JsonConvert.SerializeObject(rows);
+            for (int i = 0; i < rows.Count; i++)
             {
-                Col += trends[i].Count; //Количество товаров
-                Cash_temp += Convert.ToInt32(trends[i].Cash) * trends[i].Count;
-                Sum += trends[i].Price * trends[i].Count; //Подсчет суммы заказа
+                Col += rows[i].Count; //Количество товаров
+                Cash_temp += Convert.ToInt32(rows[i].Cash) * rows[i].Count;
+                Sum += rows[i].Price * rows[i].Count; //Подсчет суммы заказа
             }
             if (Sum < Convert.ToInt32(bals_text.Text))
             {
                 bals_text.Text = Sum.ToString();
             }
-            var trends2 = _connection.QueryAsync<Account>("select * from account").Result;
-            if (trends2.Count > 0)
+            var rows2 = _connection.QueryAsync<Account>("select * from account").Result;
+            if (rows2.Count > 0)
             {
                 cash_price = ",substr((select price from Variants where product_id = product.id order by price)/100.0*product.cash,1,INSTR((select price from Variants where product_id = product.id order by price)/100.0*product.cash, '.')-1) as cash";
                 bals_stack.IsVisible = true;
@@ -455,15 +455,15 @@ namespace Vallaza.ViewsPage
                 // started afterwards for the returned order.
                 payment_active = 0;
                 string result_orders = await Post_orders(CName.Text, CContact.Text, CStreet.Text, CComents.Text, Col_total.ToString(), Sum_total.ToString(), ClientCatJson, use_bals, Convert.ToString(Cash_temp_total), payment_active);
-                var trends1 = _connection.QueryAsync<Orders>("select * from orders").Result;
+                var rows1 = _connection.QueryAsync<Orders>("select * from orders").Result;
                 // Success requires a stored order and a server reply that is neither of the two
                 // known failure strings.
-                if (trends1.Count > 0 & result_orders != "Not orders" & result_orders != "The remote server returned an error: (500) Internal Server Error.")
+                if (rows1.Count > 0 & result_orders != "Not orders" & result_orders != "The remote server returned an error: (500) Internal Server Error.")
                 {
                     // The local basket is cleared only after the server accepted the order, so a
                     // failed post keeps the basket for another try.
                     var update = await _connection.QueryAsync<Product>("update  product  set add_basket=False where add_basket=True");
-                    var trends_repl = await _connection.QueryAsync<Basket>("delete from basket");
+                    var rows_repl = await _connection.QueryAsync<Basket>("delete from basket");
 
 
                     if (await DisplayAlert("Оплата онлайн", "Хотите произвести оплату Онлайн?", "Оплатить", "Позже"))

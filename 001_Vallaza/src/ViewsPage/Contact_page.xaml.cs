@@ -271,23 +271,23 @@ namespace Vallaza.ViewsPage
                         // cached rows stay untouched.
                         List<Type_contact> allBascketDATA = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_contact>>(responseString.ToString()).ToList();
 
-                        ObservableCollection<Type_contact> trends_new = new ObservableCollection<Type_contact>(allBascketDATA);
+                        ObservableCollection<Type_contact> received = new ObservableCollection<Type_contact>(allBascketDATA);
 
                         // The key only records whether a sync has ever run. On the first run the
                         // table is assumed empty, so the rows are inserted without deleting.
                         if (Preferences.ContainsKey("Count_Type_Contact") == true)
                         {
                             await _connection.QueryAsync<Type_contact>("SELECT * FROM type_contact");
-                            Preferences.Set("Count_Type_Contact", trends_new.Count.ToString());
+                            Preferences.Set("Count_Type_Contact", received.Count.ToString());
                             // Delete-then-insert replaces the cache wholesale. If the insert
                             // throws, the table is left empty until the next successful refresh.
                             await _connection.DeleteAllAsync<Type_contact>();
-                            await _connection.InsertAllAsync(trends_new, true);
+                            await _connection.InsertAllAsync(received, true);
                         }
                         else
                         {
-                            Preferences.Set("Count_Type_Contact", trends_new.Count.ToString());
-                            await _connection.InsertAllAsync(trends_new);
+                            Preferences.Set("Count_Type_Contact", received.Count.ToString());
+                            await _connection.InsertAllAsync(received);
                         }
 
                         // The page reads back from the table, not from the response, so the label

@@ -292,8 +292,8 @@ namespace Vallaza.ViewsPage
                     if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
 
-                        List<Type_Delivery> trends_new_list = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_Delivery>>(response_string.ToString());
-                        var trends_new = new System.Collections.ObjectModel.ObservableCollection<Type_Delivery>(trends_new_list);
+                        List<Type_Delivery> received_list = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_Delivery>>(response_string.ToString());
+                        var received = new System.Collections.ObjectModel.ObservableCollection<Type_Delivery>(received_list);
 
                         // When a cache already exists its rows are deleted before the new set is
                         // inserted, so it never holds old and new entries together; the count
@@ -302,15 +302,15 @@ namespace Vallaza.ViewsPage
                         {
                             await _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery");
 
-                            Preferences.Set("Count_Type_Delivery", trends_new.Count.ToString());
+                            Preferences.Set("Count_Type_Delivery", received.Count.ToString());
                             await _connection.DeleteAllAsync<Type_Delivery>();
                             // InsertAllAsync with true runs the inserts in one transaction.
-                            await _connection.InsertAllAsync(trends_new, true);
+                            await _connection.InsertAllAsync(received, true);
                         }
                         else
                         {
-                            Preferences.Set("Count_Type_Delivery", trends_new.Count.ToString());
-                            await _connection.InsertAllAsync(trends_new, true);
+                            Preferences.Set("Count_Type_Delivery", received.Count.ToString());
+                            await _connection.InsertAllAsync(received, true);
                         }
 
 

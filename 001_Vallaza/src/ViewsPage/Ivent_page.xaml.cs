@@ -184,11 +184,11 @@ namespace Vallaza.ViewsPage
         {
             try
             {
-                var trends = await _connection.QueryAsync<Ivent>("SELECT * FROM Ivent ");
+                var rows = await _connection.QueryAsync<Ivent>("SELECT * FROM Ivent ");
                 // Clearing ItemsSource before setting it forces the view to redraw, even when the
                 // list comes back unchanged.
                 Categories_List2.ItemsSource = "";
-                Categories_List2.ItemsSource = trends;               
+                Categories_List2.ItemsSource = rows;               
             }
             catch
             { }
@@ -231,25 +231,25 @@ namespace Vallaza.ViewsPage
                     // table and the list are then left unchanged.
                     if (data.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var trends_new = JsonConvert.DeserializeObject<List<Ivent>>(data.ToString()).ToList();
+                        var received = JsonConvert.DeserializeObject<List<Ivent>>(data.ToString()).ToList();
 
-                        var trends2 = new ObservableCollection<Ivent>(trends_new);
+                        var rows2 = new ObservableCollection<Ivent>(received);
 
 
                         // Saves how many offers the server returned, for other screens to read.
-                        Xamarin.Essentials.Preferences.Set("Count_Ivent", trends2.Count.ToString());
+                        Xamarin.Essentials.Preferences.Set("Count_Ivent", rows2.Count.ToString());
 
                         // The local table is emptied and then refilled with only Id, Name, Url and
                         // Image from each offer.
                         await _connection.DeleteAllAsync<Ivent>();
-                        for (int i = 0; i < trends2.Count; i++)
+                        for (int i = 0; i < rows2.Count; i++)
                         {
                             Ivent ivent = new Ivent()
                             {
-                                Id = trends2[i].Id,
-                                Name = trends2[i].Name,
-                                Url = trends2[i].Url,
-                                Image = trends2[i].Image
+                                Id = rows2[i].Id,
+                                Name = rows2[i].Name,
+                                Url = rows2[i].Url,
+                                Image = rows2[i].Image
                             };
                             await _connection.InsertAsync(ivent);
                         }
@@ -257,9 +257,9 @@ namespace Vallaza.ViewsPage
                        
                         // Reads the rows back from the database, so the list shows what was
                         // stored.
-                        var trends = await _connection.QueryAsync<Ivent>("SELECT * FROM Ivent ");
+                        var rows = await _connection.QueryAsync<Ivent>("SELECT * FROM Ivent ");
                         Categories_List2.ItemsSource = "";
-                        Categories_List2.ItemsSource = trends;
+                        Categories_List2.ItemsSource = rows;
                     }
 
                 }

@@ -258,7 +258,7 @@ namespace Vallaza.ViewsPage
                         {
                             
                             List<Categories> categories_list = JsonConvert.DeserializeObject<List<Categories>>(categories_json.ToString()).ToList<Categories>();
-                            ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(categories_list);
+                            ObservableCollection<Categories> received = new ObservableCollection<Categories>(categories_list);
                             // With no stored count (the first load), rows are inserted without
                             // clearing. A second load with the same data then goes through the
                             // count comparison above.
@@ -268,34 +268,34 @@ namespace Vallaza.ViewsPage
                                 // The local cache is rebuilt only when the server's category count
                                 // differs from the stored row count. If the count is the same but
                                 // names, images or children have changed, the old rows stay.
-                                if ((await _connection.QueryAsync<Categories>("SELECT * FROM Categories")).Count != trends_new.Count)
+                                if ((await _connection.QueryAsync<Categories>("SELECT * FROM Categories")).Count != received.Count)
                                 {
-                                    Preferences.Set("Count_Categories", trends_new.Count.ToString());
+                                    Preferences.Set("Count_Categories", received.Count.ToString());
                                     // Both tables are cleared together. Otherwise children, which
                                     // are reinserted below for every category, would pile up as
                                     // duplicates next to the old rows.
                                     await _connection.DeleteAllAsync<Categories>();
                                     await _connection.DeleteAllAsync<Categories_children>();
-                                    for (int i = 0; i < trends_new.Count; i++)
+                                    for (int i = 0; i < received.Count; i++)
                                     {
                                         var ans_item =
-                                            new Categories { Id = trends_new[i].Id,
-                                                Parent_id = trends_new[i].Parent_id,
-                                                Name = trends_new[i].Name,
-                                                Url = trends_new[i].Url,
-                                                Image = trends_new[i].Image,
+                                            new Categories { Id = received[i].Id,
+                                                Parent_id = received[i].Parent_id,
+                                                Name = received[i].Name,
+                                                Url = received[i].Url,
+                                                Image = received[i].Image,
                                             };
 
                                         // Children may be null or empty in the JSON, and either
                                         // way the category row is still stored.
-                                        if (trends_new[i].Children != null)
+                                        if (received[i].Children != null)
                                         {
-                                            ObservableCollection<Categories_children> trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
-                                            if (trends_new_chil.Count > 0)
+                                            ObservableCollection<Categories_children> received_children = new ObservableCollection<Categories_children>(received[i].Children);
+                                            if (received_children.Count > 0)
                                             {
-                                                for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                                for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                                 {
-                                                    Categories_children chil = trends_new_chil[i_chil];
+                                                    Categories_children chil = received_children[i_chil];
                                                     await _connection.InsertAsync(chil);
                                                 }
                                             }
@@ -311,25 +311,25 @@ namespace Vallaza.ViewsPage
                             }
                             else
                             {
-                                Preferences.Set("Count_Categories", trends_new.Count.ToString());
-                                for (int i = 0; i < trends_new.Count; i++)
+                                Preferences.Set("Count_Categories", received.Count.ToString());
+                                for (int i = 0; i < received.Count; i++)
                                 {
                                     var ans_item =
-                                        new Categories { Id = trends_new[i].Id,
-                                            Parent_id = trends_new[i].Parent_id,
-                                            Name = trends_new[i].Name,
-                                            Url = trends_new[i].Url,
-                                            Image = trends_new[i].Image,
+                                        new Categories { Id = received[i].Id,
+                                            Parent_id = received[i].Parent_id,
+                                            Name = received[i].Name,
+                                            Url = received[i].Url,
+                                            Image = received[i].Image,
                                         };
 
-                                    if (trends_new[i].Children != null)
+                                    if (received[i].Children != null)
                                     {
-                                        ObservableCollection<Categories_children> trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
-                                        if (trends_new_chil.Count > 0)
+                                        ObservableCollection<Categories_children> received_children = new ObservableCollection<Categories_children>(received[i].Children);
+                                        if (received_children.Count > 0)
                                         {
-                                            for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                            for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                             {
-                                                Categories_children chil = trends_new_chil[i_chil];
+                                                Categories_children chil = received_children[i_chil];
                                                 await _connection.InsertAsync(chil);
                                             }
                                         }

@@ -233,8 +233,8 @@ namespace Vallaza.ViewsPage
             }
             try
             {
-                List<Baners> trends_rev_ad = _connection.QueryAsync<Baners>("SELECT * FROM Baners ").Result;
-                banner_view.ItemsSource = trends_rev_ad;
+                List<Baners> baners = _connection.QueryAsync<Baners>("SELECT * FROM Baners ").Result;
+                banner_view.ItemsSource = baners;
             }
             catch (Exception)
             {
@@ -325,32 +325,32 @@ namespace Vallaza.ViewsPage
                     if (responseString_list5.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         var categories_list = JsonConvert.DeserializeObject<List<Categories>>(responseString_list5.ToString()).ToList();
-                        ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(categories_list);
+                        ObservableCollection<Categories> received = new ObservableCollection<Categories>(categories_list);
                         
                        
                             // Both tables are cleared before reinserting, so the cache holds only
                             // the latest server set. Categories and children are replaced
                             // together.
-                            Preferences.Set("Count_Categories", trends_new.Count.ToString());
+                            Preferences.Set("Count_Categories", received.Count.ToString());
                             await _connection.DeleteAllAsync<Categories>();
                             await _connection.DeleteAllAsync<Categories_children>();
 
-                            for (int i = 0; i < trends_new.Count; i++)
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 // Only the scalar columns are copied into the stored row. Children
                                 // are kept in categories_children and linked back by parent_id.
                                 var ans_item = new Categories()
                                 {
-                                    Id = trends_new[i].Id,
-                                    Parent_id = trends_new[i].Parent_id,
-                                    Name = trends_new[i].Name,
-                                    Url = trends_new[i].Url,
-                                    Image = trends_new[i].Image,
+                                    Id = received[i].Id,
+                                    Parent_id = received[i].Parent_id,
+                                    Name = received[i].Name,
+                                    Url = received[i].Url,
+                                    Image = received[i].Image,
                                 };
 
-                                if (trends_new[i].Children != null)
+                                if (received[i].Children != null)
                                 {
-                                    ObservableCollection<Categories_children> chilld = new ObservableCollection<Categories_children>(trends_new[i].Children);
+                                    ObservableCollection<Categories_children> chilld = new ObservableCollection<Categories_children>(received[i].Children);
                                     if (chilld.Count > 0)
                                     {
                                         // The true argument runs the batch insert in one
@@ -398,12 +398,12 @@ namespace Vallaza.ViewsPage
                         if (responseString_list5_baner.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                         {
                             var baners_list = JsonConvert.DeserializeObject<List<Baners>>(responseString_list5_baner.ToString()).ToList();
-                            ObservableCollection<Baners> trends_new_baner = new ObservableCollection<Baners>(baners_list);
+                            ObservableCollection<Baners> received_baner = new ObservableCollection<Baners>(baners_list);
                             // Banners are replaced as a whole set: delete, then a transactional
                             // insert, then reread for display.
-                            Preferences.Set("Count_Baners", trends_new_baner.Count.ToString());
+                            Preferences.Set("Count_Baners", received_baner.Count.ToString());
                             await _connection.DeleteAllAsync<Baners>();
-                            await _connection.InsertAllAsync(trends_new_baner, true);
+                            await _connection.InsertAllAsync(received_baner, true);
                             List<Baners> baners = _connection.QueryAsync<Baners>("SELECT * FROM Baners ").Result;
                             banner_view.ItemsSource = baners;
                         }

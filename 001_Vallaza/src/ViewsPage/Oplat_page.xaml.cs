@@ -235,23 +235,23 @@ namespace Vallaza.ViewsPage
                     if (jsonObj_back.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         List<Type_payment> list = new List<Type_payment>(Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_payment>>(jsonObj_back.ToString()));
-                        ObservableCollection<Type_payment> trends_new = new ObservableCollection<Type_payment>(list);
+                        ObservableCollection<Type_payment> received = new ObservableCollection<Type_payment>(list);
                         // Whether or not the count key exists, the count is saved before the rows
                         // are written, so it is set even if the insert later throws. Only the
                         // branch taken when the key exists clears the table first, which keeps
                         // repeated loads from adding the same payment methods twice.
                         if (Preferences.ContainsKey("Count_Type_payment")) //если есть параметр
                         {
-                            Preferences.Set("Count_Type_payment", trends_new.Count.ToString());
+                            Preferences.Set("Count_Type_payment", received.Count.ToString());
                             //сначало полностью очищаем коллекцию!
                             await _connection.DeleteAllAsync<Type_payment>();
-                            await _connection.InsertAllAsync(trends_new, true);
+                            await _connection.InsertAllAsync(received, true);
                         }
                         else
                         {
                             //мы не заходили до этого сюда!
-                            Preferences.Set("Count_Type_payment", trends_new.Count.ToString());
-                            await _connection.InsertAllAsync(trends_new, true);
+                            Preferences.Set("Count_Type_payment", received.Count.ToString());
+                            await _connection.InsertAllAsync(received, true);
                         }
                         //загружаем
                         List<Type_payment> payments = _connection.QueryAsync<Type_payment>("SELECT * FROM type_payment ").Result;

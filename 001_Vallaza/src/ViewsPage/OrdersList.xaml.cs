@@ -201,23 +201,23 @@ namespace Vallaza.ViewsPage
                 // Orders whose status is not one of the three final values are still open, so each
                 // is sent for a status check; the checks run one after another because each is
                 // awaited.
-                var trends = _connection.QueryAsync<Orders>("select * from orders where status<>'Выполнен' and status<>'Отменен' and status<>'Удален'").Result;
-                if (trends.Count > 0)
+                var rows = _connection.QueryAsync<Orders>("select * from orders where status<>'Выполнен' and status<>'Отменен' and status<>'Удален'").Result;
+                if (rows.Count > 0)
                 {
-                    for (int i = 0; i < trends.Count; i++)
+                    for (int i = 0; i < rows.Count; i++)
                     {
-                        await InternetConnectGetPost.Check_orders_status(trends[i].Order_id.ToString());
+                        await InternetConnectGetPost.Check_orders_status(rows[i].Order_id.ToString());
                     }
                 }
-                var trends2 = _connection.QueryAsync<Payment>("select * from payment where status<>'canceled' and status<>'succeeded'").Result;
-                if (trends2.Count > 0)
+                var rows2 = _connection.QueryAsync<Payment>("select * from payment where status<>'canceled' and status<>'succeeded'").Result;
+                if (rows2.Count > 0)
                 {
-                    for (int i = 0; i < trends2.Count; i++)
+                    for (int i = 0; i < rows2.Count; i++)
                     {
                         // Payment checks are started without awaiting, so GetOrders can return
                         // before payment statuses are updated, and a failure inside a check does
                         // not reach this catch.
-                        InternetConnectGetPost.Check_payment(trends2[i].Order_id.ToString(), trends2[i].Id.ToString());
+                        InternetConnectGetPost.Check_payment(rows2[i].Order_id.ToString(), rows2[i].Id.ToString());
                     }
                 }
 

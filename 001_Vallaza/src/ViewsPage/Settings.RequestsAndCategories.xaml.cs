@@ -199,7 +199,7 @@ namespace Vallaza.ViewsPage
                     {
                         var serializer = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Categories>>(response.ToString()).ToList();
 
-                        ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(serializer);
+                        ObservableCollection<Categories> received = new ObservableCollection<Categories>(serializer);
 
 
 
@@ -209,9 +209,9 @@ namespace Vallaza.ViewsPage
                         // count keeps the old data.
                         if (Preferences.ContainsKey("Count_Categories"))
                         {
-                            if ((await _connection.QueryAsync<Categories>("SELECT * FROM Categories")).Count != trends_new.Count)
+                            if ((await _connection.QueryAsync<Categories>("SELECT * FROM Categories")).Count != received.Count)
                             {
-                                Preferences.Set("Count_Categories", trends_new.Count.ToString());
+                                Preferences.Set("Count_Categories", received.Count.ToString());
 
                                 // Both tables are cleared before the reinsert, so parents and
                                 // children always come from the same download.
@@ -220,30 +220,30 @@ namespace Vallaza.ViewsPage
 
 
 
-                                for (int i = 0; i < trends_new.Count; i++)
+                                for (int i = 0; i < received.Count; i++)
                                 {
                                     // A fresh Categories object is built without Children, so only
                                     // the flat fields are stored; children go to their own table.
                                     var ans_item = new Categories() {
 
-                                        Id = trends_new[i].Id,
-                                        Parent_id= trends_new[i].Parent_id,
-                                        Name= trends_new[i].Name,
-                                        Url=trends_new[i].Url,
-                                        Image=trends_new[i].Image
+                                        Id = received[i].Id,
+                                        Parent_id= received[i].Parent_id,
+                                        Name= received[i].Name,
+                                        Url=received[i].Url,
+                                        Image=received[i].Image
                                     };
                                    
 
-                                    if (trends_new[i].Children!= null)
+                                    if (received[i].Children!= null)
                                     {
-                                        var trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
+                                        var received_children = new ObservableCollection<Categories_children>(received[i].Children);
 
-                                        if (trends_new_chil.Count > 0)
+                                        if (received_children.Count > 0)
                                         {
 
-                                            for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                            for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                             {
-                                                var ans_item_chil = trends_new_chil[i_chil];
+                                                var ans_item_chil = received_children[i_chil];
 
 
                                                 await _connection.InsertAsync(ans_item_chil);
@@ -264,32 +264,32 @@ namespace Vallaza.ViewsPage
 
                             // First run: the count is recorded and the tables are filled without
                             // clearing them first.
-                            Preferences.Set("Count_Categories", trends_new.Count.ToString());
+                            Preferences.Set("Count_Categories", received.Count.ToString());
 
-                            for (int i = 0; i < trends_new.Count; i++)
+                            for (int i = 0; i < received.Count; i++)
                             {
                                 var ans_item = new Categories()
                                 {
 
-                                    Id = trends_new[i].Id,
-                                    Parent_id = trends_new[i].Parent_id,
-                                    Name = trends_new[i].Name,
-                                    Url = trends_new[i].Url,
-                                    Image = trends_new[i].Image
+                                    Id = received[i].Id,
+                                    Parent_id = received[i].Parent_id,
+                                    Name = received[i].Name,
+                                    Url = received[i].Url,
+                                    Image = received[i].Image
                                 };
 
 
 
 
-                                if (trends_new[i].Children != null)
+                                if (received[i].Children != null)
                                 {
-                                    var trends_new_chil = new ObservableCollection<Categories_children>(trends_new[i].Children);
+                                    var received_children = new ObservableCollection<Categories_children>(received[i].Children);
 
-                                    if (trends_new_chil.Count > 0)
+                                    if (received_children.Count > 0)
                                     {
-                                        for (int i_chil = 0; i_chil < trends_new_chil.Count; i_chil++)
+                                        for (int i_chil = 0; i_chil < received_children.Count; i_chil++)
                                         {
-                                            var ans_item_chil = trends_new_chil[i_chil];
+                                            var ans_item_chil = received_children[i_chil];
   
                                             await _connection.InsertAsync(ans_item_chil);
                                         }
@@ -309,18 +309,18 @@ namespace Vallaza.ViewsPage
                         {
                             // Children are matched by parent_id, built by string concatenation
                             // from the parent's Id.
-                            var chil = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=" + main_categories[i].Id).Result;
+                            var children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=" + main_categories[i].Id).Result;
 
-                            for (int ii = 0; ii < chil.Count; ii++)
+                            for (int ii = 0; ii < children_list.Count; ii++)
                             {
                              
 
                                 // The query already filters by parent, so this comparison always
                                 // holds. Children is assigned the whole list once per child,
                                 // giving the same result each time.
-                                if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(chil[ii].Parent_id))
+                                if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(children_list[ii].Parent_id))
                                 {
-                                    main_categories[i].Children = chil.ToList();
+                                    main_categories[i].Children = children_list.ToList();
                                 }
                             }
                         }

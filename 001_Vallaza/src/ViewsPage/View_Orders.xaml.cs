@@ -252,12 +252,12 @@ namespace Vallaza.ViewsPage
 			// The basket is emptied before the reorder. The old contents are discarded, not
 			// merged, even if re-adding items later fails.
 			_ = _connection.QueryAsync<Basket>("delete FROM basket  ").Result;
-			List<Basket_views> trends = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
-			for (int i = 0; i < trends.Count; i++)
+			List<Basket_views> rows = _connection.QueryAsync<Basket_views>("select order_products.id_product,order_products.count,product.body" + cash_price + ",order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
+			for (int i = 0; i < rows.Count; i++)
 			{
 				// Each item is added by variant id as many times as the order had of it.
-				for (int count = 0; count < trends[i].Count; count++)
-					await InternetConnectGetPost.product_add_basket(trends[i].Variants.ToString());
+				for (int count = 0; count < rows[i].Count; count++)
+					await InternetConnectGetPost.product_add_basket(rows[i].Variants.ToString());
 			}
 			RootPage.NavigateFromMenu((int)MenuItemType.orders_restart);
 		}
@@ -289,32 +289,32 @@ namespace Vallaza.ViewsPage
 					if (response.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
 					{
 						List<Categories> source = JsonConvert.DeserializeObject<List<Categories>>(response.ToString()).ToList();
-						ObservableCollection<Categories> trends_new = new ObservableCollection<Categories>(source);
+						ObservableCollection<Categories> received = new ObservableCollection<Categories>(source);
 						// The cached tables are rebuilt only when the row count changes. A list
 						// with the same number of categories but changed names or children keeps
 						// the old cached rows.
 						if (Preferences.ContainsKey("Count_Categories"))
 						{
-							if ((await _connection.QueryAsync<Categories>("SELECT * FROM Categories")).Count != trends_new.Count)
+							if ((await _connection.QueryAsync<Categories>("SELECT * FROM Categories")).Count != received.Count)
 							{
-								Preferences.Set("Count_Categories", trends_new.Count.ToString());
+								Preferences.Set("Count_Categories", received.Count.ToString());
 								// Children are cleared together with the parents so that stale
 								// child rows cannot attach to new parent ids.
 								await _connection.DeleteAllAsync<Categories>();
 								await _connection.DeleteAllAsync<Categories_children>();
-								for (int i = 0; i < trends_new.Count; i++)
+								for (int i = 0; i < received.Count; i++)
 								{
 									Categories ans_item = new Categories
 									{
-										Id = trends_new[i].Id,
-										Parent_id = trends_new[i].Parent_id,
-										Name = trends_new[i].Name,
-										Url = trends_new[i].Url,
-										Image = trends_new[i].Image
+										Id = received[i].Id,
+										Parent_id = received[i].Parent_id,
+										Name = received[i].Name,
+										Url = received[i].Url,
+										Image = received[i].Image
 									};
-									if (trends_new[i].Children != null)
+									if (received[i].Children != null)
 									{
-										ObservableCollection<Categories_children> observableCollection = new ObservableCollection<Categories_children>(trends_new[i].Children);
+										ObservableCollection<Categories_children> observableCollection = new ObservableCollection<Categories_children>(received[i].Children);
 										if (observableCollection.Count > 0)
 										{
 											for (int j = 0; j < observableCollection.Count; j++)
@@ -331,20 +331,20 @@ namespace Vallaza.ViewsPage
 						}
 						else
 						{
-							Preferences.Set("Count_Categories", trends_new.Count.ToString());
-							for (int i = 0; i < trends_new.Count; i++)
+							Preferences.Set("Count_Categories", received.Count.ToString());
+							for (int i = 0; i < received.Count; i++)
 							{
 								Categories ans_item = new Categories
 								{
-									Id = trends_new[i].Id,
-									Parent_id = trends_new[i].Parent_id,
-									Name = trends_new[i].Name,
-									Url = trends_new[i].Url,
-									Image = trends_new[i].Image
+									Id = received[i].Id,
+									Parent_id = received[i].Parent_id,
+									Name = received[i].Name,
+									Url = received[i].Url,
+									Image = received[i].Image
 								};
-								if (trends_new[i].Children != null)
+								if (received[i].Children != null)
 								{
-									ObservableCollection<Categories_children> observableCollection2 = new ObservableCollection<Categories_children>(trends_new[i].Children);
+									ObservableCollection<Categories_children> observableCollection2 = new ObservableCollection<Categories_children>(received[i].Children);
 									if (observableCollection2.Count > 0)
 									{
 										for (int j = 0; j < observableCollection2.Count; j++)
@@ -366,12 +366,12 @@ namespace Vallaza.ViewsPage
 							// Because the query already filters on parent_id, the comparison below
 							// always holds for every returned row. It only reassigns the same list
 							// once per child.
-							List<Categories_children> result = await _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[k].Id);
-							for (int l = 0; l < result.Count; l++)
+							List<Categories_children> children_list = await _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[k].Id);
+							for (int l = 0; l < children_list.Count; l++)
 							{
-								if (Convert.ToInt32(main_categories[k].Id) == Convert.ToInt32(result[l].Parent_id))
+								if (Convert.ToInt32(main_categories[k].Id) == Convert.ToInt32(children_list[l].Parent_id))
 								{
-									main_categories[k].Children = result.ToList();
+									main_categories[k].Children = children_list.ToList();
 								}
 							}
 						}
