@@ -122,14 +122,14 @@ namespace Vallaza.Models
 					var avt = Preferences.Get("avtorization", "1");
 					var wc = new WebClient();
 
-					var zakaz = CContact.Text;
+					var contact = CContact.Text;
 					wc.Headers["Content-Type"] = "application/x-www-form-urlencoded";
 					wc.Encoding = System.Text.Encoding.UTF8;
 
 					string datas;
 					// A null field is sent as an empty contact. The value is escaped so '+' and
 					// '(' survive the form encoding.
-					datas = "contact=" + Uri.EscapeDataString(zakaz ?? string.Empty);
+					datas = "contact=" + Uri.EscapeDataString(contact ?? string.Empty);
 					var responce = wc.UploadString(url_main, "POST", datas);
 				}
 				catch (System.Exception)

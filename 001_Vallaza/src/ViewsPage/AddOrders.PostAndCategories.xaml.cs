@@ -222,9 +222,9 @@ namespace Vallaza.ViewsPage
                     var content = await client.DownloadStringTaskAsync(new Uri(url + "&key_m=" + endatas));
                     if (content.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var v_news = JsonConvert.DeserializeObject<List<Categories>>(content.ToString()).ToList();
+                        var received_list = JsonConvert.DeserializeObject<List<Categories>>(content.ToString()).ToList();
 
-                        var received = new ObservableCollection<Categories>(v_news);
+                        var received = new ObservableCollection<Categories>(received_list);
                         if (Preferences.ContainsKey("Count_Categories"))
                         {
 

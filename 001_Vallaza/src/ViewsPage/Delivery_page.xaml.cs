@@ -215,16 +215,16 @@ namespace Vallaza.ViewsPage
         /// </summary>
         private async Task RefreshDataAsync_Categories_list()
         {
-            int net = 0;
+            int connected = 0;
             if (!CrossConnectivity.Current.IsConnected)
             {
-                net = 0;
+                connected = 0;
             }
             else
             {
-                net = 1;
+                connected = 1;
             }
-            if (net == 1)
+            if (connected == 1)
             {
                 SQLiteAsyncConnection _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
                 try
@@ -256,16 +256,16 @@ namespace Vallaza.ViewsPage
         }
         private async Task RefreshDataAsync_Delivery()
         {
-            int net = 0;
+            int connected = 0;
             if (!CrossConnectivity.Current.IsConnected)
             {
-                net = 0;
+                connected = 0;
             }
             else
             {
-                net = 1;
+                connected = 1;
             }
-            if (net == 1)
+            if (connected == 1)
             {
                 SQLiteAsyncConnection _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
                 try

@@ -51,8 +51,8 @@ namespace Vallaza.ViewsPage
             _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
 
             ////Меню
-            var tapnavigls = new TapGestureRecognizer();
-            tapnavigls.Tapped += async (sender, e) =>
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (sender, e) =>
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -67,30 +67,30 @@ namespace Vallaza.ViewsPage
                 // can be seen.
                 await FilterOverlay.TranslateTo(0, 0, 200);
             };
-            stckHome.GestureRecognizers.Add(tapnavigls);
+            stckHome.GestureRecognizers.Add(tapHome);
 
-            var tapz = new TapGestureRecognizer();
-            tapz.Tapped += (sender, e) =>
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (sender, e) =>
             {
                 // The menu indexes follow the bar labels: 9 opens orders, 1 opens promotions and 7
                 // opens the basket.
                 RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
-            stckOrders.GestureRecognizers.Add(tapz);
+            stckOrders.GestureRecognizers.Add(tapOrders);
 
-            var taph = new TapGestureRecognizer();
-            taph.Tapped += (sender, e) =>
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
-            stckIvents.GestureRecognizers.Add(taph);
+            stckIvents.GestureRecognizers.Add(tapIvents);
 
-            var tapv = new TapGestureRecognizer();
-            tapv.Tapped += (sender, e) =>
+            var tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
-            stckBascket.GestureRecognizers.Add(tapv);
+            stckBascket.GestureRecognizers.Add(tapBascket);
         }
         private bool Opacity_stck()
         {

@@ -78,10 +78,10 @@ namespace Vallaza.ViewsPage
 
 
 
-            var tap_launch = new TapGestureRecognizer();
+            var tapHome = new TapGestureRecognizer();
             {
             
-                tap_launch.Tapped += async (sender, e) =>
+                tapHome.Tapped += async (sender, e) =>
                 {
                     stckHome.Opacity = 1;
                     stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -96,11 +96,11 @@ namespace Vallaza.ViewsPage
                     await FilterOverlay.TranslateTo(0, 0, 200);
                 };
             }
-            stckHome.GestureRecognizers.Add(tap_launch);
+            stckHome.GestureRecognizers.Add(tapHome);
 
-            var tap_orders = new TapGestureRecognizer();
+            var tapOrders = new TapGestureRecognizer();
             {
-                tap_orders.Tapped += (sender, e) =>
+                tapOrders.Tapped += (sender, e) =>
                 {
                     stckOrders.Opacity = 1;
                     stckOrders.BackgroundColor = Color.FromHex("11183c");
@@ -108,11 +108,11 @@ namespace Vallaza.ViewsPage
                     RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                 };
             }
-            stckOrders.GestureRecognizers.Add(tap_orders);
+            stckOrders.GestureRecognizers.Add(tapOrders);
 
-            var tap_acsessory = new TapGestureRecognizer();
+            var tapIvents = new TapGestureRecognizer();
             {
-                tap_acsessory.Tapped += (sender, e) =>
+                tapIvents.Tapped += (sender, e) =>
                 {
                     stckIvents.Opacity = 1;
                     stckIvents.BackgroundColor = Color.FromHex("11183c");
@@ -120,15 +120,15 @@ namespace Vallaza.ViewsPage
                     RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
                 };
             }
-            stckIvents.GestureRecognizers.Add(tap_acsessory);
+            stckIvents.GestureRecognizers.Add(tapIvents);
 
       
           
 
 
-            var tap_korz = new TapGestureRecognizer();
+            var tapBascket = new TapGestureRecognizer();
             {
-                tap_korz.Tapped += (sender, e) =>
+                tapBascket.Tapped += (sender, e) =>
                 {
                     stckBascket.Opacity = 1;
                     stckBascket.BackgroundColor = Color.FromHex("11183c");
@@ -136,7 +136,7 @@ namespace Vallaza.ViewsPage
                     RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                 };
             }
-            stckBascket.GestureRecognizers.Add(tap_korz);
+            stckBascket.GestureRecognizers.Add(tapBascket);
 
      
     
@@ -232,24 +232,24 @@ namespace Vallaza.ViewsPage
 
         async System.Threading.Tasks.Task RefreshDataAsync_Categories_list()
         {
-            int id_internet = 0;
+            int connected = 0;
 
             if (!CrossConnectivity.Current.IsConnected)
             {
               
-                id_internet = 0;
+                connected = 0;
 
             }
             else
             {
               
-                id_internet = 1;
+                connected = 1;
 
             }
 
             // The categories are read from the local database, yet they load only while a
             // connection is reported. When offline, the panel keeps its previous ItemsSource.
-            if (id_internet==1)
+            if (connected==1)
             {
 
                 SQLiteAsyncConnection _connection;

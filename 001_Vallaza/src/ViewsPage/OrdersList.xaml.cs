@@ -266,25 +266,25 @@ namespace Vallaza.ViewsPage
                 SQLite.SQLiteAsyncConnection con = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
                 try
                 {
-                    List<Categories> resultu = con.QueryAsync<Categories>("SELECT * FROM categories ").Result;
-                    for (int i = 0; i < resultu.Count; i++)
+                    List<Categories> main_categories = con.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                    for (int i = 0; i < main_categories.Count; i++)
                     {
-                        List<Categories_children> resultu2 = con.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", resultu[i].Id).Result;
-                        for (int j = 0; j < resultu2.Count; j++)
+                        List<Categories_children> children_list = con.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[i].Id).Result;
+                        for (int j = 0; j < children_list.Count; j++)
                         {
                             // Children were already filtered by parent_id in the query, so this
                             // comparison repeats the filter; the same list is assigned once per
                             // matching child, which leaves the result unchanged.
-                            if (Convert.ToInt32(resultu[i].Id) == Convert.ToInt32(resultu2[j].Parent_id))
+                            if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(children_list[j].Parent_id))
                             {
-                                resultu[i].Children = resultu2.ToList();
+                                main_categories[i].Children = children_list.ToList();
                             }
                         }
                     }
 
                     // The list is bound only after all children are attached; on an exception
                     // nothing is bound and the menu keeps its previous items.
-                    Categories_List_left.ItemsSource = resultu;
+                    Categories_List_left.ItemsSource = main_categories;
                 }
                 catch (Exception)
                 {
