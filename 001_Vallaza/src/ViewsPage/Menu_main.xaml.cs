@@ -308,23 +308,23 @@ namespace Vallaza.ViewsPage
                     string key_m = Preferences.Get("avtorization", "1");
                     // The endpoint is built on the stored "link_main" base address. An empty base
                     // gives a relative string that Uri rejects, and the catch below swallows that.
-                    var uri5 = new Uri(Preferences.Get("link_main", "") + "/application_v2/categories.php");
+                    var uri = new Uri(Preferences.Get("link_main", "") + "/application_v2/categories.php");
 
-                    HttpClient client5 = new HttpClient();
-                    var content5 = new FormUrlEncodedContent(new[]
+                    HttpClient client = new HttpClient();
+                    var content = new FormUrlEncodedContent(new[]
                     {
                         new KeyValuePair<string, string>("K_E_Y", "YOUR_API_KEY"),
                         new KeyValuePair<string, string>("endatas", "6"),
                          new KeyValuePair<string, string>("key_m", (key_m))
                     });
 
-                    var response5 = await client5.PostAsync(uri5, content5);
-                    var responseString_list5 = await response5.Content.ReadAsStringAsync();
+                    var response = await client.PostAsync(uri, content);
+                    var response_string = await response.Content.ReadAsStringAsync();
                     // A response equal to this fixed marker leaves the cache and both lists
                     // untouched.
-                    if (responseString_list5.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var categories_list = JsonConvert.DeserializeObject<List<Categories>>(responseString_list5.ToString()).ToList();
+                        var categories_list = JsonConvert.DeserializeObject<List<Categories>>(response_string.ToString()).ToList();
                         ObservableCollection<Categories> received = new ObservableCollection<Categories>(categories_list);
                         
                        
@@ -381,23 +381,23 @@ namespace Vallaza.ViewsPage
                         #region Banner
 
                         string key_m_baner = Preferences.Get("avtorization", "1");
-                        var uri5_baner = new Uri(Preferences.Get("link_main", "") + "/application_v2/pages.php");
+                        var uri_baner = new Uri(Preferences.Get("link_main", "") + "/application_v2/pages.php");
 
-                        HttpClient client5_baner = new HttpClient();
-                        var content5_baner = new FormUrlEncodedContent(new[]
+                        HttpClient client_baner = new HttpClient();
+                        var content_baner = new FormUrlEncodedContent(new[]
                         {
                         new KeyValuePair<string, string>("K_E_Y", "YOUR_API_KEY"),
                         new KeyValuePair<string, string>("key_m", key_m_baner),
                         new KeyValuePair<string, string>("object", "banera"),
                     });
 
-                        var response5_baner = await client5_baner.PostAsync(uri5_baner, content5_baner);
-                        var responseString_list5_baner = await response5_baner.Content.ReadAsStringAsync();
+                        var response_baner = await client_baner.PostAsync(uri_baner, content_baner);
+                        var response_string_baner = await response_baner.Content.ReadAsStringAsync();
                         // The banner refresh runs only after a category response was accepted. A
                         // marker response here keeps the old banners.
-                        if (responseString_list5_baner.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                        if (response_string_baner.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                         {
-                            var baners_list = JsonConvert.DeserializeObject<List<Baners>>(responseString_list5_baner.ToString()).ToList();
+                            var baners_list = JsonConvert.DeserializeObject<List<Baners>>(response_string_baner.ToString()).ToList();
                             ObservableCollection<Baners> received_baner = new ObservableCollection<Baners>(baners_list);
                             // Banners are replaced as a whole set: delete, then a transactional
                             // insert, then reread for display.

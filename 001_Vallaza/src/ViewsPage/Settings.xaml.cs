@@ -317,7 +317,7 @@ namespace Vallaza.ViewsPage
                 {
                    
                     string Avtorization = Preferences.Get("avtorization", "1");
-                    var client_token_uri2 = new Uri($"{Preferences.Get("link_main", "")}/application_v2/user.php");
+                    var uri = new Uri($"{Preferences.Get("link_main", "")}/application_v2/user.php");
                     var content = new FormUrlEncodedContent(new[]
                   {
                     new KeyValuePair <string,string> ("K_E_Y","YOUR_API_KEY"),
@@ -329,13 +329,13 @@ namespace Vallaza.ViewsPage
                       new KeyValuePair <string,string> ("object","delite_user")
 
                 });
-                    var client_token2 = new HttpClient();
-                    var answer_app2 = await client_token2.PostAsync(client_token_uri2, content).ConfigureAwait(true);
-                    var output_app2 = await answer_app2.Content.ReadAsStringAsync();
-                    if (output_app2.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var client = new HttpClient();
+                    var reply = await client.PostAsync(uri, content).ConfigureAwait(true);
+                    var reply_text = await reply.Content.ReadAsStringAsync();
+                    if (reply_text.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var rees = JsonConvert.DeserializeObject<Vallaza.Models.Auth_user>(output_app2.ToString());
-                        string succes = rees.Sucess.ToString();
+                        var user = JsonConvert.DeserializeObject<Vallaza.Models.Auth_user>(reply_text.ToString());
+                        string succes = user.Sucess.ToString();
                         if (succes == "Удаление прошло успешно")
                         {
                             await DependencyService.Get<App.ISQLiteConnector>().GetConnection().QueryAsync<Account>("delete from account");
@@ -386,7 +386,7 @@ namespace Vallaza.ViewsPage
                     login = login.Remove(2, 1);
                     login = login.Remove(0, 1);
                     string Avtorization = Preferences.Get("avtorization", "1");
-                    var client_token_uri2 = new Uri($"{Preferences.Get("link_main", "")}/application_v2/user.php");
+                    var uri = new Uri($"{Preferences.Get("link_main", "")}/application_v2/user.php");
                     var content = new FormUrlEncodedContent(new[]
                   {
                     new KeyValuePair <string,string> ("phone",login),
@@ -396,13 +396,13 @@ namespace Vallaza.ViewsPage
                       new KeyValuePair <string,string> ("platform",Device.OS.ToString()),
                       new KeyValuePair <string,string> ("object","login_user")
                 });
-                    var client_token2 = new HttpClient();
-                    var answer_app2 = await client_token2.PostAsync(client_token_uri2, content).ConfigureAwait(true);
-                    var output_app2 = await answer_app2.Content.ReadAsStringAsync();
-                    if (output_app2.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var client = new HttpClient();
+                    var reply = await client.PostAsync(uri, content).ConfigureAwait(true);
+                    var reply_text = await reply.Content.ReadAsStringAsync();
+                    if (reply_text.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var rees = JsonConvert.DeserializeObject<Vallaza.Models.Auth_user>(output_app2.ToString());
-                        if (rees.Id > 1 & rees.Enabled == 1)
+                        var user = JsonConvert.DeserializeObject<Vallaza.Models.Auth_user>(reply_text.ToString());
+                        if (user.Id > 1 & user.Enabled == 1)
                         {
                             Preferences.Set("login", login);
                             await SecureStorage.SetAsync("pass", pass);
@@ -411,14 +411,14 @@ namespace Vallaza.ViewsPage
                             {
                                 Account Add = new Account
                                 {
-                                    Id = rees.User,
+                                    Id = user.User,
                                 };
-                                Preferences.Set("user_id", rees.Id);
+                                Preferences.Set("user_id", user.Id);
                                 Preferences.Set("Contact_info", login_full);
-                                Add.Name = rees.Name;
-                                Add.Emails = rees.Email;
-                                Add.Streets = rees.Adres;
-                                Add.Bals = rees.Cash;
+                                Add.Name = user.Name;
+                                Add.Emails = user.Email;
+                                Add.Streets = user.Adres;
+                                Add.Bals = user.Cash;
                                 Add.Contact = login_full;
                                 await _connection.InsertAsync(Add);
                             }
@@ -454,7 +454,7 @@ namespace Vallaza.ViewsPage
                 {
 
                     string Avtorization = Preferences.Get("avtorization", "1");
-                    var client_token_uri2 = new Uri($"{Preferences.Get("link_main", "")}/application_v2/user.php");
+                    var uri = new Uri($"{Preferences.Get("link_main", "")}/application_v2/user.php");
                     var content = new FormUrlEncodedContent(new[]
                   {
                     new KeyValuePair <string,string> ("K_E_Y","YOUR_API_KEY"),
@@ -463,13 +463,13 @@ namespace Vallaza.ViewsPage
                       new KeyValuePair <string,string> ("object","remind_user")
 
                 });
-                    var client_token2 = new HttpClient();
-                    var answer_app2 = await client_token2.PostAsync(client_token_uri2, content).ConfigureAwait(true);
-                    var output_app2 = await answer_app2.Content.ReadAsStringAsync();
-                    if (output_app2.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var client = new HttpClient();
+                    var reply = await client.PostAsync(uri, content).ConfigureAwait(true);
+                    var reply_text = await reply.Content.ReadAsStringAsync();
+                    if (reply_text.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var rees = JsonConvert.DeserializeObject<Vallaza.Models.Auth_user>(output_app2.ToString());
-                        string succes = rees.Sucess.ToString();
+                        var user = JsonConvert.DeserializeObject<Vallaza.Models.Auth_user>(reply_text.ToString());
+                        string succes = user.Sucess.ToString();
                         if (succes == "На Ваш email отправлен новый пароль")
                         {
 
