@@ -194,7 +194,7 @@ namespace Vallaza.ViewsPage
         }
         private async void OnSwiped(object Sender, EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
         /// <summary>
         /// Refreshes the category menu only when online. Any failure is swallowed, leaving the menu
@@ -342,7 +342,7 @@ namespace Vallaza.ViewsPage
         public async void OnItemSelected_list (object Sender)
         {
             Label label = (Label)Sender;
-            FilterOverlays_otkl();
+            Hide_category_panel();
             // The label text must be a numeric category id. An exception here escapes an async
             // void handler.
             var ids_Catalogs = Convert.ToInt32(label.Text);

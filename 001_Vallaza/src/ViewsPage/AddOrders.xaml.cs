@@ -115,7 +115,7 @@ namespace Vallaza.ViewsPage
 		/// <summary>
         /// Отлючения оверлейного экрана фильтрации и категорий
         /// </summary>
-		public async void FilterOverlays_otkl()
+		public async void Hide_category_panel()
         {
 
             await FilterOverlay.TranslateTo(-500, 0);
@@ -150,7 +150,7 @@ namespace Vallaza.ViewsPage
                 stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
                 // Restores the pressed look after one second. The timer repeats only while alive
                 // is true, and it is false, so it fires once.
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0);
@@ -179,7 +179,7 @@ namespace Vallaza.ViewsPage
 		/// <summary>
         /// Зтемнение управляющей кнопки меню (нижней)
         /// </summary>
-        bool Opacity_stck()
+        bool Reset_tab_highlight()
         {
             stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("1a224d");
             stckHome.Opacity = 0.8;

@@ -184,7 +184,7 @@ namespace Vallaza.ViewsPage
 
         async void OnSwiped(Object Sender, System.EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
 
 
@@ -353,7 +353,7 @@ namespace Vallaza.ViewsPage
         {
 
             var item = (Xamarin.Forms.Label)Sender;
-            FilterOverlays_otkl();
+            Hide_category_panel();
             int goToPageId = Convert.ToInt32(item.Text);
             Preferences.Set("children_id", goToPageId);
 

@@ -65,7 +65,7 @@ namespace Vallaza.ViewsPage
             }
         }
 
-        public async void FilterOverlays_otkl()
+        public async void Hide_category_panel()
         {
             await FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
@@ -88,7 +88,7 @@ namespace Vallaza.ViewsPage
                 stckHome.BackgroundColor = Color.FromHex("11183c");
                 // The timer restores the footer tile to its resting look after one second, once,
                 // as alive is false.
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
@@ -114,7 +114,7 @@ namespace Vallaza.ViewsPage
             stckBascket.GestureRecognizers.Add(tapstckBascket);
         }
         //Установка программы внешнего вида ПОДВАЛ
-        private bool Opacity_stck()
+        private bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");

@@ -63,7 +63,7 @@ namespace Vallaza.ViewsPage
         [Obsolete]
         private MainPage RootPage => Application.Current.MainPage as MainPage;
         //Вызов фон модуля фильтра
-        public async void FilterOverlays_otkl()
+        public async void Hide_category_panel()
         {
             // Slides the overlay off to the left, then makes it transparent once the move has
             // finished.
@@ -92,8 +92,8 @@ namespace Vallaza.ViewsPage
                     // again.
                     stckHome.Opacity = 1;
                     stckHome.BackgroundColor = Color.FromHex("#11183c");
-                    // Opacity_stck returns alive, which is false, so this timer fires once.
-                    Device.StartTimer(TimeSpan.FromSeconds(1), () => Opacity_stck());
+                    // Reset_tab_highlight returns alive, which is false, so this timer fires once.
+                    Device.StartTimer(TimeSpan.FromSeconds(1), () => Reset_tab_highlight());
                     //Тэг мейн
                     FilterOverlay.Opacity = 1;
                     FilterOverlay.IsVisible = true;
@@ -134,7 +134,7 @@ namespace Vallaza.ViewsPage
         /// <summary>
         /// Restores the inactive look of the home tab. Returning true keeps the timer running.
         /// </summary>
-        bool Opacity_stck()
+        bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("#1a224d");
@@ -480,7 +480,7 @@ namespace Vallaza.ViewsPage
        
         async void OnSwiped(object Sender,EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
 
         async Task RefreshDataAsync_Categories_list()

@@ -67,7 +67,7 @@ namespace Vallaza.ViewsPage
         /// </summary>
         private bool alive = false;
 
-        public async Task FilterOverlays_otklAsync()
+        public async Task Hide_category_panelAsync()
         {
             await FilterOverlay.TranslateTo(-500, 0, 200, null);
             FilterOverlay.Opacity = 0;
@@ -97,9 +97,9 @@ namespace Vallaza.ViewsPage
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
 
-                // The tap flashes the home tab brighter. After 0.5 s, Opacity_stck restores 0.8
+                // The tap flashes the home tab brighter. After 0.5 s, Reset_tab_highlight restores 0.8
                 // and the darker colour once, as alive is false.
-                Device.StartTimer(TimeSpan.FromSeconds(0.5), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(0.5), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 // The overlay must be visible and opaque before it translates in, or the slide
@@ -130,7 +130,7 @@ namespace Vallaza.ViewsPage
             };
             stckBascket.GestureRecognizers.Add(tapGestureRecognizer3);
         }
-        private bool Opacity_stck()
+        private bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
@@ -193,7 +193,7 @@ namespace Vallaza.ViewsPage
         }
         private async void OnSwiped(object Sender, EventArgs e)
         {
-            FilterOverlays_otklAsync();
+            Hide_category_panelAsync();
         }
         private async Task RefreshDataAsync_Categories_list()
         {
@@ -212,7 +212,7 @@ namespace Vallaza.ViewsPage
             // The sender is the hidden Id label from the item template. Its text is the category
             // id, so a non-numeric value makes Convert throw here.
             Label itemtappedid = (Label)Sender;
-            FilterOverlays_otklAsync();
+            Hide_category_panelAsync();
             int children_id = Convert.ToInt32(itemtappedid.Text);
             // The product list reads the selected category from the "children_id" preference, so this key
             // must be written before navigating.

@@ -68,7 +68,7 @@ namespace Vallaza.ViewsPage
         /// Slides the category menu 500 units off to the left over 200 ms, then hides it by
         /// opacity; IsVisible stays true.
         /// </summary>
-        public async Task FilterOverlays_otkl()
+        public async Task Hide_category_panel()
         {
             await FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
@@ -96,9 +96,9 @@ namespace Vallaza.ViewsPage
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
-                // The highlight is reset one second later; Opacity_stck returns alive, which is
+                // The highlight is reset one second later; Reset_tab_highlight returns alive, which is
                 // false, so the timer fires once.
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
@@ -130,7 +130,7 @@ namespace Vallaza.ViewsPage
         /// Timer callback restoring the home button's idle look; returning true keeps the Device
         /// timer running.
         /// </summary>
-        private bool Opacity_stck()
+        private bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
@@ -194,7 +194,7 @@ namespace Vallaza.ViewsPage
 
         async void OnSwiped(object Sender, EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
         /// <summary>
         /// The sender is the hidden Id label passed as CommandParameter, so its text is the
@@ -203,7 +203,7 @@ namespace Vallaza.ViewsPage
         public async void OnItemSelected_list(object Sender)
         {
             Label lbl = (Label)Sender;
-            FilterOverlays_otkl();
+            Hide_category_panel();
             int children_id = Convert.ToInt32(lbl.Text);
             // The chosen category id is handed to the product list through preferences.
             Preferences.Set("children_id", children_id);

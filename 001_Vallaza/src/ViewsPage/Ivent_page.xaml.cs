@@ -59,7 +59,7 @@ namespace Vallaza.ViewsPage
 
                 // Restores the idle look of the menu button one second after a tap. The callback
                 // returns alive, which is false, so this timer fires once.
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
 
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
@@ -92,7 +92,7 @@ namespace Vallaza.ViewsPage
             };
             stckBascket.GestureRecognizers.Add(tapBascket);
         }
-        private bool Opacity_stck()
+        private bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
@@ -289,10 +289,10 @@ namespace Vallaza.ViewsPage
         //Скрытие меню при проведении пальцем
         async void OnSwiped(Object Sender, EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
 
-        public async void FilterOverlays_otkl()
+        public async void Hide_category_panel()
         {
             await FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
@@ -304,7 +304,7 @@ namespace Vallaza.ViewsPage
             // category id, and Convert.ToInt32 throws if that text is not a number.
             var label = (Label)Sender;
 
-            FilterOverlays_otkl();
+            Hide_category_panel();
             int children_id = Convert.ToInt32(label.Text);
             // The product list reads the chosen category from the "children_id" preference.
             Xamarin.Essentials.Preferences.Set("children_id", children_id );

@@ -46,7 +46,7 @@ namespace Vallaza.ViewsPage
             }
             get => aab;
         }
-        public void FilterOverlays_otkl()
+        public void Hide_category_panel()
         {
             // The slide is not awaited, and opacity drops to 0 at once, so the panel vanishes
             // before the movement finishes.
@@ -86,7 +86,7 @@ namespace Vallaza.ViewsPage
                     stckHome.Opacity = 1;
                     stckHome.BackgroundColor = Color.FromHex("11183c");
                     // The Home highlight lasts one second. The other buttons use 0.3 seconds.
-                    Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                    Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
 
                     // Opacity and visibility are set before the slide starts, so the panel can be
                     // seen as it moves in.
@@ -104,7 +104,7 @@ namespace Vallaza.ViewsPage
                 {
                     stckOrders.Opacity = 1;
                     stckOrders.BackgroundColor = Color.FromHex("11183c");
-                    Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                    Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                     RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                 };
             }
@@ -116,7 +116,7 @@ namespace Vallaza.ViewsPage
                 {
                     stckIvents.Opacity = 1;
                     stckIvents.BackgroundColor = Color.FromHex("11183c");
-                    Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                    Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                     RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
                 };
             }
@@ -132,7 +132,7 @@ namespace Vallaza.ViewsPage
                 {
                     stckBascket.Opacity = 1;
                     stckBascket.BackgroundColor = Color.FromHex("11183c");
-                    Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                    Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                     RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                 };
             }
@@ -152,7 +152,7 @@ namespace Vallaza.ViewsPage
         /// Timer callback. Returning alive, which is false, runs the timer once. Every button is
         /// restored here, whichever button started the timer.
         /// </summary>
-        bool Opacity_stck()
+        bool Reset_tab_highlight()
         {
 
             stckHome.Opacity = 0.8;
@@ -226,7 +226,7 @@ namespace Vallaza.ViewsPage
         async void OnSwiped(object Sender, EventArgs e)
         {
 
-            FilterOverlays_otkl();
+            Hide_category_panel();
 
         }
 
@@ -295,7 +295,7 @@ namespace Vallaza.ViewsPage
             // whose Text holds the category id.
             var order_pick_from_list = (Xamarin.Forms.Label)Sender;
 
-            FilterOverlays_otkl();
+            Hide_category_panel();
 
      
 

@@ -59,7 +59,7 @@ namespace Vallaza.ViewsPage
                 return Xamarin.Forms.Application.Current.MainPage as MainPage;
             }
         }
-        public void FilterOverlays_otkl()
+        public void Hide_category_panel()
         {
             // Hides the panel by sliding it off the screen to the left and setting its opacity to
             // zero. The home tap slides it back to 0 and sets opacity 1.
@@ -82,7 +82,7 @@ namespace Vallaza.ViewsPage
             tapimages_home.Tapped += (s, e) => {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
-                Device.StartTimer(TimeSpan.FromSeconds(0.5), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(0.5), Reset_tab_highlight);
                 // Opens the slide-out category panel instead of navigating.
                 FilterOverlay.IsVisible = true;
                 FilterOverlay.Opacity = 1;
@@ -94,7 +94,7 @@ namespace Vallaza.ViewsPage
             tapimages_order.Tapped += (s, e) => {
                 stckOrders.Opacity = 1;
                 stckOrders.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
-                Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                 RootPage.NavigateFromMenu ((int)MenuItemType.mOrder_en);
             };
             stckOrders.GestureRecognizers.Add(tapimages_order);
@@ -103,7 +103,7 @@ namespace Vallaza.ViewsPage
             tapimages_ivents.Tapped += (s, e) => {
                 stckIvents.Opacity = 1;
                 stckIvents.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
-                Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
 
             };
@@ -113,14 +113,14 @@ namespace Vallaza.ViewsPage
             tapimages_bascket.Tapped += (s, e) => {
                 stckBascket.Opacity = 1;
                 stckBascket.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
-                Device.StartTimer(TimeSpan.FromSeconds(0.3), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
               
             };
             stckBascket.GestureRecognizers.Add(tapimages_bascket);
         }
         private bool alive = false;
-        private bool Opacity_stck()
+        private bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("1a224d");
@@ -210,7 +210,7 @@ namespace Vallaza.ViewsPage
 
         private async void OnSwiped(Object Sender, EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
         private async Task RefreshDataAsync_Categories_list()
         {
@@ -377,7 +377,7 @@ namespace Vallaza.ViewsPage
         public async void OnItemSelected_list(Object Sender)
         {
             Label label_item = (Label)Sender;
-            FilterOverlays_otkl();
+            Hide_category_panel();
             // Sender is the hidden Id label passed as CommandParameter, so its Text is the
             // category Id.
             int parentid = Convert.ToInt32(label_item.Text);

@@ -51,7 +51,7 @@ namespace Vallaza.ViewsPage
         int scrol_activ = 0;
         [Obsolete]
         MainPage RootPage => Xamarin.Forms.Application.Current.MainPage as MainPage;
-        public async void FilterOverlays_otkl()
+        public async void Hide_category_panel()
         {
             // Slides the category panel out to the left before fading it. The move is awaited so
             // it finishes before opacity drops.
@@ -77,8 +77,8 @@ namespace Vallaza.ViewsPage
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
-                // Reverts the home tab highlight after a second via Opacity_stck.
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                // Reverts the home tab highlight after a second via Reset_tab_highlight.
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
@@ -119,7 +119,7 @@ namespace Vallaza.ViewsPage
             }
             
         }
-        private bool Opacity_stck()
+        private bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
@@ -468,7 +468,7 @@ namespace Vallaza.ViewsPage
             // category id and must parse as an integer.
             Label button = (Label)Sender;
             // The panel is closed before navigating so it is not left open on return.
-            FilterOverlays_otkl();
+            Hide_category_panel();
             int id_list = Convert.ToInt32(button.Text);
             Preferences.Set("children_id", id_list);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
@@ -484,7 +484,7 @@ namespace Vallaza.ViewsPage
         {
           
             // A tap or a left swipe anywhere on the overlay closes the panel.
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
         #endregion
     }

@@ -45,7 +45,7 @@ namespace Vallaza.ViewsPage
             tapGestureRecognizer_stckHome.Tapped += async (s, e) => {
                 (s as StackLayout).Opacity = 1;
                 (s as StackLayout).BackgroundColor = Color.FromHex("11183c");
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
@@ -73,7 +73,7 @@ namespace Vallaza.ViewsPage
         /// Timer callback that restores the Home button's idle look one second after a tap. It
         /// returns alive, which is false, so the timer runs once.
         /// </summary>
-        bool Opacity_stck()
+        bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
@@ -159,10 +159,10 @@ namespace Vallaza.ViewsPage
         //swiped
         private async void OnSwiped(object Sender, System.EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
         //скрыть фильтр
-        public async Task FilterOverlays_otkl()
+        public async Task Hide_category_panel()
         {
             await FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
@@ -270,7 +270,7 @@ namespace Vallaza.ViewsPage
             // The hidden Label carries the category id as text. The item template passes it as the
             // command parameter, so a missing label or a non-numeric id throws here.
             int children_id = Convert.ToInt32(frame.Text);
-            FilterOverlays_otkl();
+            Hide_category_panel();
             // The selected child id goes into Preferences, where the product list reads it.
             Preferences.Set("children_id", children_id);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);

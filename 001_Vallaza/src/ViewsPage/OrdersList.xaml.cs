@@ -50,7 +50,7 @@ namespace Vallaza.ViewsPage
                 OnPropertyChanged("ShortPressCommandSelectionCategories");
             }
         }
-        public async void FilterOverlays_otkl()
+        public async void Hide_category_panel()
         {
             // Sliding the overlay 500 units left before fading it moves it off screen on typical
             // phone widths.
@@ -81,7 +81,7 @@ namespace Vallaza.ViewsPage
                 stckHome.BackgroundColor = Color.FromHex("11183c");
                 // Restores the dimmed home tab look after one second; the timer stops after its
                 // first run, as alive is false.
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0);
@@ -111,7 +111,7 @@ namespace Vallaza.ViewsPage
             stckBascket.GestureRecognizers.Add(gesture_bottom_bascket);
             GetOrders_list();
         }
-        bool Opacity_stck()
+        bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
@@ -247,7 +247,7 @@ namespace Vallaza.ViewsPage
         }
         async void OnSwiped(System.Object Sender, EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
         /// <summary>Async list categories</summary>
         async Task RefreshDataAsync_Categories_list()
@@ -294,7 +294,7 @@ namespace Vallaza.ViewsPage
         public async void OnItemSelected_list(object Sender)
         {
             var label = (Label)Sender;
-            FilterOverlays_otkl();
+            Hide_category_panel();
             // Convert.ToInt32 throws on label text that is not an integer, so the category id must
             // be shown as plain digits.
             int children_id = Convert.ToInt32(label.Text);

@@ -48,7 +48,7 @@ namespace Vallaza.ViewsPage
         }
         public async void OnItemSelected_list(object Sender)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
             Preferences.Set("children_id", Convert.ToInt32(((Label)Sender).Text));
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
         }
@@ -70,7 +70,7 @@ namespace Vallaza.ViewsPage
                 stckHome.BackgroundColor = Color.FromHex("11183c");
                 // The timer callback runs once, as alive is false; the one-second gap leaves the
                 // highlight visible before it resets.
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 // The overlay is made visible before it slides in; otherwise the animation would
@@ -104,7 +104,7 @@ namespace Vallaza.ViewsPage
         /// Restores the resting look set in XAML (opacity 0.8); the return value tells the timer
         /// whether to fire again.
         /// </summary>
-        bool Opacity_stck()
+        bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");
@@ -117,9 +117,9 @@ namespace Vallaza.ViewsPage
         }
         private async void OnSwiped(object Sender, EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
-        public async Task FilterOverlays_otkl()
+        public async Task Hide_category_panel()
         {
             await FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;

@@ -162,7 +162,7 @@ namespace Vallaza.ViewsPage
 
         private async void OnSwiped(object Sender, EventArgs e)
         {
-            FilterOverlays_otkl();
+            Hide_category_panel();
         }
 
         /// <summary>
@@ -342,7 +342,7 @@ namespace Vallaza.ViewsPage
         {
             Label label = (Label)Sender;
 
-            FilterOverlays_otkl();
+            Hide_category_panel();
             int item = Convert.ToInt32(label.Text);
 
 

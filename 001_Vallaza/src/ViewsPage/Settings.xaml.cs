@@ -29,7 +29,7 @@ namespace Vallaza.ViewsPage
 
         public ICommand ShortPressCommandSelectionCategories { get { return _shortPressCommandSelectionCategories; } set { if (Equals(this._shortPressCommandSelectionCategories, value)) { return; } this._shortPressCommandSelectionCategories = value; OnPropertyChanged("ShortPressCommandSelectionCategories"); } }
         private ICommand _shortPressCommandSelectionCategories;
-        public async Task FilterOverlays_otkl()
+        public async Task Hide_category_panel()
         {
             await FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
@@ -55,7 +55,7 @@ namespace Vallaza.ViewsPage
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
-                Device.StartTimer(TimeSpan.FromSeconds(1), Opacity_stck);
+                Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
@@ -83,7 +83,7 @@ namespace Vallaza.ViewsPage
             };
             stckBascket.GestureRecognizers.Add(tapBascket);
         }
-        private bool Opacity_stck()
+        private bool Reset_tab_highlight()
         {
             stckHome.Opacity = 0.8;
             stckHome.BackgroundColor = Color.FromHex("1a224d");

@@ -70,7 +70,7 @@ namespace Vallaza.ViewsPage
 			}
 		}
 
-		public async Task FilterOverlays_otkl()
+		public async Task Hide_category_panel()
 		{
 			await FilterOverlay.TranslateTo(-500.0, 0.0, 200u);
 			FilterOverlay.Opacity = 0.0;
@@ -109,7 +109,7 @@ namespace Vallaza.ViewsPage
 				stckHome.Opacity = 1.0;
 				stckHome.BackgroundColor = Color.FromHex("11183c");
 				// The timer returns alive, which is false, so it restores the Home tab style once.
-				Device.StartTimer(TimeSpan.FromSeconds(1.0), Opacity_stck);
+				Device.StartTimer(TimeSpan.FromSeconds(1.0), Reset_tab_highlight);
 				FilterOverlay.Opacity = 1.0;
 				FilterOverlay.IsVisible = true;
 				// The panel is made visible and opaque before it slides in, so the slide itself is
@@ -137,7 +137,7 @@ namespace Vallaza.ViewsPage
 			stckBascket.GestureRecognizers.Add(tapGestureRecognizer4);
 		}
 
-		private bool Opacity_stck()
+		private bool Reset_tab_highlight()
 		{
 			stckHome.Opacity = 0.8;
 			stckHome.BackgroundColor = Color.FromHex("1a224d");
@@ -264,7 +264,7 @@ namespace Vallaza.ViewsPage
 
 		private async void OnSwiped(object Sender, EventArgs e)
 		{
-			FilterOverlays_otkl();
+			Hide_category_panel();
 		}
 
 		private async Task RefreshDataAsync_Categories_list()
@@ -387,7 +387,7 @@ namespace Vallaza.ViewsPage
 		public async void OnItemSelected_list(object Sender)
 		{
 			Label label = (Label)Sender;
-			FilterOverlays_otkl();
+			Hide_category_panel();
 			// The parameter is the hidden label bound to the category Id. A non-numeric Id throws
 			// here, after the panel has already started closing.
 			int children_id = Convert.ToInt32(label.Text);
