@@ -87,7 +87,7 @@ namespace Vallaza.ViewsPage
                     Orientation = StackOrientation.Horizontal,
                     Padding = new Thickness(10, 10, 10, 0)
                 };
-                // Header goes in row 0; stcach below has no row set, so it defaults to row 0 too
+                // Header goes in row 0; cashLayout below has no row set, so it defaults to row 0 too
                 // and overlays the header.
                 Grid.SetRow(headerLayout, 0);
 
@@ -102,7 +102,7 @@ namespace Vallaza.ViewsPage
 
                 // Images are cached in memory and on disk; the "image_clock" resource shows until
                 // the download completes.
-                CachedImage imageWave = new CachedImage
+                CachedImage productImage = new CachedImage
                 {
                     VerticalOptions = LayoutOptions.Start,
                     Margin = new Thickness(0, 10, 0, 0),
@@ -118,12 +118,12 @@ namespace Vallaza.ViewsPage
                 // The resource "Url_product" is a format string into which the bound filename is
                 // substituted as {0}, so the image source becomes the full product URL; a null
                 // Images_one leaves the binding without a value.
-                imageWave.SetBinding(CachedImage.SourceProperty, new Binding("Images_one.Filename", stringFormat: productUrlFormat));
+                productImage.SetBinding(CachedImage.SourceProperty, new Binding("Images_one.Filename", stringFormat: productUrlFormat));
                 // These handlers belong to the page (root), so every card reports image load start
                 // and finish to the same page instance.
-                imageWave.Finish += root.ImageWave_Finish;
-                imageWave.DownloadStarted += root.ImageWave_DownloadStarted;
-                imageFrame.Content = imageWave;
+                productImage.Finish += root.ImageWave_Finish;
+                productImage.DownloadStarted += root.ImageWave_DownloadStarted;
+                imageFrame.Content = productImage;
                 headerLayout.Children.Add(imageFrame);
 
                 StackLayout textLayout = new StackLayout
@@ -165,7 +165,7 @@ namespace Vallaza.ViewsPage
                 headerLayout.Children.Add(textLayout);
                 grid.Children.Add(headerLayout);
 
-                StackLayout stcach = new StackLayout
+                StackLayout cashLayout = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     Padding = new Thickness(0, 0, 5, 0)
@@ -186,7 +186,7 @@ namespace Vallaza.ViewsPage
                 // The "{0}" format turns Cash into text so the label and the trigger compare the
                 // same string form.
                 cashLabel.SetBinding(Label.TextProperty, new Binding("Cash", stringFormat: "{0}"));
-                stcach.Children.Add(cashLabel);
+                cashLayout.Children.Add(cashLabel);
 
                 Image bonusImage = new Image
                 {
@@ -203,9 +203,9 @@ namespace Vallaza.ViewsPage
                 };
                 noCashTrigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = false });
                 bonusImage.Triggers.Add(noCashTrigger);
-                stcach.Children.Add(bonusImage);
+                cashLayout.Children.Add(bonusImage);
 
-                grid.Children.Add(stcach);
+                grid.Children.Add(cashLayout);
 
                 BoxView separator = new BoxView
                 {
@@ -291,17 +291,17 @@ namespace Vallaza.ViewsPage
                 // and do not collide across repeated items.
                 INameScope nameScope = new NameScope();
                 NameScope.SetNameScope(itemLayout, nameScope);
-                nameScope.RegisterName("imageWave", imageWave);
+                nameScope.RegisterName("imageWave", productImage);
                 // StyleId is only filled in when unset, so an id given elsewhere is kept; the name
                 // scope registration happens either way.
-                if (imageWave.StyleId == null)
+                if (productImage.StyleId == null)
                 {
-                    imageWave.StyleId = "imageWave";
+                    productImage.StyleId = "imageWave";
                 }
-                nameScope.RegisterName("stcach", stcach);
-                if (stcach.StyleId == null)
+                nameScope.RegisterName("stcach", cashLayout);
+                if (cashLayout.StyleId == null)
                 {
-                    stcach.StyleId = "stcach";
+                    cashLayout.StyleId = "stcach";
                 }
                 nameScope.RegisterName("count_binding", count_binding);
                 if (count_binding.StyleId == null)

@@ -47,7 +47,7 @@ namespace Vallaza.ViewsPage
                 Padding = new Thickness(0, 0, 0, 0),
                 CornerRadius = 5};
             // Create Image
-            var imageWave = new FFImageLoading.Forms.CachedImage
+            var productImage = new FFImageLoading.Forms.CachedImage
             {
                 StyleId = "imageWave",
                 VerticalOptions = LayoutOptions.Start,
@@ -65,14 +65,14 @@ namespace Vallaza.ViewsPage
             // resource string, so that resource must contain a {0} placeholder where the file name
             // goes; if the resource is missing, stringFormat is null and the raw file name is used
             // as the source.
-            imageWave.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding("Images_one.Filename", stringFormat: (string)(OnPlatform<string>)Application.Current.Resources["Url_product"]));
+            productImage.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding("Images_one.Filename", stringFormat: (string)(OnPlatform<string>)Application.Current.Resources["Url_product"]));
             // Set Event and Action
-            imageWave.Finish += ImageWave_Finish;
+            productImage.Finish += ImageWave_Finish;
             // Both handlers are attached to every card this method builds, so they run once per
             // card image, not once per page.
-            imageWave.DownloadStarted += ImageWave_DownloadStarted;
+            productImage.DownloadStarted += ImageWave_DownloadStarted;
             // Add Image to Cell
-            ImageCell.Content = imageWave;
+            ImageCell.Content = productImage;
             // Add cell to stackLayot
             TopCell.Children.Add(ImageCell);
 
@@ -142,7 +142,7 @@ namespace Vallaza.ViewsPage
             cashLabel.SetBinding(Label.TextProperty, new Binding("Cash", stringFormat: "{0}"));
             BottomCell.Children.Add(cashLabel);
             // Create nesw Image
-            var bonus2 = new Image
+            var bonusImage = new Image
             {
                 Source = "bonus",
                 WidthRequest = 20.0,
@@ -151,7 +151,7 @@ namespace Vallaza.ViewsPage
             };
             // The trigger hides the bonus icon only when Cash formats to an empty string, so a
             // null or empty Cash leaves the amount label blank and drops the icon with it.
-            BottomCell.Children.Add(bonus2);
+            BottomCell.Children.Add(bonusImage);
             // Add bottom cell (Label and image) to grid
 
             MainGrid.Children.Add(BottomCell);
@@ -161,7 +161,7 @@ namespace Vallaza.ViewsPage
             #region Create Grid
 
             // Create separator line
-            var LineOne = new BoxView
+            var separator = new BoxView
             {
                 Color = (Color)Application.Current.Resources["Border_color"],
                 Margin = new Thickness(10, 0, 10, 0),
@@ -170,7 +170,7 @@ namespace Vallaza.ViewsPage
             };
             // Row 1 has a fixed height of 1, matching the BoxView's HeightRequest, so the
             // separator is exactly one unit thick between the top block and the price row.
-            MainGrid.Children.Add(LineOne, 0, 1);
+            MainGrid.Children.Add(separator, 0, 1);
 
             var childView = new StackLayout { Padding = new Thickness(10, 0, 10, 0), Opacity=0.7, HorizontalOptions = LayoutOptions.FillAndExpand, Orientation = StackOrientation.Horizontal };
             // The row is set before the Add call because this Add overload takes no position;

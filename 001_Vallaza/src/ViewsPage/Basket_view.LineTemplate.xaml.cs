@@ -34,7 +34,7 @@ namespace Vallaza.ViewsPage
             {
                 // WidthRequest 1500 combined with FillAndExpand lets the line fill the list width.
                 // The parent layout limits the actual width.
-                StackLayout stcach1 = new StackLayout
+                StackLayout itemLayout = new StackLayout
                 {
                     WidthRequest = 1500,
                     BackgroundColor = Color.Transparent,
@@ -43,7 +43,7 @@ namespace Vallaza.ViewsPage
                 };
                 // Outer frame with a light grey border. IsClippedToBounds keeps the inner white
                 // content inside the rounded corners.
-                Frame frameav = new Frame
+                Frame outerFrame = new Frame
                 {
                     Padding = 0,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -53,7 +53,7 @@ namespace Vallaza.ViewsPage
                     IsClippedToBounds = true,
                     Margin = 2
                 };
-                Frame frm_back1 = new Frame
+                Frame innerFrame = new Frame
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Padding = 0,
@@ -61,18 +61,18 @@ namespace Vallaza.ViewsPage
                     CornerRadius = 4,
                     Margin = 0,
                 };
-                StackLayout stcach = new StackLayout
+                StackLayout contentLayout = new StackLayout
                 {
                     BackgroundColor = Color.White,
                     Padding = new Thickness(0, 0, 0, 10),
                 };
-                StackLayout grd2 = new StackLayout
+                StackLayout headerLayout = new StackLayout
                 {
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     Orientation = StackOrientation.Horizontal,
                     Padding = new Thickness(10, 10, 10, 0),
                 };
-                Frame frameav1 = new Frame
+                Frame imageFrame = new Frame
                 {
                     BackgroundColor = Color.Transparent,
                     IsClippedToBounds = true,
@@ -81,7 +81,7 @@ namespace Vallaza.ViewsPage
                     CornerRadius = 5
                 };
                 // StyleId is only an identifier. Nothing here looks it up.
-                FFImageLoading.Forms.CachedImage imageav = new FFImageLoading.Forms.CachedImage
+                FFImageLoading.Forms.CachedImage productImage = new FFImageLoading.Forms.CachedImage
                 {
                     VerticalOptions = LayoutOptions.Start,
                     Margin = new Thickness(0, 10, 0, 0),
@@ -94,19 +94,19 @@ namespace Vallaza.ViewsPage
                 // The picture URL is built by putting Images_one.Filename into the "Url_product"
                 // format string. If that resource has no {0} placeholder, every line would show
                 // the same URL.
-                imageav.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding() { StringFormat = (string)(OnPlatform<string>)Find_resource("Url_product"), Path = "Images_one.Filename" });
-                imageav.IsVisible = true;
+                productImage.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding() { StringFormat = (string)(OnPlatform<string>)Find_resource("Url_product"), Path = "Images_one.Filename" });
+                productImage.IsVisible = true;
                 // Parsing "All" and casting back through int gives the same value as
                 // CacheType.All. The picture is cached in both memory and disk, so reused cells
                 // and scrolling do not download it again.
-                imageav.CacheType = (FFImageLoading.Cache.CacheType?)Convert.ToInt32(Enum.Parse(typeof(FFImageLoading.Cache.CacheType), "All"));
+                productImage.CacheType = (FFImageLoading.Cache.CacheType?)Convert.ToInt32(Enum.Parse(typeof(FFImageLoading.Cache.CacheType), "All"));
                 // While the download runs, the local "image_clock" picture is shown.
-                imageav.LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("image_clock");
-                imageav.Finish += ImageWave_Finish;
-                imageav.DownloadStarted += ImageWave_DownloadStarted;
-                frameav1.Content = imageav;
-                grd2.Children.Add(frameav1);
-                StackLayout stackava = new StackLayout
+                productImage.LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("image_clock");
+                productImage.Finish += ImageWave_Finish;
+                productImage.DownloadStarted += ImageWave_DownloadStarted;
+                imageFrame.Content = productImage;
+                headerLayout.Children.Add(imageFrame);
+                StackLayout textLayout = new StackLayout
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     HeightRequest = 150,
@@ -114,16 +114,16 @@ namespace Vallaza.ViewsPage
                     Padding = new Thickness(5, 5, 5, 0),
                     Orientation = StackOrientation.Vertical,
                 };
-                Label label = new Label
+                Label titleLabel = new Label
                 {
                     FontFamily = "Lobster",
                     TextColor = Color.Black,
                     FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)),
                     Opacity = 3
                 };
-                label.SetBinding(Label.TextProperty, new Binding("Meta_title"));
-                label.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
-                Label label21 = new Label
+                titleLabel.SetBinding(Label.TextProperty, new Binding("Meta_title"));
+                titleLabel.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
+                Label bodyLabel = new Label
                 {
                     FontFamily = "Lobster",
                     TextColor = Color.Black,
@@ -133,18 +133,18 @@ namespace Vallaza.ViewsPage
                 };
                 // Body is rendered as HTML, so tags in the description are interpreted instead of
                 // being shown as text.
-                label21.SetBinding(Label.TextProperty, new Binding("Body"));
-                stackava.Children.Add(label);
-                stackava.Children.Add(label21);
-                grd2.Children.Add(stackava);
-                stcach.Children.Add(grd2);
-                StackLayout stackav1 = new StackLayout
+                bodyLabel.SetBinding(Label.TextProperty, new Binding("Body"));
+                textLayout.Children.Add(titleLabel);
+                textLayout.Children.Add(bodyLabel);
+                headerLayout.Children.Add(textLayout);
+                contentLayout.Children.Add(headerLayout);
+                StackLayout cashLayout = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     Padding = new Thickness(0, 0, 5, 0),
                     StyleId = "stcach"
                 };
-                Label label2 = new Label
+                Label cashLabel = new Label
                 {
                     FontFamily = "Lobster",
                     TextColor = Color.Black,
@@ -157,9 +157,9 @@ namespace Vallaza.ViewsPage
                 };
                 // Bonus points are right-aligned by EndAndExpand, which pushes the icon to the far
                 // right.
-                label2.SetBinding(Label.TextProperty, new Binding() { StringFormat = "{0}", Path = "Cash" });
-                label2.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
-                Image image1 = new Image
+                cashLabel.SetBinding(Label.TextProperty, new Binding() { StringFormat = "{0}", Path = "Cash" });
+                cashLabel.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
+                Image bonusImage = new Image
                 {
                     Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("bonus"),
                     WidthRequest = 20,
@@ -178,21 +178,21 @@ namespace Vallaza.ViewsPage
                     Property = Image.IsVisibleProperty,
                     Value = (System.Boolean)Convert.ChangeType("False", typeof(System.Boolean))
                 });
-                image1.Triggers.Add(trigger);
-                stackav1.Children.Add(label2);
-                stackav1.Children.Add(image1);
-                stcach.Children.Add(stackav1);
+                bonusImage.Triggers.Add(trigger);
+                cashLayout.Children.Add(cashLabel);
+                cashLayout.Children.Add(bonusImage);
+                contentLayout.Children.Add(cashLayout);
                 // The divider colour comes from the "Border_color" resource. The cast fails if
                 // that resource is not a Color.
-                BoxView boxv = new BoxView
+                BoxView separator = new BoxView
                 {
                     Margin = new Thickness(10, 0, 10, 0),
                     HorizontalOptions = LayoutOptions.Fill,
                     HeightRequest = 1,
                     Color = (Color)Find_resource("Border_color")
                 };
-                stcach.Children.Add(boxv);
-                StackLayout grd3 = new StackLayout
+                contentLayout.Children.Add(separator);
+                StackLayout priceLayout = new StackLayout
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Opacity = 1,
@@ -200,7 +200,7 @@ namespace Vallaza.ViewsPage
                     Padding = new Thickness(10, 0, 10, 0),
                     Orientation = StackOrientation.Horizontal
                 };
-                Label Price = new Label()
+                Label priceLabel = new Label()
                 {
                     FontFamily = "Lobster",
                     VerticalOptions = LayoutOptions.Center,
@@ -209,12 +209,12 @@ namespace Vallaza.ViewsPage
                     FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                     Opacity = 3
                 };
-                // Price is shown with "руб." appended directly, for example 250 becomes "250руб.".
-                Price.SetBinding(Label.TextProperty, new Binding { StringFormat = "{0}руб.", Path = "Price" });
-                Price.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
-                grd3.Children.Add(Price);
+                // The price is shown with "руб." appended directly, for example 250 becomes "250руб.".
+                priceLabel.SetBinding(Label.TextProperty, new Binding { StringFormat = "{0}руб.", Path = "Price" });
+                priceLabel.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
+                priceLayout.Children.Add(priceLabel);
                 //фрейм для кнопок упавления колличеством
-                Frame frame2av1 = new Frame
+                Frame countFrame = new Frame
                 {
                     HasShadow = false,
                     IsClippedToBounds = true,
@@ -223,7 +223,7 @@ namespace Vallaza.ViewsPage
                     Padding = 0,
                     CornerRadius = 20
                 };
-                StackLayout control = new StackLayout
+                StackLayout countLayout = new StackLayout
                 {
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     BackgroundColor = Color.LightGray,
@@ -231,7 +231,7 @@ namespace Vallaza.ViewsPage
                     Margin = 0,
                     Orientation = StackOrientation.Horizontal
                 };
-                Button dell = new Button()
+                Button minusButton = new Button()
                 {
                     FontFamily = "Lobster",
                     Text = "-",
@@ -244,12 +244,12 @@ namespace Vallaza.ViewsPage
                 // Minus and plus both carry the line's Variants as CommandParameter. The click
                 // handlers receive the button as sender, so they can read which variant to change
                 // without a Command.
-                dell.SetBinding(Button.CommandParameterProperty, new Binding { Path = "Variants" });
+                minusButton.SetBinding(Button.CommandParameterProperty, new Binding { Path = "Variants" });
                 // Handlers are attached inside the template factory, so every realised cell
                 // subscribes. Cells are built from this template, so the handlers must work out
                 // the line from the sender and not from page state.
-                dell.Clicked += Dell_var_korz;
-                Label count = new Label()
+                minusButton.Clicked += Dell_var_korz;
+                Label countLabel = new Label()
                 {
                     FontFamily = "Lobster",
                     TextColor = Color.Black,
@@ -259,10 +259,10 @@ namespace Vallaza.ViewsPage
                     VerticalOptions = LayoutOptions.Center,
                     StyleId = "count_binding"
                 };
-                // The count text follows the item's Count. It refreshes only if the item raises
+                // The countLabel text follows the item's Count. It refreshes only if the item raises
                 // change notification.
-                count.SetBinding(Label.TextProperty, new Binding { Path = "Count" });
-                Button add = new Button()
+                countLabel.SetBinding(Label.TextProperty, new Binding { Path = "Count" });
+                Button plusButton = new Button()
                 {
                     FontFamily = "Lobster",
                     Text = "+",
@@ -273,45 +273,45 @@ namespace Vallaza.ViewsPage
                     BackgroundColor = Color.LightGray,
                     StyleId = "addbask"
                 };
-                add.SetBinding(Button.CommandParameterProperty, new Binding { Path = "Variants" });
+                plusButton.SetBinding(Button.CommandParameterProperty, new Binding { Path = "Variants" });
                 // The trigger compares Value = "0" with the bound Stock. It matches only when
                 // Stock converts to the string "0", so a zero stock disables plus. A negative
                 // stock, or a stock of another type that does not convert, leaves the button
                 // enabled.
-                DataTrigger cart_plas = new DataTrigger(typeof(Button))
+                DataTrigger plusTrigger = new DataTrigger(typeof(Button))
                 {
                     Value = "0",
                     Binding = new Binding { Path = "Stock" }
                 };
                 // While the trigger is active it overrides IsEnabled. Once Stock changes away from
                 // "0", the button returns to its previous enabled state.
-                cart_plas.Setters.Add(new Setter
+                plusTrigger.Setters.Add(new Setter
                 {
                     Property = Button.IsEnabledProperty,
                     Value = (System.Boolean)Convert.ChangeType(false, typeof(System.Boolean)),
                 });
-                add.Triggers.Add(cart_plas);
-                add.Clicked += Add_var_korz;
+                plusButton.Triggers.Add(plusTrigger);
+                plusButton.Clicked += Add_var_korz;
                 // Children are added in this order so the layout reads minus, count, plus from
                 // left to right.
-                control.Children.Add(dell);
-                control.Children.Add(count);
-                control.Children.Add(add);
-                frame2av1.Content = control;
-                grd3.Children.Add(frame2av1);
-                stcach.Children.Add(grd3);
-                // The content is nested from inside out: stcach, then frm_back1, then frameav,
-                // then stcach1. The outermost layout is returned as the cell view.
-                frm_back1.Content = stcach;
-                frameav.Content = frm_back1;
-                stcach1.Children.Add(frameav);
-                // The row's own name scope, where the plus and minus handlers find its count and
+                countLayout.Children.Add(minusButton);
+                countLayout.Children.Add(countLabel);
+                countLayout.Children.Add(plusButton);
+                countFrame.Content = countLayout;
+                priceLayout.Children.Add(countFrame);
+                contentLayout.Children.Add(priceLayout);
+                // The content is nested from inside out: contentLayout, then innerFrame, then outerFrame,
+                // then itemLayout. The outermost layout is returned as the cell view.
+                innerFrame.Content = contentLayout;
+                outerFrame.Content = innerFrame;
+                itemLayout.Children.Add(outerFrame);
+                // The row's own name scope, where the plus and minus handlers find its countLabel and
                 // its plus button.
                 INameScope names = new NameScope();
-                NameScope.SetNameScope(stcach1, names);
-                names.RegisterName("count_binding", count);
-                names.RegisterName("addbask", add);
-                return stcach1;
+                NameScope.SetNameScope(itemLayout, names);
+                names.RegisterName("count_binding", countLabel);
+                names.RegisterName("addbask", plusButton);
+                return itemLayout;
             });
         }
 	}

@@ -174,7 +174,7 @@ namespace Vallaza.ViewsPage
         /// </summary>
         object LoadProductTemplate()
         {
-            RowDefinitionCollection rowDefinitionsE = new RowDefinitionCollection()
+            RowDefinitionCollection rowDefinitions = new RowDefinitionCollection()
             {
                 new RowDefinition(){Height=new GridLength(250)},
                 new RowDefinition(){Height=new GridLength(45)},
@@ -183,7 +183,7 @@ namespace Vallaza.ViewsPage
                 new RowDefinition(){Height=new GridLength(50)},
             };
 
-            FFImageLoading.Forms.CachedImage ImageWave = new CachedImage
+            FFImageLoading.Forms.CachedImage productImage = new CachedImage
             {
                 StyleId="imageWave",
                 HorizontalOptions=LayoutOptions.FillAndExpand,
@@ -196,9 +196,9 @@ namespace Vallaza.ViewsPage
             };
             // The binding pushes the value through the Url_product resource as a format string, so
             // that resource must hold a {0} placeholder.
-            ImageWave.SetBinding(CachedImage.SourceProperty, new Binding("Images") { StringFormat = (string)(OnPlatform<string>)Application.Current.Resources["Url_product"] });
-            ImageWave.Finish += ImageWave_Finish;
-            ImageWave.DownloadStarted += ImageWave_DownloadStarted;
+            productImage.SetBinding(CachedImage.SourceProperty, new Binding("Images") { StringFormat = (string)(OnPlatform<string>)Application.Current.Resources["Url_product"] });
+            productImage.Finish += ImageWave_Finish;
+            productImage.DownloadStarted += ImageWave_DownloadStarted;
 
             Label Title = new Label
             {
@@ -381,7 +381,7 @@ namespace Vallaza.ViewsPage
             };
             Weight_lbl.SetBinding(Label.TextProperty, new Binding("Weight"));
 
-            Picker ccc = new Picker
+            Picker variantPicker = new Picker
             {
                 StyleId = "ccc",
                 ItemDisplayBinding=new Binding("Weight"),
@@ -401,9 +401,9 @@ namespace Vallaza.ViewsPage
                     },
                 },
             };
-            ccc.SelectedIndexChanged += Select_picker;
-            ccc.SetBinding(Picker.TitleProperty, new Binding("Weight"));
-            ccc.SetBinding(Picker.ItemsSourceProperty, new Binding("Variants"));
+            variantPicker.SelectedIndexChanged += Select_picker;
+            variantPicker.SetBinding(Picker.TitleProperty, new Binding("Weight"));
+            variantPicker.SetBinding(Picker.ItemsSourceProperty, new Binding("Variants"));
 
             StackLayout cash_bonus = new StackLayout
             {
@@ -413,7 +413,7 @@ namespace Vallaza.ViewsPage
                     Price_lbl,
                     count_buttons,
                     Weight_lbl,
-                    ccc,
+                    variantPicker,
                 }
             };
             Grid.SetRow(cash_bonus, 4);
@@ -476,7 +476,7 @@ namespace Vallaza.ViewsPage
                         },
                 }
             };
-            // Row 5 is used here, but rowDefinitionsE defines rows 0 to 4, so this row has no
+            // Row 5 is used here, but rowDefinitions defines rows 0 to 4, so this row has no
             // explicit height.
             Grid.SetRow(but_add, 5);
             but_add.SetBinding(Button.CommandParameterProperty, new Binding("Variant_id"));
@@ -487,11 +487,11 @@ namespace Vallaza.ViewsPage
                 HorizontalOptions=LayoutOptions.FillAndExpand,
                 BackgroundColor=Color.White,
                 RowSpacing=0,
-                RowDefinitions=rowDefinitionsE,
+                RowDefinitions=rowDefinitions,
 
                 Children =
                 {
-                    ImageWave,
+                    productImage,
                     Title,
                     StackCach,
                     Border,
