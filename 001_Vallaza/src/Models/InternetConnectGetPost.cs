@@ -41,15 +41,15 @@ namespace Vallaza.Models
                                  new KeyValuePair<string, string>("endatas", "6"),
                                  new KeyValuePair<string, string>("key_m", key),
                              });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
                     // A response equal to this fixed marker string is not parsed, and the local
                     // Categories tables keep their previous rows. Any other body must be a JSON
                     // array of categories, or deserialization throws and the empty catch below
                     // leaves the tables as they were.
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Categories>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Categories>>(response_string.ToString()).ToList();
                         var received = new ObservableCollection<Categories>(ServicesList);
                         // Both branches delete and refill the same two tables; the only difference
                         // is when Count_Categories is written. That key therefore ends up holding
@@ -148,13 +148,13 @@ namespace Vallaza.Models
                             new KeyValuePair<string, string>("key_m", key),
                             new KeyValuePair<string, string>("object", "stock"),
                         });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
                     // Same marker check as for categories; on a match the Ivent table is not
                     // touched.
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Ivent>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Ivent>>(response_string.ToString()).ToList();
                         var received = new ObservableCollection<Ivent>(ServicesList);
                         // Old rows are deleted only when Count_Ivent already exists. On the first
                         // run, when the key is absent, rows are inserted into the table as it
@@ -225,16 +225,16 @@ namespace Vallaza.Models
                                     new KeyValuePair<string, string>("password", pass),
                                     new KeyValuePair<string, string>("object", "login_user"),
                                 });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         try
                         {
                             // If the body is not a single JSON object, or is "null", the result is
                             // null or throws. Either way the inner catch ends the method with
                             // nothing changed.
-                            var ServicesList = JsonConvert.DeserializeObject<Auth_user>(c.ToString());
+                            var ServicesList = JsonConvert.DeserializeObject<Auth_user>(response_string.ToString());
 
                             // The non-short-circuit & evaluates both sides. The account is
                             // refreshed only for an Id greater than 1 and Enabled equal to 1; Id 1
@@ -295,12 +295,12 @@ namespace Vallaza.Models
                                  new KeyValuePair<string, string>("key_m", key),
                                  new KeyValuePair<string, string>("object", "banera"),
                              });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
                     // Same marker check; on a match the Baners table keeps its rows.
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Baners>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Baners>>(response_string.ToString()).ToList();
                         var received = new ObservableCollection<Baners>(ServicesList);
                         // Banners are cleared only when Count_Baners already exists. The first
                         // download inserts without clearing.
@@ -371,14 +371,14 @@ namespace Vallaza.Models
                                  new KeyValuePair<string, string>("key_m", key),
                                  new KeyValuePair<string, string>("object", "banera"),
                              });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         // The response is a list of products, each carrying optional Images and
                         // Variants lists. These are stored in their own tables, not on the product
                         // row.
-                        var ServicesList = JsonConvert.DeserializeObject<List<Product>>(c.ToString());
+                        var ServicesList = JsonConvert.DeserializeObject<List<Product>>(response_string.ToString());
                         var received = new ObservableCollection<Product>(ServicesList);
                         // Count_product is written before the tables are refilled, so it can
                         // report a count whose rows have not been stored yet.
@@ -464,11 +464,11 @@ namespace Vallaza.Models
                                  new KeyValuePair<string, string>("key_m", key),
                                  new KeyValuePair<string, string>("object", "banera"),
                              });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<CategoriesProduct>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<CategoriesProduct>>(response_string.ToString()).ToList();
                         var received = new ObservableCollection<CategoriesProduct>(ServicesList);
                         // The table is cleared only when Count_CategoriesProduct already exists.
                         // InsertAllAsync then writes the whole list in one call.
@@ -513,11 +513,11 @@ namespace Vallaza.Models
                                     new KeyValuePair<string, string>("order_id", order_no),
 
                                 });
-                    HttpResponseMessage t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
+                    HttpResponseMessage response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
                     // There is no marker check on this endpoint. A body that is not a JSON object
                     // makes the code throw and reach the catch, which reports a payment error.
-                    var ServicesList = JsonConvert.DeserializeObject<CheckOrders_Payment>(c.ToString());
+                    var ServicesList = JsonConvert.DeserializeObject<CheckOrders_Payment>(response_string.ToString());
                     // A missing Error field means the payment was created. The confirmation and
                     // return URLs are kept in Preferences for the payment screen to open.
                     if (ServicesList.Error == null)
@@ -579,13 +579,13 @@ namespace Vallaza.Models
                                  new KeyValuePair<string, string>("order_id", order_no),
                                  new KeyValuePair<string, string>("object", "check_order"),
                              });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         // The server returns a list, but only its first element is read. An empty
                         // list throws at index 0, and the catch leaves both tables unchanged.
-                        var ServicesList = JsonConvert.DeserializeObject<List<Vallaza.Models.CheckOrders>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Vallaza.Models.CheckOrders>>(response_string.ToString()).ToList();
                         var received = new ObservableCollection<CheckOrders>(ServicesList);
                         // Default payment text; it is replaced only when paid is exactly the
                         // string "1".
@@ -631,11 +631,11 @@ namespace Vallaza.Models
                                     new KeyValuePair<string, string>("order_id", order_no),
                                     new KeyValuePair<string, string>("pay_id", pay_id),
                                 });
-                    HttpResponseMessage t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
+                    HttpResponseMessage response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
                     // There is no marker check; a non-object body throws into the empty catch, and
                     // nothing is recorded.
-                    var ServicesList = JsonConvert.DeserializeObject<CheckOrders_Payment>(c.ToString());
+                    var ServicesList = JsonConvert.DeserializeObject<CheckOrders_Payment>(response_string.ToString());
                     if (ServicesList.Error == null)
                     {
                         // The order's payment text changes only for the exact text "Оплачен", so
@@ -688,11 +688,11 @@ namespace Vallaza.Models
                                  new KeyValuePair<string, string>("key_m", key),
                                  new KeyValuePair<string, string>("object", "banera"),
                              });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Type_payment>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Type_payment>>(response_string.ToString()).ToList();
                         var received = new ObservableCollection<Type_payment>(ServicesList);
                         // The same first-run rule applies as for the other lists: without the key,
                         // rows are appended to whatever the table holds.
@@ -735,11 +735,11 @@ namespace Vallaza.Models
                                  new KeyValuePair<string, string>("key_m", key),
                                  new KeyValuePair<string, string>("object", "banera"),
                              });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Type_Delivery>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Type_Delivery>>(response_string.ToString()).ToList();
                         var received = new ObservableCollection<Type_Delivery>(ServicesList);
                         // NamePrice is built here for both branches: it has no DataMember, so the
                         // reply never fills it.
@@ -788,11 +788,11 @@ namespace Vallaza.Models
                                  new KeyValuePair<string, string>("key_m", key),
                                  new KeyValuePair<string, string>("object", "pages"),
                              });
-                    var t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
-                    if (c.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    var response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Type_contact>>(c.ToString()).ToList();
+                        var ServicesList = JsonConvert.DeserializeObject<List<Type_contact>>(response_string.ToString()).ToList();
                         var received = new ObservableCollection<Type_contact>(ServicesList);
                         // The table is cleared only when Count_Type_Contact already exists.
                         if (Preferences.ContainsKey("Count_Type_Contact"))
@@ -836,9 +836,9 @@ namespace Vallaza.Models
                                     new KeyValuePair<string, string>("item", items),
                                     new KeyValuePair<string, string>("type_delivery", type_delivery)
                                 });
-                    HttpResponseMessage t = await client.PostAsync(url, datas).ConfigureAwait(true);
-                    var c = await t.Content.ReadAsStringAsync();
-                    var ServicesList = JsonConvert.DeserializeObject<Check_Cost_Delivery>(c.ToString());
+                    HttpResponseMessage response = await client.PostAsync(url, datas).ConfigureAwait(true);
+                    var response_string = await response.Content.ReadAsStringAsync();
+                    var ServicesList = JsonConvert.DeserializeObject<Check_Cost_Delivery>(response_string.ToString());
                     if (ServicesList.Error == null)
                     {
                         try

@@ -32,15 +32,15 @@ namespace Vallaza.ViewsPage
             // IdOrd keeps this value unless the server reply is taken as the id.
             string IdOrd = "Не выдан";
 
-            int temps;
+            int connected;
 
             if (CrossConnectivity.Current.IsConnected == false)
             {
-                temps = 0;
+                connected = 0;
             }
             else
             {
-                temps = 1;
+                connected = 1;
             }
 
             // If no payment row matches, Payment[0] throws inside the try below, and the method
@@ -59,7 +59,7 @@ namespace Vallaza.ViewsPage
                 str = curstring.Substring(0, pos);
             List<Type_Delivery> Delivery = (_connection.QueryAsync<Type_Delivery>("SELECT * FROM type_delivery  where name=?", str)).Result;
 
-            if (temps == 1)
+            if (connected == 1)
             {
                 var _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
 
@@ -202,16 +202,16 @@ namespace Vallaza.ViewsPage
         /// </summary>
         private async Task RefreshDataAsync_Categories_list()
         {
-            int temps;
+            int connected;
             if (CrossConnectivity.Current.IsConnected == false)
             {
-                temps = 0;
+                connected = 0;
             }
             else
             {
-                temps = 1;
+                connected = 1;
             }
-            if (temps == 1)
+            if (connected == 1)
             {
                 var _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
                 try

@@ -21,28 +21,28 @@ namespace Vallaza.ViewsPage
         private async Task<String> Post_orders(String Name, String Contact, string Street, String Coments, String Col, String Sum, String items, String Bals, string cash_teck, int payments_actives)
         {
             string IdOrd = "Не выдан";
-            int Online;
+            int connected;
             if (CrossConnectivity.Current.IsConnected == false)
-            { Online = 0; }
-            else { Online = 1; }
+            { connected = 0; }
+            else { connected = 1; }
 
             // The picker's display text is used as the lookup key in type_payment. Payment[0]
             // below throws if no row matches, and the outer catch then turns that into "Not
             // orders".
             List<Type_payment> Payment = _connection.QueryAsync<Type_payment>("SELECT * FROM type_payment where name=?", oplat_type.Items[oplat_type.SelectedIndex]).Result;
 
-            int t = 0;
+            int pos = 0;
             string Delive = Delivery_type.Items[Delivery_type.SelectedIndex];
             // The delivery label may carry a trailing "(...)" part. Only the text before the first
             // "(" is matched against type_delivery.name. For "Courier (200)" the lookup uses
             // "Courier ". The trailing space is kept, so the stored name must match it.
-            t = Delive.IndexOf("(");
+            pos = Delive.IndexOf("(");
             string Delive_new = Delive;
 
-            // t > 0, not t >= 0, so a label that starts with "(" is looked up whole.
-            if (t > 0)
+            // pos > 0, not pos >= 0, so a label that starts with "(" is looked up whole.
+            if (pos > 0)
             {
-                Delive_new = Delive.Substring(0, t);
+                Delive_new = Delive.Substring(0, pos);
 
             }
 
@@ -50,7 +50,7 @@ namespace Vallaza.ViewsPage
 
             // With no connection, nothing is sent or stored locally, and the caller gets the same
             // "Not orders" string as for a server rejection.
-            if (Online == 1)
+            if (connected == 1)
             {
 
                 // This local connection shadows the class field for the rest of the online branch.
@@ -198,13 +198,13 @@ namespace Vallaza.ViewsPage
         /// </summary>
         private async Task RefreshDataAsync_Categories_list()
         {
-            int Online;
+            int connected;
             if (CrossConnectivity.Current.IsConnected == false)
-            { Online = 0; }
-            else { Online = 1; }
+            { connected = 0; }
+            else { connected = 1; }
 
 
-            if (Online == 1)
+            if (connected == 1)
             {
                 SQLiteAsyncConnection _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
 
