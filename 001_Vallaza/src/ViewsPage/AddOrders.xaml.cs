@@ -450,13 +450,13 @@ namespace Vallaza.ViewsPage
                         split_tex = text.Substring(0, otstup);
                     }
 
-                    var Tre = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery where name=?", split_tex);
+                    var query = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery where name=?", split_tex);
 
                     var query_basket = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body" + cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price,variants.name from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants");
 
                     List<Basket_views> basket_rows = query_basket.Result;
 
-                    List<Type_Delivery> rows = Tre.Result;
+                    List<Type_Delivery> rows = query.Result;
 
                     JsonSerializerSettings _jsonSetting = new JsonSerializerSettings();
                     string JsonString = JsonConvert.SerializeObject(basket_rows);

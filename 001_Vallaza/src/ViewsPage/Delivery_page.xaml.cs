@@ -155,9 +155,9 @@ namespace Vallaza.ViewsPage
         /// </summary>
         private void AddListDelivery()
         {
-            List<Type_Delivery> cat = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery ").Result;
+            List<Type_Delivery> delivery_types = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery ").Result;
 
-            Delivery_list.ItemsSource = cat;
+            Delivery_list.ItemsSource = delivery_types;
         }
         protected override async void OnDisappearing()
         {
@@ -229,24 +229,24 @@ namespace Vallaza.ViewsPage
                 SQLiteAsyncConnection _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
                 try
                 {
-                    List<Categories> cat = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                    List<Categories> main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
 
-                    for (int index = 0; index < cat.Count; index++)
+                    for (int index = 0; index < main_categories.Count; index++)
                     {
-                        List<Categories_children> res = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", cat[index].Id).Result;
+                        List<Categories_children> children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[index].Id).Result;
 
-                        for (int ind = 0; ind < res.Count; ind++)
+                        for (int ind = 0; ind < children_list.Count; ind++)
                         {
-                            if (Convert.ToInt32(cat[index].Id) == Convert.ToInt32(res[ind].Parent_id))
+                            if (Convert.ToInt32(main_categories[index].Id) == Convert.ToInt32(children_list[ind].Parent_id))
                             {
                                 // Every matching child repeats the same assignment, so the result
                                 // is one copy of the full child list per category.
-                                cat[index].Children = new List<Categories_children>(res);
+                                main_categories[index].Children = new List<Categories_children>(children_list);
                             }
 
                         }
                     }
-                    Categories_List_left.ItemsSource = cat;
+                    Categories_List_left.ItemsSource = main_categories;
 
                 }
                 catch (Exception)
@@ -316,9 +316,9 @@ namespace Vallaza.ViewsPage
 
                         // The list is filled from the database rather than the response, so it
                         // shows what was actually stored.
-                        List<Type_Delivery> res = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery ").Result;
+                        List<Type_Delivery> delivery_types = _connection.QueryAsync<Type_Delivery>("SELECT * FROM type_Delivery ").Result;
 
-                        Delivery_list.ItemsSource = res;
+                        Delivery_list.ItemsSource = delivery_types;
                     }
                 }
                 catch (Exception)

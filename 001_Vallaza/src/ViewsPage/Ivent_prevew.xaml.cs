@@ -258,27 +258,27 @@ namespace Vallaza.ViewsPage
                 try
                 {
                     // Any failure during loading is swallowed, which leaves the list unchanged.
-                    var cat = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                    var main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
                    
 
-                    for (int i = 0; i < cat.Count; i++)
+                    for (int i = 0; i < main_categories.Count; i++)
                     {
 
                         // This query already filters by parent_id. The check below therefore
                         // always matches, and Children receives the full list. A category with no
                         // children keeps its existing Children value.
-                        var categories_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", cat[i].Id).Result;
-                        for (int j = 0; j < categories_list.Count; j++)
+                        var children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[i].Id).Result;
+                        for (int j = 0; j < children_list.Count; j++)
                         {
-                            if (Convert.ToInt32(cat[i].Id)==Convert.ToInt32(categories_list[j].Parent_id))
+                            if (Convert.ToInt32(main_categories[i].Id)==Convert.ToInt32(children_list[j].Parent_id))
                             {
-                                cat[i].Children = categories_list.ToList<Categories_children>();
+                                main_categories[i].Children = children_list.ToList<Categories_children>();
                             }
                         }
                       
                     }
 
-                    Categories_List_left.ItemsSource = cat;
+                    Categories_List_left.ItemsSource = main_categories;
 
                 }
                 catch (Exception)

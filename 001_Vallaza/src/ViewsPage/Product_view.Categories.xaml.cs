@@ -120,17 +120,17 @@ namespace Vallaza.ViewsPage
                 nowedit.Active = "True";
                 // Unlike GetCategoriesList, add_basket is read from the product table here, not
                 // worked out from the basket table.
-                var res = _connection.QueryAsync<Product_view_class>
+                var product_rows = _connection.QueryAsync<Product_view_class>
                  ("SELECT product.id,product.meta_title,product.meta_keywords,product.body" + cash_price + ",product.meta_description,(select filename from Images where product_id = product.id order by id) as Images,  (select price from Variants where product_id = product.id order by price) as price, (select stock from Variants where product_id = product.id order by price) as stock,(select weight from Variants where product_id = product.id order by price) as weight,(select id from Variants where   product_id = product.id order by price) as variant_id ,(select case when count(product_id)>1 then 'True' else 'False' end from variants where product_id=product.id group by product_id) as Enable_price,product.add_basket,product.variants FROM product ,product_categories,categories_children  where categories_children.id=product_categories.category_id and categories_children.id=?  and  product.id = product_categories.product_id and  categories_children.parent_id= ?", child_id, parents_id_chil).Result;
 
-                for (int i = 0; i < res.Count; i++)
+                for (int i = 0; i < product_rows.Count; i++)
                 {
                     // As on first load, each product gets its full variant list before the list is
                     // shown.
-                    res[i].Variants = _connection.QueryAsync<Variants>("SELECT  * FROM Variants where  product_id=?", res[i].Id).Result;
+                    product_rows[i].Variants = _connection.QueryAsync<Variants>("SELECT  * FROM Variants where  product_id=?", product_rows[i].Id).Result;
                 }
 
-                Categories_List2.ItemsSource = res;
+                Categories_List2.ItemsSource = product_rows;
 
             }
             catch (Exception ex)

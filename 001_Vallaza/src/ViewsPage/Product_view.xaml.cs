@@ -132,10 +132,10 @@ namespace Vallaza.ViewsPage
         /// </summary>
         async void Button_OnTapped_min(object sender, EventArgs args)
         {
-            string var = ((Button)sender).CommandParameter.ToString();
-            await _connection.ExecuteAsync("update basket set count=count-1 where variants=?", var);
-            await _connection.ExecuteAsync("delete from basket where variants=? and count<1", var);
-            await _connection.ExecuteAsync("update product set add_basket=False where id in (select product_id from variants where id=?) and id not in (select id_product from basket)", var);
+            string variant_id = ((Button)sender).CommandParameter.ToString();
+            await _connection.ExecuteAsync("update basket set count=count-1 where variants=?", variant_id);
+            await _connection.ExecuteAsync("delete from basket where variants=? and count<1", variant_id);
+            await _connection.ExecuteAsync("update product set add_basket=False where id in (select product_id from variants where id=?) and id not in (select id_product from basket)", variant_id);
             await GetCategoriesList();
         }
 
@@ -144,8 +144,8 @@ namespace Vallaza.ViewsPage
         /// </summary>
         async void Button_OnTapped_plus(object sender, EventArgs args)
         {
-            string var = ((Button)sender).CommandParameter.ToString();
-            await InternetConnectGetPost.product_add_basket(var);
+            string variant_id = ((Button)sender).CommandParameter.ToString();
+            await InternetConnectGetPost.product_add_basket(variant_id);
             await GetCategoriesList();
         }
 
