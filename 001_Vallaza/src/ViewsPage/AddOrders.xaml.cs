@@ -206,9 +206,7 @@ namespace Vallaza.ViewsPage
             Cash_temp_total = 0;
             FilterOverlay.Opacity = 0;
             FilterOverlay.TranslateTo(-500, 0);
-            String empt = "";
-
-            BindableLayout.SetItemsSource(basket_list, empt);
+            BindableLayout.SetItemsSource(basket_list, "");
 
         }
 
@@ -386,7 +384,6 @@ namespace Vallaza.ViewsPage
 				List<Type_Delivery> rows = query.Result;
 				List<Basket_views> basket_rows = query_basket.Result;
 
-				JsonSerializerSettings _jsonSetting = new JsonSerializerSettings();
 				string JsonString = JsonConvert.SerializeObject(basket_rows);
 				// rows[0] throws when no delivery types are cached. The catch swallows it, so
 				// the picker keeps its old source and the cost is not updated. The first cached
@@ -458,7 +455,6 @@ namespace Vallaza.ViewsPage
 
                     List<Type_Delivery> rows = query.Result;
 
-                    JsonSerializerSettings _jsonSetting = new JsonSerializerSettings();
                     string JsonString = JsonConvert.SerializeObject(basket_rows);
                     Check_Cost_Deliverys = await InternetConnectGetPost.Check_Cost_Delivery(JsonString, rows[0].Id.ToString());
 
@@ -634,7 +630,6 @@ namespace Vallaza.ViewsPage
 
             var basket_lines = await _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,basket.date_add,product.body"+ cash_price + ",basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price,variants.name from basket , product, variants where basket.id_product = product.id and variants.id = basket.variants");
 
-            JsonSerializerSettings _jsonSetting = new JsonSerializerSettings();
             string JsonString = JsonConvert.SerializeObject(basket_lines);
 
 

@@ -252,9 +252,7 @@ namespace Vallaza.ViewsPage
                                     }
 
 
-                                    var ans_item1 = ans_item;
-                                    
-                                    await _connection.InsertAsync(ans_item1);
+                                    await _connection.InsertAsync(ans_item);
                                 }
                             }
                         }
@@ -296,9 +294,7 @@ namespace Vallaza.ViewsPage
                                     }
                                 }
 
-                                var ans_item1 = ans_item;
-
-                                await _connection.InsertAsync(ans_item1);
+                                await _connection.InsertAsync(ans_item);
                             }
                         }
 
