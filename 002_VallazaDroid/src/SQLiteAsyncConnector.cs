@@ -27,30 +27,30 @@ namespace Vallaza.Droid
                 if (!File.Exists(path))
                 {
                     var context = Android.App.Application.Context;
-                    Stream ds_database = context.Assets.Open("database_Vallaza_newbd.db");
+                    Stream asset = context.Assets.Open("database_Vallaza_newbd.db");
                     FileStream fileStream = new FileStream(path + ".tmp", FileMode.Create);
                     // Copies in 1 KB chunks until Read returns 0 at end of asset.
                     var length = 1024;
                     byte[] buffer = new byte[length];
                     int bytesRead = length;
-                    while ((bytesRead = ds_database.Read(buffer, 0, length)) > 0)
+                    while ((bytesRead = asset.Read(buffer, 0, length)) > 0)
                     {
                         fileStream.Write(buffer, 0, bytesRead);
                     }
                     fileStream.Flush();
                     fileStream.Close();
-                    ds_database.Close();
+                    asset.Close();
                     File.Move(path + ".tmp", path);
                 }
                 else
                 {
-                    var db2 = new SQLiteConnection(path, true);
+                    var probe = new SQLiteConnection(path, true);
                     try
                     {
                         // Used as a probe: if the NamePrice column is missing the query throws.
-                        var db2_ds_list = db2.Query<Type_Delivery>("SELECT * FROM type_delivery Where NamePrice=?");
+                        var rows = probe.Query<Type_Delivery>("SELECT * FROM type_delivery Where NamePrice=?");
 
-                        if (db2_ds_list == null)
+                        if (rows == null)
                         {
                             System.Console.WriteLine("Есть поле NamePrice:");
                         }
@@ -63,11 +63,11 @@ namespace Vallaza.Droid
                         {
                             // CreateTable on an existing table adds columns missing from the
                             // Type_Delivery model.
-                            db2.CreateTable<Type_Delivery>();
+                            probe.CreateTable<Type_Delivery>();
                             System.Console.WriteLine("Нет поля NamePrice:" + ex.Message);
                         }
                     }
-                    db2.Close();
+                    probe.Close();
                 }
                 // Dates are stored as ticks; this must match how existing rows were written.
                 return new SQLiteAsyncConnection(path, storeDateTimeAsTicks: true);

@@ -172,7 +172,7 @@ namespace Vallaza.ViewsPage
         }
         private void Click_orders(System.Object Sender, EventArgs e)
         {
-            // The tapped label'order_id text is taken as the order id and stored for the order detail
+            // The tapped label's text is taken as the order id and stored for the order detail
             // page opened next.
             string order_id = ((Label)Sender).Text;
             Preferences.Set("Order_view", order_id);
