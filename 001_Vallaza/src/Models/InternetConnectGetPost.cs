@@ -49,8 +49,8 @@ namespace Vallaza.Models
                     // leaves the tables as they were.
                     if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Categories>>(response_string.ToString()).ToList();
-                        var received = new ObservableCollection<Categories>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<Categories>>(response_string.ToString()).ToList();
+                        var received = new ObservableCollection<Categories>(received_list);
                         // Both branches delete and refill the same two tables; the only difference
                         // is when Count_Categories is written. That key therefore ends up holding
                         // the number of top-level categories from the last successful download,
@@ -154,8 +154,8 @@ namespace Vallaza.Models
                     // touched.
                     if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Ivent>>(response_string.ToString()).ToList();
-                        var received = new ObservableCollection<Ivent>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<Ivent>>(response_string.ToString()).ToList();
+                        var received = new ObservableCollection<Ivent>(received_list);
                         // Old rows are deleted only when Count_Ivent already exists. On the first
                         // run, when the key is absent, rows are inserted into the table as it
                         // stands.
@@ -234,12 +234,12 @@ namespace Vallaza.Models
                             // If the body is not a single JSON object, or is "null", the result is
                             // null or throws. Either way the inner catch ends the method with
                             // nothing changed.
-                            var ServicesList = JsonConvert.DeserializeObject<Auth_user>(response_string.ToString());
+                            var reply = JsonConvert.DeserializeObject<Auth_user>(response_string.ToString());
 
                             // The non-short-circuit & evaluates both sides. The account is
                             // refreshed only for an Id greater than 1 and Enabled equal to 1; Id 1
                             // or 0 never qualifies.
-                            if ((ServicesList.Id > 1 & ServicesList.Enabled == 1))
+                            if ((reply.Id > 1 & reply.Enabled == 1))
                             {
 
                                 var accounts = await _connection.QueryAsync<Account>("select * from account");
@@ -253,13 +253,13 @@ namespace Vallaza.Models
                                     var updated_account = _connection.ExecuteAsync("update  account " +
                                     "set Bals=?," +
                                     "Streets=?," +
-                                    "Name=?", ServicesList.Cash, ServicesList.Adres, ServicesList.Name).Result;
+                                    "Name=?", reply.Cash, reply.Adres, reply.Name).Result;
                                     // Runs only after a successful account update, so realtime
                                     // user data is refreshed only for an enabled login.
                                     Refresh_firebase_id();
                                 }
                             }
-                            else if (ServicesList.Error.ToString() == "Обновление в акаунт Ошибка логина или пароля")
+                            else if (reply.Error.ToString() == "Обновление в акаунт Ошибка логина или пароля")
                             {
                             }
 
@@ -300,8 +300,8 @@ namespace Vallaza.Models
                     // Same marker check; on a match the Baners table keeps its rows.
                     if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Baners>>(response_string.ToString()).ToList();
-                        var received = new ObservableCollection<Baners>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<Baners>>(response_string.ToString()).ToList();
+                        var received = new ObservableCollection<Baners>(received_list);
                         // Banners are cleared only when Count_Baners already exists. The first
                         // download inserts without clearing.
                         if (Preferences.ContainsKey("Count_Baners"))
@@ -378,8 +378,8 @@ namespace Vallaza.Models
                         // The response is a list of products, each carrying optional Images and
                         // Variants lists. These are stored in their own tables, not on the product
                         // row.
-                        var ServicesList = JsonConvert.DeserializeObject<List<Product>>(response_string.ToString());
-                        var received = new ObservableCollection<Product>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<Product>>(response_string.ToString());
+                        var received = new ObservableCollection<Product>(received_list);
                         // Count_product is written before the tables are refilled, so it can
                         // report a count whose rows have not been stored yet.
                         Preferences.Set("Count_product", received.Count.ToString());
@@ -468,8 +468,8 @@ namespace Vallaza.Models
                     var response_string = await response.Content.ReadAsStringAsync();
                     if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<CategoriesProduct>>(response_string.ToString()).ToList();
-                        var received = new ObservableCollection<CategoriesProduct>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<CategoriesProduct>>(response_string.ToString()).ToList();
+                        var received = new ObservableCollection<CategoriesProduct>(received_list);
                         // The table is cleared only when Count_CategoriesProduct already exists.
                         // InsertAllAsync then writes the whole list in one call.
                         if (Preferences.ContainsKey("Count_CategoriesProduct"))
@@ -517,18 +517,18 @@ namespace Vallaza.Models
                     var response_string = await response.Content.ReadAsStringAsync();
                     // There is no marker check on this endpoint. A body that is not a JSON object
                     // makes the code throw and reach the catch, which reports a payment error.
-                    var ServicesList = JsonConvert.DeserializeObject<CheckOrders_Payment>(response_string.ToString());
+                    var reply = JsonConvert.DeserializeObject<CheckOrders_Payment>(response_string.ToString());
                     // A missing Error field means the payment was created. The confirmation and
                     // return URLs are kept in Preferences for the payment screen to open.
-                    if (ServicesList.Error == null)
+                    if (reply.Error == null)
                     {
-                        Preferences.Set("Confirmation_url_Payment", ServicesList.Confirmation_url);
-                        Preferences.Set("Return_url_Payment", ServicesList.Return_url);
+                        Preferences.Set("Confirmation_url_Payment", reply.Confirmation_url);
+                        Preferences.Set("Return_url_Payment", reply.Return_url);
                         // The payment is recorded locally as pending, with the server's payment
                         // Id. Check_payment later updates this row by that Id.
                         Payment ans_item = new Payment
                         {
-                            Id = ServicesList.Id,
+                            Id = reply.Id,
                             Order_id = order_no,
                             Status = "pending",
                             Status_text = "Ждет оплаты",
@@ -585,8 +585,8 @@ namespace Vallaza.Models
                     {
                         // The server returns a list, but only its first element is read. An empty
                         // list throws at index 0, and the catch leaves both tables unchanged.
-                        var ServicesList = JsonConvert.DeserializeObject<List<Vallaza.Models.CheckOrders>>(response_string.ToString()).ToList();
-                        var received = new ObservableCollection<CheckOrders>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<Vallaza.Models.CheckOrders>>(response_string.ToString()).ToList();
+                        var received = new ObservableCollection<CheckOrders>(received_list);
                         // Default payment text; it is replaced only when paid is exactly the
                         // string "1".
                         var paymentop = "Ждет оплаты";
@@ -635,16 +635,16 @@ namespace Vallaza.Models
                     var response_string = await response.Content.ReadAsStringAsync();
                     // There is no marker check; a non-object body throws into the empty catch, and
                     // nothing is recorded.
-                    var ServicesList = JsonConvert.DeserializeObject<CheckOrders_Payment>(response_string.ToString());
-                    if (ServicesList.Error == null)
+                    var reply = JsonConvert.DeserializeObject<CheckOrders_Payment>(response_string.ToString());
+                    if (reply.Error == null)
                     {
                         // The order's payment text changes only for the exact text "Оплачен", so
                         // other states never overwrite an order already marked paid.
-                        if (ServicesList.Status_text=="Оплачен")
+                        if (reply.Status_text=="Оплачен")
                         {
                             var updated_orders = _connection.QueryAsync<Orders>("update  orders " +
                             "set  Status_payment=? " +
-                            "where order_id=?", ServicesList.Status_text, order_no).Result;
+                            "where order_id=?", reply.Status_text, order_no).Result;
                         }
                         // The payment row is updated for any result without an error, so it always
                         // mirrors the latest server status, e.g. pending, then succeeded or
@@ -652,7 +652,7 @@ namespace Vallaza.Models
                         var updated = _connection.QueryAsync<Payment>("update  payment " +
                         "set  Status=?," +
                         "Status_text=? " +
-                        "where id=?", ServicesList.Status, ServicesList.Status_text, pay_id).Result;
+                        "where id=?", reply.Status, reply.Status_text, pay_id).Result;
                     }
                     else
                     {
@@ -692,8 +692,8 @@ namespace Vallaza.Models
                     var response_string = await response.Content.ReadAsStringAsync();
                     if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Type_payment>>(response_string.ToString()).ToList();
-                        var received = new ObservableCollection<Type_payment>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<Type_payment>>(response_string.ToString()).ToList();
+                        var received = new ObservableCollection<Type_payment>(received_list);
                         // The same first-run rule applies as for the other lists: without the key,
                         // rows are appended to whatever the table holds.
                         if (Preferences.ContainsKey("Count_Type_payment"))
@@ -739,8 +739,8 @@ namespace Vallaza.Models
                     var response_string = await response.Content.ReadAsStringAsync();
                     if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Type_Delivery>>(response_string.ToString()).ToList();
-                        var received = new ObservableCollection<Type_Delivery>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<Type_Delivery>>(response_string.ToString()).ToList();
+                        var received = new ObservableCollection<Type_Delivery>(received_list);
                         // NamePrice is built here for both branches: it has no DataMember, so the
                         // reply never fills it.
                         for (int ii = 0; ii < received.Count; ii++)
@@ -792,8 +792,8 @@ namespace Vallaza.Models
                     var response_string = await response.Content.ReadAsStringAsync();
                     if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var ServicesList = JsonConvert.DeserializeObject<List<Type_contact>>(response_string.ToString()).ToList();
-                        var received = new ObservableCollection<Type_contact>(ServicesList);
+                        var received_list = JsonConvert.DeserializeObject<List<Type_contact>>(response_string.ToString()).ToList();
+                        var received = new ObservableCollection<Type_contact>(received_list);
                         // The table is cleared only when Count_Type_Contact already exists.
                         if (Preferences.ContainsKey("Count_Type_Contact"))
                         {
@@ -838,8 +838,8 @@ namespace Vallaza.Models
                                 });
                     HttpResponseMessage response = await client.PostAsync(url, datas).ConfigureAwait(true);
                     var response_string = await response.Content.ReadAsStringAsync();
-                    var ServicesList = JsonConvert.DeserializeObject<Check_Cost_Delivery>(response_string.ToString());
-                    if (ServicesList.Error == null)
+                    var reply = JsonConvert.DeserializeObject<Check_Cost_Delivery>(response_string.ToString());
+                    if (reply.Error == null)
                     {
                         try
                         {
@@ -847,11 +847,11 @@ namespace Vallaza.Models
                             // decimal separator, "150.5" fails here and the fallback below parses
                             // "150,5" as 150.5. If the fallback also throws, the outer catch
                             // returns 0.
-                            Check_Costs_Delivery = float.Parse(ServicesList.Delivery_price);
+                            Check_Costs_Delivery = float.Parse(reply.Delivery_price);
                         }
                         catch
                         {
-                            Check_Costs_Delivery = float.Parse(ServicesList.Delivery_price.Replace(".", ","));
+                            Check_Costs_Delivery = float.Parse(reply.Delivery_price.Replace(".", ","));
                         }
                     }
                 }

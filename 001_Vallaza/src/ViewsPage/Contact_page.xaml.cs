@@ -199,9 +199,9 @@ namespace Vallaza.ViewsPage
         {
             try
             {
-                var allBascket = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                var main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
                 // Any query failure is swallowed, and the side menu keeps its previous items.
-                Categories_List_left.ItemsSource = allBascket;
+                Categories_List_left.ItemsSource = main_categories;
             }
             catch (Exception)
             {
@@ -269,9 +269,9 @@ namespace Vallaza.ViewsPage
                         // A JSON response other than the sentinel string is taken as the full
                         // contact list. A parse failure falls into the empty catch below, and the
                         // cached rows stay untouched.
-                        List<Type_contact> allBascketDATA = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_contact>>(responseString.ToString()).ToList();
+                        List<Type_contact> received_list = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_contact>>(responseString.ToString()).ToList();
 
-                        ObservableCollection<Type_contact> received = new ObservableCollection<Type_contact>(allBascketDATA);
+                        ObservableCollection<Type_contact> received = new ObservableCollection<Type_contact>(received_list);
 
                         // The key only records whether a sync has ever run. On the first run the
                         // table is assumed empty, so the rows are inserted without deleting.

@@ -350,13 +350,13 @@ namespace Vallaza.ViewsPage
 
                                 if (received[i].Children != null)
                                 {
-                                    ObservableCollection<Categories_children> chilld = new ObservableCollection<Categories_children>(received[i].Children);
-                                    if (chilld.Count > 0)
+                                    ObservableCollection<Categories_children> received_children = new ObservableCollection<Categories_children>(received[i].Children);
+                                    if (received_children.Count > 0)
                                     {
                                         // The true argument runs the batch insert in one
                                         // transaction. An empty or null child list inserts
                                         // nothing.
-                                        await _connection.InsertAllAsync(chilld, true);
+                                        await _connection.InsertAllAsync(received_children, true);
                                     }
                                 }
 

@@ -218,19 +218,19 @@ namespace Vallaza.ViewsPage
                 {
                     // "1" is used for key_m when the user has never authorised.
                     string avtorization = Preferences.Get("avtorization", "1");
-                    Uri requestUriPack = new Uri(Preferences.Get("link_main", "") + "/application_v2/payment.php");
+                    Uri uri = new Uri(Preferences.Get("link_main", "") + "/application_v2/payment.php");
                     //запрос
                     //создаем запрос
-                    HttpClient myhttpClientPack = new HttpClient();
-                    FormUrlEncodedContent formContentPack = new FormUrlEncodedContent(new[]
+                    HttpClient client = new HttpClient();
+                    FormUrlEncodedContent content = new FormUrlEncodedContent(new[]
                     {
                         new KeyValuePair<string, string>("K_E_Y", "YOUR_API_KEY"),
                         new KeyValuePair<string, string>("endatas", "0"),
                         new KeyValuePair<string, string>("key_m", avtorization),
                         new KeyValuePair<string, string>("object", "pages"),
                     });
-                    HttpResponseMessage responsePack = await myhttpClientPack.PostAsync(requestUriPack, formContentPack).ConfigureAwait(true);
-                    string jsonObj_back = await responsePack.Content.ReadAsStringAsync().ConfigureAwait(true);
+                    HttpResponseMessage response = await client.PostAsync(uri, content).ConfigureAwait(true);
+                    string jsonObj_back = await response.Content.ReadAsStringAsync().ConfigureAwait(true);
                     //обработка данных
                     if (jsonObj_back.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
