@@ -19,7 +19,7 @@ namespace Vallaza.Droid
             try
             {
                 string docfolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                string path = System.IO.Path.Combine(docfolder, "database_Vallaza_newbd.db");
+                string path = System.IO.Path.Combine(docfolder, Constants.csDataBaseName_newbd);
 
                 // The packaged database is copied once, on first run, to a temporary file that takes
                 // the database's name only when complete; afterwards the local copy is kept and only
@@ -27,7 +27,7 @@ namespace Vallaza.Droid
                 if (!File.Exists(path))
                 {
                     var context = Android.App.Application.Context;
-                    Stream asset = context.Assets.Open("database_Vallaza_newbd.db");
+                    Stream asset = context.Assets.Open(Constants.csDataBaseName_newbd);
                     FileStream fileStream = new FileStream(path + ".tmp", FileMode.Create);
                     // Copies in 1 KB chunks until Read returns 0 at end of asset.
                     var length = 1024;

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace Vallaza.ViewsPage
 {
     /// <summary>
-    /// The map section of the menu (item 14).
+    /// The map section of the menu (MenuItemType.Map).
     /// </summary>
     public class Map_cur : ContentPage
     {
