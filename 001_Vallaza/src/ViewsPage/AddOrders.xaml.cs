@@ -143,8 +143,8 @@ namespace Vallaza.ViewsPage
 
             // Нижний конгтрол меню и фильтрации
 
-            var stckHome_tap = new TapGestureRecognizer();
-            stckHome_tap.Tapped += async (sender, e) =>
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (sender, e) =>
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
@@ -155,25 +155,25 @@ namespace Vallaza.ViewsPage
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0);
             };
-            stckHome.GestureRecognizers.Add(stckHome_tap);
+            stckHome.GestureRecognizers.Add(tapHome);
 
-            var stckOrders_tap = new TapGestureRecognizer();
-            stckOrders_tap.Tapped += (sender, e) => { RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en); };
-            stckOrders.GestureRecognizers.Add(stckOrders_tap);
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (sender, e) => { RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en); };
+            stckOrders.GestureRecognizers.Add(tapOrders);
 
-            var stckIvents_tap = new TapGestureRecognizer();
-            stckIvents_tap.Tapped += (sender, e) =>
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
-            stckIvents.GestureRecognizers.Add(stckIvents_tap);
+            stckIvents.GestureRecognizers.Add(tapIvents);
 
-            var stckBascket_tap = new TapGestureRecognizer();
-            stckBascket_tap.Tapped += (sender, e) =>
+            var tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
-            stckBascket.GestureRecognizers.Add(stckBascket_tap);
+            stckBascket.GestureRecognizers.Add(tapBascket);
 
         }
 		/// <summary>

@@ -81,8 +81,8 @@ namespace Vallaza.ViewsPage
             _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
 
             //Установка программы външнего вида ПОДВАЛ
-            TapGestureRecognizer tapstckHome = new TapGestureRecognizer();
-            tapstckHome.Tapped += async (sender, e) =>
+            TapGestureRecognizer tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (sender, e) =>
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -93,25 +93,25 @@ namespace Vallaza.ViewsPage
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
             };
-            stckHome.GestureRecognizers.Add(tapstckHome);
-            TapGestureRecognizer tapstckOrders = new TapGestureRecognizer();
-            tapstckOrders.Tapped += (sender, e) =>
+            stckHome.GestureRecognizers.Add(tapHome);
+            TapGestureRecognizer tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
-            stckOrders.GestureRecognizers.Add(tapstckOrders);
-            TapGestureRecognizer tapstckIvents = new TapGestureRecognizer();
-            tapstckIvents.Tapped += (sender, e) =>
+            stckOrders.GestureRecognizers.Add(tapOrders);
+            TapGestureRecognizer tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
-            stckIvents.GestureRecognizers.Add(tapstckIvents);
-            TapGestureRecognizer tapstckBascket = new TapGestureRecognizer();
-            tapstckBascket.Tapped += (sender, e) =>
+            stckIvents.GestureRecognizers.Add(tapIvents);
+            TapGestureRecognizer tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
-            stckBascket.GestureRecognizers.Add(tapstckBascket);
+            stckBascket.GestureRecognizers.Add(tapBascket);
         }
         //Установка программы внешнего вида ПОДВАЛ
         private bool Reset_tab_highlight()

@@ -85,8 +85,8 @@ namespace Vallaza.ViewsPage
                 // The connection is taken once here. If this throws, the catch below leaves
                 // _connection null.
                 _connection = DependencyService.Get<ISQLiteConnector>().GetConnection();
-                var tapGestureRecognizer = new TapGestureRecognizer();
-                tapGestureRecognizer.Tapped += async (sender, e) =>
+                var tapHome = new TapGestureRecognizer();
+                tapHome.Tapped += async (sender, e) =>
                 {
                     // Highlights the home tab before the overlay slides in. The timer dims it
                     // again.
@@ -101,28 +101,28 @@ namespace Vallaza.ViewsPage
                     await FilterOverlay.TranslateTo(0, 0, 200);
 
                 };
-                stckHome.GestureRecognizers.Add(tapGestureRecognizer);
+                stckHome.GestureRecognizers.Add(tapHome);
 
-                var tapGestureRecognizer_Orders = new TapGestureRecognizer();
-                tapGestureRecognizer_Orders.Tapped += (sender, e) =>
+                var tapOrders = new TapGestureRecognizer();
+                tapOrders.Tapped += (sender, e) =>
                 {
                     RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                 };
-                stckOrders.GestureRecognizers.Add(tapGestureRecognizer_Orders);
+                stckOrders.GestureRecognizers.Add(tapOrders);
 
-                var tapGestureRecognizer_Ivents = new TapGestureRecognizer();
-                tapGestureRecognizer_Ivents.Tapped += (sender, e) =>
+                var tapIvents = new TapGestureRecognizer();
+                tapIvents.Tapped += (sender, e) =>
                 {
                     RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
                 };
-                stckIvents.GestureRecognizers.Add(tapGestureRecognizer_Ivents);
+                stckIvents.GestureRecognizers.Add(tapIvents);
 
-                var tapGestureRecognizer_Bascket = new TapGestureRecognizer();
-                tapGestureRecognizer_Bascket.Tapped += (sender, e) =>
+                var tapBascket = new TapGestureRecognizer();
+                tapBascket.Tapped += (sender, e) =>
                 {
                     RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                 };
-                stckBascket.GestureRecognizers.Add(tapGestureRecognizer_Bascket);
+                stckBascket.GestureRecognizers.Add(tapBascket);
              
             }
             catch (Exception)

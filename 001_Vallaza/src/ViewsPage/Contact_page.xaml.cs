@@ -91,8 +91,8 @@ namespace Vallaza.ViewsPage
             FilterOverlay.TranslateTo(-500, 0, 200, null);
             FilterOverlay.Opacity = 0;
 
-            var tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += async (s, e) =>
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (s, e) =>
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -107,28 +107,28 @@ namespace Vallaza.ViewsPage
                 await FilterOverlay.TranslateTo(0, 0, 200, null);//событие произойдет через 0 мс и продлится 200 мс
 
             };
-            stckHome.GestureRecognizers.Add(tapGestureRecognizer);
+            stckHome.GestureRecognizers.Add(tapHome);
 
-            var tapGestureRecognizer1 = new TapGestureRecognizer();
-            tapGestureRecognizer1.Tapped += (s, e) =>
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (s, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
-            stckOrders.GestureRecognizers.Add(tapGestureRecognizer1);
+            stckOrders.GestureRecognizers.Add(tapOrders);
 
-            var tapGestureRecognizer2 = new TapGestureRecognizer();
-            tapGestureRecognizer2.Tapped += (s, e) =>
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (s, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
-            stckIvents.GestureRecognizers.Add(tapGestureRecognizer2);
+            stckIvents.GestureRecognizers.Add(tapIvents);
 
-            var tapGestureRecognizer3 = new TapGestureRecognizer();
-            tapGestureRecognizer3.Tapped += (s, e) =>
+            var tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (s, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
-            stckBascket.GestureRecognizers.Add(tapGestureRecognizer3);
+            stckBascket.GestureRecognizers.Add(tapBascket);
         }
         private bool Reset_tab_highlight()
         {

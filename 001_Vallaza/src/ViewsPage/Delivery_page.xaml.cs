@@ -91,8 +91,8 @@ namespace Vallaza.ViewsPage
             FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
             _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
-            var tgrHome = new TapGestureRecognizer();
-            tgrHome.Tapped += async (sender, e) =>
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (sender, e) =>
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -103,28 +103,28 @@ namespace Vallaza.ViewsPage
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
             };
-            stckHome.GestureRecognizers.Add(tgrHome);
+            stckHome.GestureRecognizers.Add(tapHome);
 
 
-            var tgrOrders = new TapGestureRecognizer();
-            tgrOrders.Tapped += (sender, e) =>
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
-            stckOrders.GestureRecognizers.Add(tgrOrders);
+            stckOrders.GestureRecognizers.Add(tapOrders);
 
-            var tgrIvents = new TapGestureRecognizer();
-            tgrIvents.Tapped += (sender, e) =>
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
-            stckIvents.GestureRecognizers.Add(tgrIvents);
-            var tgrBasket = new TapGestureRecognizer();
-            tgrBasket.Tapped += (sender, e) =>
+            stckIvents.GestureRecognizers.Add(tapIvents);
+            var tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
-            stckBascket.GestureRecognizers.Add(tgrBasket);
+            stckBascket.GestureRecognizers.Add(tapBascket);
         }
         /// <summary>
         /// Timer callback restoring the home button's idle look; returning true keeps the Device

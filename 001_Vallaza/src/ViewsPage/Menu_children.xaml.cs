@@ -78,8 +78,8 @@ namespace Vallaza.ViewsPage
 
             _connection = DependencyService.Get<ISQLiteConnector>().GetConnection();
 
-            var tapimages_home = new TapGestureRecognizer();
-            tapimages_home.Tapped += (s, e) => {
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += (s, e) => {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
                 Device.StartTimer(TimeSpan.FromSeconds(0.5), Reset_tab_highlight);
@@ -88,36 +88,36 @@ namespace Vallaza.ViewsPage
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.TranslateTo(0, FilterOverlay.Y, 250);
             };
-            stckHome.GestureRecognizers.Add(tapimages_home);
+            stckHome.GestureRecognizers.Add(tapHome);
 
-            var tapimages_order = new TapGestureRecognizer();
-            tapimages_order.Tapped += (s, e) => {
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (s, e) => {
                 stckOrders.Opacity = 1;
                 stckOrders.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
                 Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                 RootPage.NavigateFromMenu ((int)MenuItemType.mOrder_en);
             };
-            stckOrders.GestureRecognizers.Add(tapimages_order);
+            stckOrders.GestureRecognizers.Add(tapOrders);
 
-            var tapimages_ivents = new TapGestureRecognizer();
-            tapimages_ivents.Tapped += (s, e) => {
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (s, e) => {
                 stckIvents.Opacity = 1;
                 stckIvents.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
                 Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
 
             };
-            stckIvents.GestureRecognizers.Add(tapimages_ivents);
+            stckIvents.GestureRecognizers.Add(tapIvents);
 
-            var tapimages_bascket = new TapGestureRecognizer();
-            tapimages_bascket.Tapped += (s, e) => {
+            var tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (s, e) => {
                 stckBascket.Opacity = 1;
                 stckBascket.BackgroundColor = Xamarin.Forms.Color.FromHex("11183c");
                 Device.StartTimer(TimeSpan.FromSeconds(0.3), Reset_tab_highlight);
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
               
             };
-            stckBascket.GestureRecognizers.Add(tapimages_bascket);
+            stckBascket.GestureRecognizers.Add(tapBascket);
         }
         private bool alive = false;
         private bool Reset_tab_highlight()

@@ -72,8 +72,8 @@ namespace Vallaza.ViewsPage
             FilterOverlay.TranslateTo(-500, 0, 200);
             FilterOverlay.Opacity = 0;
             #region Stac_menu
-            var tapGestureRecognizerMenu = new TapGestureRecognizer();
-            tapGestureRecognizerMenu.Tapped += async (sender, e) =>
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (sender, e) =>
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -83,30 +83,30 @@ namespace Vallaza.ViewsPage
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
             };
-            stckHome.GestureRecognizers.Add(tapGestureRecognizerMenu);
-            var tapGestureRecognizerStatusOrder = new TapGestureRecognizer();
-            tapGestureRecognizerStatusOrder.Tapped += (sender, e) =>
+            stckHome.GestureRecognizers.Add(tapHome);
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
              
             };
-            stckOrders.GestureRecognizers.Add(tapGestureRecognizerStatusOrder);
-            var tapGestureRecognizerActions = new TapGestureRecognizer();
-            tapGestureRecognizerActions.Tapped += (sender, e) =>
+            stckOrders.GestureRecognizers.Add(tapOrders);
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
                 
             };
-            stckIvents.GestureRecognizers.Add(tapGestureRecognizerActions);
+            stckIvents.GestureRecognizers.Add(tapIvents);
 
-            var tapGestureRecognizerBascket = new TapGestureRecognizer();
+            var tapBascket = new TapGestureRecognizer();
 
-            tapGestureRecognizerBascket.Tapped += (sender, e) =>
+            tapBascket.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                 
             };
-            stckBascket.GestureRecognizers.Add(tapGestureRecognizerBascket);
+            stckBascket.GestureRecognizers.Add(tapBascket);
             #endregion
 
             #region SQLITE

@@ -38,11 +38,11 @@ namespace Vallaza.ViewsPage
             FilterOverlay.Opacity = 0;
             _connection = DependencyService.Get<ISQLiteConnector>().GetConnection();
             //меню
-            var tapGestureRecognizer_stckHome = new TapGestureRecognizer();
+            var tapHome = new TapGestureRecognizer();
             // Tapping Home shows the tap highlight and then slides in the category overlay. The
             // overlay is made visible and opaque before the animation, or the slide could not be
             // seen.
-            tapGestureRecognizer_stckHome.Tapped += async (s, e) => {
+            tapHome.Tapped += async (s, e) => {
                 (s as StackLayout).Opacity = 1;
                 (s as StackLayout).BackgroundColor = Color.FromHex("11183c");
                 Device.StartTimer(TimeSpan.FromSeconds(1), Reset_tab_highlight);
@@ -50,23 +50,23 @@ namespace Vallaza.ViewsPage
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0, 200);
             };
-            stckHome.GestureRecognizers.Add(tapGestureRecognizer_stckHome);
-            var tapGestureRecognizer_stckOrders = new TapGestureRecognizer();
-            tapGestureRecognizer_stckOrders.Tapped += (s, e) => {
+            stckHome.GestureRecognizers.Add(tapHome);
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (s, e) => {
                 RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
             };
-            stckOrders.GestureRecognizers.Add(tapGestureRecognizer_stckOrders);
-            var tapGestureRecognizer_stckIvents = new TapGestureRecognizer();
-            tapGestureRecognizer_stckIvents.Tapped += (s, e) => {
+            stckOrders.GestureRecognizers.Add(tapOrders);
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (s, e) => {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
             };
-            stckIvents.GestureRecognizers.Add(tapGestureRecognizer_stckIvents);
-            var tapGestureRecognizer_stckBascket = new TapGestureRecognizer();
-            tapGestureRecognizer_stckBascket.Tapped += (s, e) =>
+            stckIvents.GestureRecognizers.Add(tapIvents);
+            var tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (s, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
             };
-            stckBascket.GestureRecognizers.Add(tapGestureRecognizer_stckBascket);
+            stckBascket.GestureRecognizers.Add(tapBascket);
         }
         bool alive = false;
         /// <summary>

@@ -11,7 +11,7 @@ namespace Vallaza.ViewsPage
         {
             return new DataTemplate(() =>
             {
-                var grid_v = new Grid
+                var grid = new Grid
                 {
                     BackgroundColor = Color.White,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -19,9 +19,9 @@ namespace Vallaza.ViewsPage
                 };
                 // This only has an effect when the host is a FlexLayout. There it lets the card
                 // grow to take up free space in its line.
-                FlexLayout.SetGrow(grid_v, 1f);
-                grid_v.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-                grid_v.RowDefinitions.Add(new RowDefinition());
+                FlexLayout.SetGrow(grid, 1f);
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.RowDefinitions.Add(new RowDefinition());
 
                 var card = new StackLayout();
 
@@ -259,8 +259,8 @@ namespace Vallaza.ViewsPage
                     BackgroundColor = Color.White,
                     Content = inner_frame
                 };
-                grid_v.Children.Add(outer_frame);
-                return grid_v;
+                grid.Children.Add(outer_frame);
+                return grid;
             });
         }
 

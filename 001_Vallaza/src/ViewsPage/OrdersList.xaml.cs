@@ -74,8 +74,8 @@ namespace Vallaza.ViewsPage
             FilterOverlay.TranslateTo(-500, 0);
             FilterOverlay.Opacity = 0;
             _connection = DependencyService.Get<App.ISQLiteConnector>().GetConnection();
-            var gesture_home = new TapGestureRecognizer();
-            gesture_home.Tapped += async (sender, e) =>
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (sender, e) =>
             {
                 stckHome.Opacity = 1;
                 stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -87,28 +87,28 @@ namespace Vallaza.ViewsPage
                 await FilterOverlay.TranslateTo(0, 0);
                 return;
             };
-            stckHome.GestureRecognizers.Add(gesture_home);
-            var gesture_orders = new TapGestureRecognizer();
-            gesture_orders.Tapped += (sender, e) =>
+            stckHome.GestureRecognizers.Add(tapHome);
+            var tapOrders = new TapGestureRecognizer();
+            tapOrders.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
                 return;
             };
-            stckOrders.GestureRecognizers.Add(gesture_orders);
-            var gesture_bottom_ivents = new TapGestureRecognizer();
-            gesture_bottom_ivents.Tapped += (sender, e) =>
+            stckOrders.GestureRecognizers.Add(tapOrders);
+            var tapIvents = new TapGestureRecognizer();
+            tapIvents.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
                 return;
             };
-            stckIvents.GestureRecognizers.Add(gesture_bottom_ivents);
-            var gesture_bottom_bascket = new TapGestureRecognizer();
-            gesture_bottom_bascket.Tapped += (sender, e) =>
+            stckIvents.GestureRecognizers.Add(tapIvents);
+            var tapBascket = new TapGestureRecognizer();
+            tapBascket.Tapped += (sender, e) =>
             {
                 RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
                 return;
             };
-            stckBascket.GestureRecognizers.Add(gesture_bottom_bascket);
+            stckBascket.GestureRecognizers.Add(tapBascket);
             GetOrders_list();
         }
         bool Reset_tab_highlight()

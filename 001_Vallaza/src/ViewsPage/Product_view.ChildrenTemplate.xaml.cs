@@ -11,7 +11,7 @@ namespace Vallaza.ViewsPage
             // triggers and tap handler, all bound to that item.
             return new DataTemplate(() =>
             {
-                var fra = new Frame
+                var chip = new Frame
                 {
                     StyleId = "fra",
                     IsClippedToBounds = true,
@@ -34,7 +34,7 @@ namespace Vallaza.ViewsPage
                     Property = VisualElement.BackgroundColorProperty,
                     Value = GetStaticResource("Button_Orange_back_activ")
                 });
-                fra.Triggers.Add(activeTrigger);
+                chip.Triggers.Add(activeTrigger);
 
                 // Without this reverse trigger a recycled or deselected frame would keep the
                 // highlighted color once Active turns false.
@@ -48,11 +48,11 @@ namespace Vallaza.ViewsPage
                     Property = VisualElement.BackgroundColorProperty,
                     Value = GetStaticResource("Button_Orange_back")
                 });
-                fra.Triggers.Add(inactiveTrigger);
+                chip.Triggers.Add(inactiveTrigger);
 
                 var tap = new TapGestureRecognizer();
                 tap.Tapped += Click_categories;
-                fra.GestureRecognizers.Add(tap);
+                chip.GestureRecognizers.Add(tap);
 
                 var name = new Label
                 {
@@ -64,8 +64,8 @@ namespace Vallaza.ViewsPage
                 name.SetBinding(Label.TextProperty, "Name");
                 name.TextColor = (Color)GetStaticResource("Button_Orange_text");
 
-                fra.Content = name;
-                return fra;
+                chip.Content = name;
+                return chip;
             });
         }
 

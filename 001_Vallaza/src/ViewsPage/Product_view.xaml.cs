@@ -51,14 +51,14 @@ namespace Vallaza.ViewsPage
             children_view.SelectionChanged += Categories_List_left_SelectionChanged;
             ShortPressCommandSelection = new Command(OnItemSelected_list);
 
-            var stckHome_tap = new TapGestureRecognizer();
-            stckHome_tap.Tapped += async (sender, e) =>
+            var tapHome = new TapGestureRecognizer();
+            tapHome.Tapped += async (sender, e) =>
             {
                 FilterOverlay.Opacity = 1;
                 FilterOverlay.IsVisible = true;
                 await FilterOverlay.TranslateTo(0, 0);
             };
-            stckHome.GestureRecognizers.Add(stckHome_tap);
+            stckHome.GestureRecognizers.Add(tapHome);
             Footer_tap(stckOrders, 9);
             Footer_tap(stckIvents, 1);
             Footer_tap(stckBascket, 7);

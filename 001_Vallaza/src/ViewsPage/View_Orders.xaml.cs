@@ -103,8 +103,8 @@ namespace Vallaza.ViewsPage
 			{
 				cash_price = "";
 			}
-			TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
-			tapGestureRecognizer.Tapped += async delegate
+			TapGestureRecognizer tapHome = new TapGestureRecognizer();
+			tapHome.Tapped += async delegate
 			{
 				stckHome.Opacity = 1.0;
 				stckHome.BackgroundColor = Color.FromHex("11183c");
@@ -116,25 +116,25 @@ namespace Vallaza.ViewsPage
 				// what the user sees.
 				await FilterOverlay.TranslateTo(0.0, 0.0, 200u);
 			};
-			stckHome.GestureRecognizers.Add(tapGestureRecognizer);
-			TapGestureRecognizer tapGestureRecognizer2 = new TapGestureRecognizer();
-			tapGestureRecognizer2.Tapped += delegate
+			stckHome.GestureRecognizers.Add(tapHome);
+			TapGestureRecognizer tapOrders = new TapGestureRecognizer();
+			tapOrders.Tapped += delegate
 			{
 				RootPage.NavigateFromMenu((int)MenuItemType.mOrder_en);
 			};
-			stckOrders.GestureRecognizers.Add(tapGestureRecognizer2);
-			TapGestureRecognizer tapGestureRecognizer3 = new TapGestureRecognizer();
-			tapGestureRecognizer3.Tapped += delegate
+			stckOrders.GestureRecognizers.Add(tapOrders);
+			TapGestureRecognizer tapIvents = new TapGestureRecognizer();
+			tapIvents.Tapped += delegate
 			{
 				RootPage.NavigateFromMenu((int)MenuItemType.menu_actions);
 			};
-			stckIvents.GestureRecognizers.Add(tapGestureRecognizer3);
-			TapGestureRecognizer tapGestureRecognizer4 = new TapGestureRecognizer();
-			tapGestureRecognizer4.Tapped += delegate
+			stckIvents.GestureRecognizers.Add(tapIvents);
+			TapGestureRecognizer tapBascket = new TapGestureRecognizer();
+			tapBascket.Tapped += delegate
 			{
 				RootPage.NavigateFromMenu((int)MenuItemType.Bascket_gl);
 			};
-			stckBascket.GestureRecognizers.Add(tapGestureRecognizer4);
+			stckBascket.GestureRecognizers.Add(tapBascket);
 		}
 
 		private bool Reset_tab_highlight()
