@@ -426,7 +426,7 @@ namespace Vallaza.Models
                                 for (int i_1 = 0; i_1 < received_variants.Count; i_1++)
                                 {
                                     var ans_item_variants = received_variants[i_1];
-                                    var received_variants1 = _connection.QueryAsync<Variants>("SELECT  * FROM Variants " +
+                                    var stored_variants = _connection.QueryAsync<Variants>("SELECT  * FROM Variants " +
                                     "").Result;
                                     await _connection.InsertAsync(ans_item_variants);
                                 }
@@ -589,10 +589,10 @@ namespace Vallaza.Models
                         var received = new ObservableCollection<CheckOrders>(received_list);
                         // Default payment text; it is replaced only when paid is exactly the
                         // string "1".
-                        var paymentop = "Ждет оплаты";
+                        var payment_status = "Ждет оплаты";
                         if (received[0].paid=="1")
                         {
-                            paymentop = "Оплачен";
+                            payment_status = "Оплачен";
                             // Once the order is paid, every still-pending payment row for it is
                             // marked canceled. Rows already paid or canceled are left alone.
                             var canceled_payments = _connection.QueryAsync<Payment>("update payment set status='canceled' where Status='pending'  and  order_id = ?", received[0].Id.ToString()).Result;
@@ -604,7 +604,7 @@ namespace Vallaza.Models
                         var updated_orders = _connection.QueryAsync<Orders>("update  orders " +
                         "set Status=?," +
                         "Status_payment=? "+
-                        "where order_id=?", received[0].Status_name, paymentop, received[0].Id.ToString()).Result;
+                        "where order_id=?", received[0].Status_name, payment_status, received[0].Id.ToString()).Result;
                     }
                 }
                 catch (Exception)

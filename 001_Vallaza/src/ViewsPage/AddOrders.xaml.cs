@@ -495,9 +495,9 @@ namespace Vallaza.ViewsPage
                 var query = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body"+ cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product,variants where basket.id_product = product.id and variants.id = basket.variants");
                 List<Basket_views> rows = await query;
 
-                int korz = rows.Count;
+                int basket_count = rows.Count;
                 int i = 0;
-                while (i < korz)
+                while (i < basket_count)
                 {
 
                     // The totals add to the fields and are not reset here. OnAppearing zeroes only
@@ -535,10 +535,10 @@ namespace Vallaza.ViewsPage
                 var query_refresh = _connection.QueryAsync<Basket_views>("select basket.id_product,basket.count,product.body"+ cash_price + ",basket.date_add,basket.comment,basket.variants,product.meta_title,product.meta_description,variants.price from basket , product,variants where basket.id_product = product.id and variants.id = basket.variants");
                 List<Basket_views> rows_repl = await query_refresh;
 
-                korz = rows_repl.Count;
+                basket_count = rows_repl.Count;
                 i = 0;
 
-                while (i < korz)
+                while (i < basket_count)
                 {
                     //Проверяем есть ли товар на складе
                     Uri _Url = new Uri(Preferences.Get("link_main", "") + "/application_v2/main.php");
@@ -684,12 +684,12 @@ namespace Vallaza.ViewsPage
 
                     //Стираем корзину в фаербейз
 
-                    var Deletedata = new Firebase.Database.FirebaseClient("https://orders-db.example/",
+                    var firebase = new Firebase.Database.FirebaseClient("https://orders-db.example/",
                         new Firebase.Database.FirebaseOptions
                         {
                             AuthTokenAsyncFactory = () => Task.FromResult("YOUR_FIREBASE_AUTH_TOKEN")
                         }).Child("Vallaza").Child("basket").Child(Preferences.Get("Contact_info", Preferences.Get("FirebaseInstanceId", "0")));
-                    try { await Deletedata.DeleteAsync(); } catch (Exception) { }
+                    try { await firebase.DeleteAsync(); } catch (Exception) { }
 
 
 

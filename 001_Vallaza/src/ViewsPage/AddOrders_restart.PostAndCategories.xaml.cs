@@ -87,21 +87,21 @@ namespace Vallaza.ViewsPage
                     // ConfigureAwait(true) resumes on the UI context. DisplayAlert and the later
                     // awaits depend on running there.
                     var response = await client_orders.PostAsync(Url, Orders_data).ConfigureAwait(true);
-                    var data = await response.Content.ReadAsStringAsync();
+                    var response_string = await response.Content.ReadAsStringAsync();
                     // The contact is remembered as soon as any response arrives, even if the
                     // server then answers "Not orders".
                     Preferences.Set("Contact_info", Contact);
 
                     // "Not orders" is the server's rejection text. Any other body is treated as
                     // the new order id.
-                    if (data.ToString() != "Not orders")
+                    if (response_string.ToString() != "Not orders")
                     {
-                        if (data.ToString() != null && data.ToString() != "")
+                        if (response_string.ToString() != null && response_string.ToString() != "")
                         {
                             // IdOrd takes the raw response body. Convert.ToInt32 further down
                             // throws on any non-numeric body, such as the default "Не выдан", and
                             // the catch reports that as "Not orders".
-                            IdOrd = data.ToString();
+                            IdOrd = response_string.ToString();
 
                             // A coupon balance other than "0" was spent on this order, so the
                             // local account balance is cleared. The update is not awaited.
@@ -352,9 +352,9 @@ namespace Vallaza.ViewsPage
         public async void OnItemSelected_list(object Sender)
         {
 
-            var item = (Xamarin.Forms.Label)Sender;
+            var label = (Xamarin.Forms.Label)Sender;
             Hide_category_panel();
-            int goToPageId = Convert.ToInt32(item.Text);
+            int goToPageId = Convert.ToInt32(label.Text);
             Preferences.Set("children_id", goToPageId);
 
             // Menu entry 4 is the page that reads "children_id" to open the chosen category.

@@ -184,11 +184,11 @@ namespace Vallaza.ViewsPage
         {
             // Blocks the UI thread on the query via .Result. An empty table leaves the label as
             // OnDisappearing cleared it, so offline with no cache shows nothing.
-            var allData = _connection.QueryAsync<Type_contact>("SELECT * FROM type_contact ").Result;
-            if (allData.Count > 0)
+            var contacts = _connection.QueryAsync<Type_contact>("SELECT * FROM type_contact ").Result;
+            if (contacts.Count > 0)
             {
                 body_contact.TextType = TextType.Html;
-                body_contact.Text = allData[0].Body;
+                body_contact.Text = contacts[0].Body;
             }
         }
         private async void OnSwiped(object Sender, EventArgs e)
@@ -211,9 +211,9 @@ namespace Vallaza.ViewsPage
         {
             // The sender is the hidden Id label from the item template. Its text is the category
             // id, so a non-numeric value makes Convert throw here.
-            Label itemtappedid = (Label)Sender;
+            Label label = (Label)Sender;
             Hide_category_panelAsync();
-            int children_id = Convert.ToInt32(itemtappedid.Text);
+            int children_id = Convert.ToInt32(label.Text);
             // The product list reads the selected category from the "children_id" preference, so this key
             // must be written before navigating.
             Preferences.Set("children_id", children_id);
@@ -262,14 +262,14 @@ namespace Vallaza.ViewsPage
 
                     var content = new FormUrlEncodedContent(values);
                     var response = await client.PostAsync(Url, content).ConfigureAwait(true);
-                    var responseString = await response.Content.ReadAsStringAsync();
+                    var response_string = await response.Content.ReadAsStringAsync();
 
-                    if (responseString.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
                         // A JSON response other than the sentinel string is taken as the full
                         // contact list. A parse failure falls into the empty catch below, and the
                         // cached rows stay untouched.
-                        List<Type_contact> received_list = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_contact>>(responseString.ToString()).ToList();
+                        List<Type_contact> received_list = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_contact>>(response_string.ToString()).ToList();
 
                         ObservableCollection<Type_contact> received = new ObservableCollection<Type_contact>(received_list);
 
@@ -292,11 +292,11 @@ namespace Vallaza.ViewsPage
 
                         // The page reads back from the table, not from the response, so the label
                         // always shows exactly what is cached. Only the first row's Body is used.
-                        var allData = _connection.QueryAsync<Type_contact>("SELECT * FROM type_contact ").Result;
-                        if (allData.Count > 0)
+                        var contacts = _connection.QueryAsync<Type_contact>("SELECT * FROM type_contact ").Result;
+                        if (contacts.Count > 0)
                         {
                             body_contact.TextType = TextType.Html;
-                            body_contact.Text = allData[0].Body;
+                            body_contact.Text = contacts[0].Body;
                         }
                     }
                 }

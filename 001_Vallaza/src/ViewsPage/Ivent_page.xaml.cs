@@ -151,22 +151,22 @@ namespace Vallaza.ViewsPage
             {
                 // Each parent category gets the child rows whose parent_id equals its Id. A parent
                 // with no children keeps whatever Children it was read with.
-                var itemList = _connection.QueryAsync<Categories>("SELECT * FROM " + "categories " + "").Result;
-                for (int j = 0; j < itemList.Count; j++)
+                var main_categories = _connection.QueryAsync<Categories>("SELECT * FROM " + "categories " + "").Result;
+                for (int j = 0; j < main_categories.Count; j++)
                 {
-                    List<Categories_children> itemList2 = _connection.QueryAsync<Categories_children>("SELECT * FROM " + "categories_children where parent_id=?", itemList[j].Id).Result;
-                    for (int jj = 0; jj < itemList2.Count; jj++)
+                    List<Categories_children> children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM " + "categories_children where parent_id=?", main_categories[j].Id).Result;
+                    for (int jj = 0; jj < children_list.Count; jj++)
                     {
-                        if (Convert.ToInt32(itemList[j].Id) == Convert.ToInt32(itemList2[jj].Parent_id))
+                        if (Convert.ToInt32(main_categories[j].Id) == Convert.ToInt32(children_list[jj].Parent_id))
                         {
                             // The whole child list is assigned once for each matching row, so the
                             // result is the same list.
-                            itemList[j].Children = itemList2.ToList();
+                            main_categories[j].Children = children_list.ToList();
                         }
                     }
                 }
 
-                Categories_List_left.ItemsSource = itemList;
+                Categories_List_left.ItemsSource = main_categories;
             }
             catch (Exception ex) 
             { 
@@ -226,12 +226,12 @@ namespace Vallaza.ViewsPage
 
                     var response = await client.PostAsync(uri, formContent).ConfigureAwait(true);
                     HttpContent stream = response.Content;
-                    var data = await stream.ReadAsStringAsync();
+                    var response_string = await stream.ReadAsStringAsync();
                     // A reply equal to this fixed marker is taken to mean no offers. The local
                     // table and the list are then left unchanged.
-                    if (data.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
+                    if (response_string.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        var received = JsonConvert.DeserializeObject<List<Ivent>>(data.ToString()).ToList();
+                        var received = JsonConvert.DeserializeObject<List<Ivent>>(response_string.ToString()).ToList();
 
                         var rows2 = new ObservableCollection<Ivent>(received);
 

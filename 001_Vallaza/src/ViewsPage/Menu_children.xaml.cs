@@ -376,11 +376,11 @@ namespace Vallaza.ViewsPage
         }
         public async void OnItemSelected_list(Object Sender)
         {
-            Label label_item = (Label)Sender;
+            Label label = (Label)Sender;
             Hide_category_panel();
             // Sender is the hidden Id label passed as CommandParameter, so its Text is the
             // category Id.
-            int parentid = Convert.ToInt32(label_item.Text);
+            int parentid = Convert.ToInt32(label.Text);
             Preferences.Set("children_id", parentid);
             await RootPage.NavigateFromMenu((int)MenuItemType.menu_list);
 

@@ -92,8 +92,8 @@ namespace Vallaza.ViewsPage
         {
             // .Result blocks the calling thread until the local query finishes. This runs from
             // OnAppearing, so the page waits on the database before it shows anything.
-            List<Type_payment> items = _connection.QueryAsync<Type_payment>("SELECT * FROM type_payment ").Result;
-            Payment_list.ItemsSource = items;
+            List<Type_payment> payments = _connection.QueryAsync<Type_payment>("SELECT * FROM type_payment ").Result;
+            Payment_list.ItemsSource = payments;
         }
         //####################################################
 
@@ -186,17 +186,17 @@ namespace Vallaza.ViewsPage
                     // parent_id as an integer. A category with no children keeps whatever Children
                     // value it had before. A non-numeric id throws, and the empty catch then
                     // leaves the menu unfilled.
-                    List<Categories> items = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
-                    for (int i = 0; i < items.Count; i++)
+                    List<Categories> main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                    for (int i = 0; i < main_categories.Count; i++)
                     {
-                        List<Categories_children> items_children = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", items[i].Id).Result;
-                        for (int t = 0; t < items_children.Count; t++)
+                        List<Categories_children> children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[i].Id).Result;
+                        for (int t = 0; t < children_list.Count; t++)
                         {
-                            if (Convert.ToInt32(items[i].Id) == Convert.ToInt32(items_children[t].Parent_id))
-                                items[i].Children = items_children.ToList();
+                            if (Convert.ToInt32(main_categories[i].Id) == Convert.ToInt32(children_list[t].Parent_id))
+                                main_categories[i].Children = children_list.ToList();
                         }
                     }
-                    Categories_List_left.ItemsSource = items;
+                    Categories_List_left.ItemsSource = main_categories;
                 }
                 catch (Exception)
                 {
@@ -234,8 +234,8 @@ namespace Vallaza.ViewsPage
                     //обработка данных
                     if (jsonObj_back.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
                     {
-                        List<Type_payment> list = new List<Type_payment>(Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_payment>>(jsonObj_back.ToString()));
-                        ObservableCollection<Type_payment> received = new ObservableCollection<Type_payment>(list);
+                        List<Type_payment> received_list = new List<Type_payment>(Newtonsoft.Json.JsonConvert.DeserializeObject<List<Type_payment>>(jsonObj_back.ToString()));
+                        ObservableCollection<Type_payment> received = new ObservableCollection<Type_payment>(received_list);
                         // Whether or not the count key exists, the count is saved before the rows
                         // are written, so it is set even if the insert later throws. Only the
                         // branch taken when the key exists clears the table first, which keeps

@@ -152,21 +152,21 @@ namespace Vallaza.ViewsPage
                 try
                 {
                     // .Result blocks the calling thread until the query finishes.
-                    var result = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
-                    for (int j = 0; j < result.Count; j++)
+                    var main_categories = _connection.QueryAsync<Categories>("SELECT * FROM categories ").Result;
+                    for (int j = 0; j < main_categories.Count; j++)
                     {
-                        var res_parent_ch = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", result[j].Id).Result;
-                        for (int div_ch = 0; div_ch < res_parent_ch.Count; div_ch++)
+                        var children_list = _connection.QueryAsync<Categories_children>("SELECT * FROM categories_children where parent_id=?", main_categories[j].Id).Result;
+                        for (int div_ch = 0; div_ch < children_list.Count; div_ch++)
                         {
                             // Each child is already filtered by parent_id, so this comparison
                             // holds for every row and Children is set to the full child list.
-                            if (Convert.ToInt32(result[j].Id) == Convert.ToInt32(res_parent_ch[div_ch].Parent_id))
+                            if (Convert.ToInt32(main_categories[j].Id) == Convert.ToInt32(children_list[div_ch].Parent_id))
                             {
-                                result[j].Children = res_parent_ch.ToList();
+                                main_categories[j].Children = children_list.ToList();
                             }
                         }
                     }
-                    Categories_List_left.ItemsSource = result;
+                    Categories_List_left.ItemsSource = main_categories;
                 }
                 catch (Exception) { }
             }

@@ -123,14 +123,14 @@ namespace Vallaza.ViewsPage
         {
             try
             {
-                List<Account> listResult = _connection.QueryAsync<Account>("select * from account").Result;
-                if (listResult.Count > 0)
+                List<Account> accounts = _connection.QueryAsync<Account>("select * from account").Result;
+                if (accounts.Count > 0)
                 {
-                    fio_text.Text = listResult[0].Name;
-                    adres_text.Text = listResult[0].Streets;
-                    telephone_text.Text = listResult[0].Contact;
-                    email_text.Text = listResult[0].Emails;
-                    Bals_text.Text = Convert.ToString(listResult[0].Bals);
+                    fio_text.Text = accounts[0].Name;
+                    adres_text.Text = accounts[0].Streets;
+                    telephone_text.Text = accounts[0].Contact;
+                    email_text.Text = accounts[0].Emails;
+                    Bals_text.Text = Convert.ToString(accounts[0].Bals);
                     gldiv.IsVisible = true;
                     login_div.IsVisible = false;
                 }
@@ -156,49 +156,49 @@ namespace Vallaza.ViewsPage
         private async void Login_in_send(object sender, EventArgs args)
         {
             await Task.Delay(100);
-            int length_counts = 0;
-            string prices = "";
+            int inserted = 0;
+            string phone = "";
             for (int i = 0; i < Login.Text.Length; i++)
             {
-                if (i == 2 - length_counts)
+                if (i == 2 - inserted)
                 {
                     if (Login.Text[i] != '(')
                     {
 
-                        prices += "(";
-                        length_counts = length_counts + 1;
+                        phone += "(";
+                        inserted = inserted + 1;
                     }
                 }
-                if (i == 6 - length_counts)
+                if (i == 6 - inserted)
                 {
                     if (Login.Text[i] != ')')
                     {
 
-                        prices += ")";
-                        length_counts = length_counts + 1;
+                        phone += ")";
+                        inserted = inserted + 1;
                     }
                 }
-                if (i == 10 - length_counts)
+                if (i == 10 - inserted)
                 {
                     if (Login.Text[i] != '-')
                     {
 
-                        prices += "-";
-                        length_counts = length_counts + 1;
+                        phone += "-";
+                        inserted = inserted + 1;
                     }
                 }
-                if (i == 13 - length_counts)
+                if (i == 13 - inserted)
                 {
                     if (Login.Text[i] != '-')
                     {
 
-                        prices += "-";
-                        length_counts = length_counts + 1;
+                        phone += "-";
+                        inserted = inserted + 1;
                     }
                 }
-                if (prices.Length < 16)
+                if (phone.Length < 16)
                 {
-                    prices += Login.Text[i].ToString();
+                    phone += Login.Text[i].ToString();
                 }
             }
             if (Login.Text == "+7(" || Password.Text == "" || Login.Text.Length < 16)
@@ -208,7 +208,7 @@ namespace Vallaza.ViewsPage
             }
             else
             {
-                Async_Auorization(prices, Password.Text);
+                Async_Auorization(phone, Password.Text);
             }
 
         }
@@ -409,20 +409,20 @@ namespace Vallaza.ViewsPage
                             await _connection.QueryAsync<Account>("delete from account");
                             if (_connection.QueryAsync<Account>("select * from account").Result.Count == 0)
                             {
-                                Account Add = new Account
+                                Account account = new Account
                                 {
                                     Id = user.User,
                                 };
                                 Preferences.Set("user_id", user.Id);
                                 Preferences.Set("Contact_info", login_full);
-                                Add.Name = user.Name;
-                                Add.Emails = user.Email;
-                                Add.Streets = user.Adres;
-                                Add.Bals = user.Cash;
-                                Add.Contact = login_full;
-                                await _connection.InsertAsync(Add);
+                                account.Name = user.Name;
+                                account.Emails = user.Email;
+                                account.Streets = user.Adres;
+                                account.Bals = user.Cash;
+                                account.Contact = login_full;
+                                await _connection.InsertAsync(account);
                             }
-                            List<Account> listResult = _connection.QueryAsync<Account>("select * from account").Result;
+                            List<Account> accounts = _connection.QueryAsync<Account>("select * from account").Result;
                             InternetConnectGetPost.Refresh_firebase_id();
                             await DisplayAlert("Вход", "Авторизация прошла успешно!", "Ок");
                             RefreshDataAccount();

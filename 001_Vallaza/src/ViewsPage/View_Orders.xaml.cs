@@ -199,30 +199,30 @@ namespace Vallaza.ViewsPage
 				// Only the order whose id is stored under "Order_view" is read; with no stored id
 				// the query uses "0". The join drops any item whose product or variant row is
 				// missing locally, so those items add nothing to the count or total.
-				List<Basket_views> result = _connection.QueryAsync<Basket_views>("select order_products.id_product,product.body" + cash_price + ",order_products.count,order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
-				for (int i = 0; i < result.Count; i++)
+				List<Basket_views> order_lines = _connection.QueryAsync<Basket_views>("select order_products.id_product,product.body" + cash_price + ",order_products.count,order_products.date_add,order_products.comments,order_products.variant_id as Variants,product.meta_title,product.meta_description,variants.price from order_products , product, variants where order_products.id_product = product.id and variants.id = order_products.variant_id and order_products.Id_order=?", Preferences.Get("Order_view", "0")).Result;
+				for (int i = 0; i < order_lines.Count; i++)
 				{
-					count += result[i].Count;
+					count += order_lines[i].Count;
 					// The total is unit price times count, summed in whole units. Two items at 150
 					// and one at 300 give a count of 3 and a total of 600.
-					sum += result[i].Price * result[i].Count;
-					List<Images> result2 = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=?", result[i].Id_product).Result;
-					if (result2.Count != 0)
+					sum += order_lines[i].Price * order_lines[i].Count;
+					List<Images> line_images = _connection.QueryAsync<Images>("SELECT * FROM images  where product_id=?", order_lines[i].Id_product).Result;
+					if (line_images.Count != 0)
 					{
 						// Only the first image row of each product is attached; a product without
 						// images keeps Images_one unset.
-						result[i].Images_one = result2[0];
+						order_lines[i].Images_one = line_images[0];
 					}
 				}
 				Col_tovar.Text = "В корзине " + count + " товаров на сумму " + sum + "р";
-				List<Orders> result3 = _connection.QueryAsync<Orders>("select * from orders where  Order_id=?", Preferences.Get("Order_view", "0")).Result;
+				List<Orders> order_rows = _connection.QueryAsync<Orders>("select * from orders where  Order_id=?", Preferences.Get("Order_view", "0")).Result;
 				// This throws when no orders row matches, and the catch below then leaves the
 				// totals label set but the list unfilled.
-				CName.Text = result3[0].Name;
-				CContact.Text = result3[0].Contact;
-				CStreet.Text = result3[0].Streets;
-				CComents.Text = result3[0].Comments;
-				basket_list.ItemsSource = result;
+				CName.Text = order_rows[0].Name;
+				CContact.Text = order_rows[0].Contact;
+				CStreet.Text = order_rows[0].Streets;
+				CComents.Text = order_rows[0].Comments;
+				basket_list.ItemsSource = order_lines;
 			}
 			catch (Exception)
 			{
@@ -288,8 +288,8 @@ namespace Vallaza.ViewsPage
 					// list; a matching reply leaves the panel and cache unchanged.
 					if (response.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
 					{
-						List<Categories> source = JsonConvert.DeserializeObject<List<Categories>>(response.ToString()).ToList();
-						ObservableCollection<Categories> received = new ObservableCollection<Categories>(source);
+						List<Categories> received_list = JsonConvert.DeserializeObject<List<Categories>>(response.ToString()).ToList();
+						ObservableCollection<Categories> received = new ObservableCollection<Categories>(received_list);
 						// The cached tables are rebuilt only when the row count changes. A list
 						// with the same number of categories but changed names or children keeps
 						// the old cached rows.
@@ -314,12 +314,12 @@ namespace Vallaza.ViewsPage
 									};
 									if (received[i].Children != null)
 									{
-										ObservableCollection<Categories_children> observableCollection = new ObservableCollection<Categories_children>(received[i].Children);
-										if (observableCollection.Count > 0)
+										ObservableCollection<Categories_children> received_children = new ObservableCollection<Categories_children>(received[i].Children);
+										if (received_children.Count > 0)
 										{
-											for (int j = 0; j < observableCollection.Count; j++)
+											for (int j = 0; j < received_children.Count; j++)
 											{
-												Categories_children ans_chil_item = observableCollection[j];
+												Categories_children ans_chil_item = received_children[j];
 												await _connection.InsertAsync(ans_chil_item);
 											}
 										}
@@ -344,12 +344,12 @@ namespace Vallaza.ViewsPage
 								};
 								if (received[i].Children != null)
 								{
-									ObservableCollection<Categories_children> observableCollection2 = new ObservableCollection<Categories_children>(received[i].Children);
-									if (observableCollection2.Count > 0)
+									ObservableCollection<Categories_children> received_children = new ObservableCollection<Categories_children>(received[i].Children);
+									if (received_children.Count > 0)
 									{
-										for (int j = 0; j < observableCollection2.Count; j++)
+										for (int j = 0; j < received_children.Count; j++)
 										{
-											Categories_children ans_chil_item = observableCollection2[j];
+											Categories_children ans_chil_item = received_children[j];
 											await _connection.InsertAsync(ans_chil_item);
 										}
 									}
