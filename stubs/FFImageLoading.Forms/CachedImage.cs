@@ -46,12 +46,4 @@ namespace FFImageLoading.Forms
         {
         }
     }
-
-    public class ImageSourceConverter : TypeConverter
-    {
-        public override object ConvertFromInvariantString(string value) =>
-            Uri.TryCreate(value, UriKind.Absolute, out var uri) && uri.Scheme != "file"
-                ? ImageSource.FromUri(uri)
-                : ImageSource.FromFile(value);
-    }
 }

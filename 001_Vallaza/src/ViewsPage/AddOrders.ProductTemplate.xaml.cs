@@ -112,7 +112,7 @@ namespace Vallaza.ViewsPage
                     Aspect = Aspect.AspectFill,
                     IsVisible = true,
                     CacheType = CacheType.All,
-                    LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("image_clock")
+                    LoadingPlaceholder = "image_clock"
                 };
                 string productUrlFormat = (string)(OnPlatform<string>)FindResource("Url_product");
                 // The resource "Url_product" is a format string into which the bound filename is

@@ -99,9 +99,9 @@ namespace Vallaza.ViewsPage
                 // Parsing "All" and casting back through int gives the same value as
                 // CacheType.All. The picture is cached in both memory and disk, so reused cells
                 // and scrolling do not download it again.
-                productImage.CacheType = (FFImageLoading.Cache.CacheType?)Convert.ToInt32(Enum.Parse(typeof(FFImageLoading.Cache.CacheType), "All"));
+                productImage.CacheType = FFImageLoading.Cache.CacheType.All;
                 // While the download runs, the local "image_clock" picture is shown.
-                productImage.LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("image_clock");
+                productImage.LoadingPlaceholder = "image_clock";
                 productImage.Finish += ImageWave_Finish;
                 productImage.DownloadStarted += ImageWave_DownloadStarted;
                 imageFrame.Content = productImage;
@@ -122,7 +122,7 @@ namespace Vallaza.ViewsPage
                     Opacity = 3
                 };
                 titleLabel.SetBinding(Label.TextProperty, new Binding("Meta_title"));
-                titleLabel.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
+                titleLabel.FontAttributes = FontAttributes.Bold;
                 Label bodyLabel = new Label
                 {
                     FontFamily = "Lobster",
@@ -158,10 +158,10 @@ namespace Vallaza.ViewsPage
                 // Bonus points are right-aligned by EndAndExpand, which pushes the icon to the far
                 // right.
                 cashLabel.SetBinding(Label.TextProperty, new Binding() { StringFormat = "{0}", Path = "Cash" });
-                cashLabel.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
+                cashLabel.FontAttributes = FontAttributes.Bold;
                 Image bonusImage = new Image
                 {
-                    Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("bonus"),
+                    Source = "bonus",
                     WidthRequest = 20,
                     HorizontalOptions = LayoutOptions.End,
                 };
@@ -211,7 +211,7 @@ namespace Vallaza.ViewsPage
                 };
                 // The price is shown with "руб." appended directly, for example 250 becomes "250руб.".
                 priceLabel.SetBinding(Label.TextProperty, new Binding { StringFormat = "{0}руб.", Path = "Price" });
-                priceLabel.FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold"));
+                priceLabel.FontAttributes = FontAttributes.Bold;
                 priceLayout.Children.Add(priceLabel);
                 //фрейм для кнопок упавления колличеством
                 Frame countFrame = new Frame
@@ -255,7 +255,7 @@ namespace Vallaza.ViewsPage
                     TextColor = Color.Black,
                     HorizontalTextAlignment = TextAlignment.Start,
                     VerticalTextAlignment = TextAlignment.Center,
-                    FontAttributes = (FontAttributes)Convert.ToInt32(Enum.Parse(typeof(FontAttributes), "Bold")),
+                    FontAttributes = FontAttributes.Bold,
                     VerticalOptions = LayoutOptions.Center,
                     StyleId = "count_binding"
                 };

@@ -249,7 +249,7 @@ namespace Vallaza.ViewsPage
                             new KeyValuePair<string, string>("key_m", Timer_Data),
                             new KeyValuePair<string, string>("object", "stock"),
                         });
-                        HttpResponseMessage response = await client.PostAsync(uri, content).ConfigureAwait(continueOnCapturedContext: true);
+                        HttpResponseMessage response = await client.PostAsync(uri, content).ConfigureAwait(true);
                         var categories_json = await response.Content.ReadAsStringAsync();
                         // The reply is parsed only when it differs from this fixed marker string.
                         // When it matches, nothing is stored and the slide-out list keeps its

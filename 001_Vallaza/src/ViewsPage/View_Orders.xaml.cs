@@ -277,13 +277,13 @@ namespace Vallaza.ViewsPage
 					string key_m = Preferences.Get("avtorization", "1");
 					Uri requestUri = new Uri(Preferences.Get("link_main", "") + "/application_v2/categories.php");
 					HttpClient httpClient = new HttpClient();
-					FormUrlEncodedContent content = new FormUrlEncodedContent(new KeyValuePair<string, string>[3]
+					FormUrlEncodedContent content = new FormUrlEncodedContent(new[]
 					{
 						new KeyValuePair<string, string>("K_E_Y", "YOUR_API_KEY"),
 						new KeyValuePair<string, string>("key_m", key_m),
 						new KeyValuePair<string, string>("endatas", "6")
 					});
-					string response = await (await httpClient.PostAsync(requestUri, content).ConfigureAwait(continueOnCapturedContext: true)).Content.ReadAsStringAsync();
+					string response = await (await httpClient.PostAsync(requestUri, content).ConfigureAwait(true)).Content.ReadAsStringAsync();
 					// Only a reply different from this fixed marker string is parsed as a category
 					// list; a matching reply leaves the panel and cache unchanged.
 					if (response.ToString() != "wetewtghdrtj6usrugjr65346u65uijr")
